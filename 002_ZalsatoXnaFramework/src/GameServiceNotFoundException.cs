@@ -1,0 +1,18 @@
+namespace Zalsato.Xna.Framework
+{
+    using System;
+
+    [Serializable]
+    public class GameServiceNotFoundException : GameServiceException
+    {
+        public GameServiceNotFoundException(Type serviceType)
+            : base(serviceType)
+        {
+        }
+
+        protected override string FormatString
+        {
+            get { return "Resources.GameServiceNotFound"; }
+        }
+    }
+}
