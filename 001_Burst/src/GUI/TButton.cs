@@ -192,7 +192,7 @@ namespace Burst.GUI
             
             if (mText.Length > 0)
             {
-                if (mTextAlignMode == TextAlignMode.Middle)
+                if (mTextAlignMode == TextAlignMode.Center)
                 {
                     Vector2 half = mGuiManager.Font.MeasureString(mText) / 2;
                     Vector2 textOffset = mGuiManager.TextOffset;

@@ -201,8 +201,8 @@ namespace Burst.GUI
                 if (this.mReachBonudEvent != null)
                 {
                     this.mReachBonudEvent(this.mButtonDirection == TButtonDirection.Horizontal
-                                              ? TDirection.West
-                                              : TDirection.North);
+                                              ? TDirection.Left
+                                              : TDirection.Up);
                 }
             }
         }
@@ -232,8 +232,8 @@ namespace Burst.GUI
                 if (this.mReachBonudEvent != null)
                 {
                     this.mReachBonudEvent(this.mButtonDirection == TButtonDirection.Horizontal
-                                              ? TDirection.East
-                                              : TDirection.South);
+                                              ? TDirection.Right
+                                              : TDirection.Down);
                 }
             }
         }

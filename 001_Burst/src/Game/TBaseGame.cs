@@ -1,6 +1,6 @@
 namespace Burst.Game
 {
-    using System;
+    using global::System;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.GamerServices;
@@ -262,7 +262,7 @@ namespace Burst.Game
             mInputManager = new TInputManager();
 
             SetDefaultRenderStates();
-            System.GC.Collect();
+            global::System.GC.Collect();
         }
 
         protected override void OnActivated(Object sender, EventArgs args)

@@ -13,11 +13,13 @@ namespace Burst.Graphics
         public TFogPass(TRenderManager renderManager)
             : base(renderManager)
         {
+            mEffect = mRenderManager.ContentManager.Load<Effect>("Effect//FogPass");
         }
 
         public TFogPass(TRenderManager renderManager, Texture2D srcTexture, RenderTarget2D renderTarget)
             : base(renderManager, srcTexture, renderTarget)
         {
+            mEffect = mRenderManager.ContentManager.Load<Effect>("Effect//FogPass");
         }
 
         protected override void BindEffectParameters()

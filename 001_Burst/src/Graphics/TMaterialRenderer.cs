@@ -112,7 +112,7 @@ namespace Burst.Graphics
 
                 Effect effect = mEffects[i];
 
-                mEffectParameters[(int)TEffectParamType.World][0].SetValue(world);
+                mEffectParameters[(int)TEffectParamType.World][i].SetValue(world);
 
                 EffectPassCollection passes = effect.CurrentTechnique.Passes;
                 effect.Begin();

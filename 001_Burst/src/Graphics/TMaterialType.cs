@@ -12,6 +12,7 @@ namespace Burst.Graphics
         Opaque,
         Alpha,
         Emissive,
-        TypeCount
+        TypeCount,
+        None
     }
 }

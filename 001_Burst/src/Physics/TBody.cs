@@ -237,7 +237,7 @@ namespace Burst.Physics
 
         public void PrepareCollisionPhrase(float dt)
         {
-            if (mIsStatic && mIsTransformDirty)
+            if (mIsTransformDirty)
             {
                 UpdateShapes();
             }

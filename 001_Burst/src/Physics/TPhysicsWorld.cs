@@ -68,6 +68,7 @@ namespace Burst.Physics
         {
             mStaticBodies.Add(body);
             body.PhysicsWorld = this;
+            body.UpdateShapes();
         }
 
         public void RemoveStaticBody(TBody body)

@@ -158,9 +158,9 @@ namespace Burst.Physics
                 {
                     velocity.Normalize();
 
-                    vDepth.X = 1f - Math.Abs(velocity.X) * t1;
-                    vDepth.Y = 1f - Math.Abs(velocity.Y) * t1;
-                    vDepth.Z = 1f - Math.Abs(velocity.Z) * t1;
+                    vDepth.X = 1f - Math.Abs(velocity.X) * (1f - t1);
+                    vDepth.Y = 1f - Math.Abs(velocity.Y) * (1f - t1);
+                    vDepth.Z = 1f - Math.Abs(velocity.Z) * (1f - t1);
 
                     mBody.AddCollisionRecord(ref vDepth);
                 }
@@ -244,9 +244,9 @@ namespace Burst.Physics
                 else if (t1 < 1f)
                 {
                     velocity.Normalize();
-                    vDepth.X = 1f - Math.Abs(velocity.X) * t1;
-                    vDepth.Y = 1f - Math.Abs(velocity.Y) * t1;
-                    vDepth.Z = 1f - Math.Abs(velocity.Z) * t1;
+                    vDepth.X = 1f - Math.Abs(velocity.X) * (1f - t1);
+                    vDepth.Y = 1f - Math.Abs(velocity.Y) * (1f - t1);
+                    vDepth.Z = 1f - Math.Abs(velocity.Z) * (1f - t1);
                     mBody.AddCollisionRecord(ref vDepth);
                 }
             }

@@ -12,6 +12,7 @@ namespace Burst.System
         {
             if (mFreeObjects.Count > 0)
             {
+                mObjects.Add(mFreeObjects.Peek());
                 return mFreeObjects.Pop();
             }
             else

@@ -73,7 +73,7 @@ namespace Zalsato.Xna.Framework.Graphics
 			// Get the animation frame.
 			AnimationFrame animationFrame = this.Frames[frame];
 
-			for (int i = 0; i < model.Bones.Count - 1; i++)
+			for (int i = 0; i < model.Bones.Count; i++)
 			{
 				ModelBone modelBone = model.Bones[i];
 
@@ -104,7 +104,7 @@ namespace Zalsato.Xna.Framework.Graphics
 			// Get the animation frame.
 			AnimationFrame animationFrame = this.Frames[frame];
 
-			for (int i = 0; i < model.Bones.Count - 1; i++)
+			for (int i = 0; i < model.Bones.Count; i++)
 			{
 				ModelBone modelBone = model.Bones[i];
 

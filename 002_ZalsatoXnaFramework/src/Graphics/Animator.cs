@@ -62,7 +62,7 @@ namespace Zalsato.Xna.Framework.Graphics
             set
             {
                 frame = value;
-                time = TimeSpan.FromSeconds(animation.FrameRate * frame);
+                time = TimeSpan.FromSeconds(frame / animation.FrameRate);
             }
         }
 

@@ -130,7 +130,7 @@ namespace Zalsato.Xna.Framework.Physics
             // density 1 and radius 1 give a mass of about 4.189 and v of about 1.676; the
             // off-diagonal terms are zero and M44 is 1.
             mass = density * GetVolume();
-            float v = 2.0f / 5.0f * mass * Radius;
+            float v = 2.0f / 5.0f * mass * Radius * Radius;
             inertiaTensor = new Matrix();
             inertiaTensor.M11 = v;
             inertiaTensor.M12 = 0;

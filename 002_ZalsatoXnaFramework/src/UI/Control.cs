@@ -375,6 +375,8 @@ namespace Zalsato.Xna.Framework.UI
 
         private void OnParentSized(ref Size oldSize)
         {
+            if (this.parent == null)
+                return;
             if (this.dock != DockStyle.None)
             {
                 this.OnDockChanged();
@@ -385,21 +387,21 @@ namespace Zalsato.Xna.Framework.UI
             if ((this.anchor & AnchorStyle.Right) != AnchorStyle.None)
             {
                 if ((this.anchor & AnchorStyle.Left) == AnchorStyle.None)
-                    offset.X = this.Width - oldSize.Width;
+                    offset.X = parent.Width - oldSize.Width;
                 else
-                    sizeOffset.Width = this.Width - oldSize.Width;
+                    sizeOffset.Width = parent.Width - oldSize.Width;
             }
             if ((this.anchor & AnchorStyle.Bottom) != AnchorStyle.None)
             {
                 if ((this.anchor & AnchorStyle.Top) == AnchorStyle.None)
-                    offset.Y = this.Height - oldSize.Height;
+                    offset.Y = parent.Height - oldSize.Height;
                 else
-                    sizeOffset.Height = this.Height - oldSize.Height;
+                    sizeOffset.Height = parent.Height - oldSize.Height;
             }
             if ((this.anchor & AnchorStyle.Left) == AnchorStyle.None &&
                 (this.anchor & AnchorStyle.Right) == AnchorStyle.None)
             {
-                int number = this.Width - oldSize.Width;
+                int number = parent.Width - oldSize.Width;
                 if (this.Width % 2 != 0 && number != 0)
                     number += number / System.Math.Abs(number);
                 offset.X = number >> 1;
@@ -407,7 +409,7 @@ namespace Zalsato.Xna.Framework.UI
             if ((this.anchor & AnchorStyle.Top) == AnchorStyle.None &&
                 (this.anchor & AnchorStyle.Bottom) == AnchorStyle.None)
             {
-                int number = this.Height - oldSize.Height;
+                int number = parent.Height - oldSize.Height;
                 if (this.Height % 2 != 0 && number != 0)
                     number += number / System.Math.Abs(number);
                 offset.Y = number >> 1;
@@ -443,13 +445,13 @@ namespace Zalsato.Xna.Framework.UI
                     sizeOffset.Width = parent.Width - this.Width;
                     break;
                 case DockStyle.Right:
-                    offset.X = this.Right - this.Width - this.Location.X;
+                    offset.X = parent.Width - this.Width - this.Location.X;
                     offset.Y = -this.Location.Y;
                     sizeOffset.Height = parent.Height - this.Height;
                     break;
                 case DockStyle.Bottom:
                     offset.X = -this.Location.X;
-                    offset.Y = this.Bottom - this.Height - this.Location.Y;
+                    offset.Y = parent.Height - this.Height - this.Location.Y;
                     sizeOffset.Width = parent.Width - this.Width;
                     break;
                 case DockStyle.Fill:

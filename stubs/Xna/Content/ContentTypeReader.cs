@@ -1,0 +1,34 @@
+// Stand-in for XNA Framework 3.x: the readers that build content objects from a ContentReader.
+using System;
+
+namespace Microsoft.Xna.Framework.Content
+{
+    public abstract class ContentTypeReader
+    {
+        private Type targetType;
+
+        protected ContentTypeReader(Type targetType)
+        {
+            this.targetType = targetType;
+        }
+
+        public Type TargetType { get { return targetType; } }
+
+        protected internal abstract object Read(ContentReader input, object existingInstance);
+    }
+
+    public abstract class ContentTypeReader<T> : ContentTypeReader
+    {
+        protected ContentTypeReader()
+            : base(typeof(T))
+        {
+        }
+
+        protected internal override object Read(ContentReader input, object existingInstance)
+        {
+            return Read(input, existingInstance == null ? default(T) : (T)existingInstance);
+        }
+
+        protected internal abstract T Read(ContentReader input, T existingInstance);
+    }
+}

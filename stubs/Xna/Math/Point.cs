@@ -1,0 +1,51 @@
+// Stand-in for XNA Framework 3.x: Point, an integer X and Y.
+using System;
+using System.Globalization;
+
+namespace Microsoft.Xna.Framework
+{
+    [Serializable]
+    public struct Point : IEquatable<Point>
+    {
+        public int X;
+        public int Y;
+
+        public Point(int x, int y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public static Point Zero { get { return new Point(); } }
+
+        public static bool operator ==(Point a, Point b)
+        {
+            return a.X == b.X && a.Y == b.Y;
+        }
+
+        public static bool operator !=(Point a, Point b)
+        {
+            return !(a == b);
+        }
+
+        public bool Equals(Point other)
+        {
+            return this == other;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Point && this == (Point)obj;
+        }
+
+        public override int GetHashCode()
+        {
+            return X ^ (Y << 16);
+        }
+
+        public override string ToString()
+        {
+            return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1}}}", X, Y);
+        }
+    }
+}

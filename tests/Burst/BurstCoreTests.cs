@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Burst;
+using Burst.Game;
+using Burst.Scene;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace Tests.Burst
+{
+    // TBaseGame keeps its device and content in static fields and the keyboard is the process's
+    // standard input, so the tests that run a game share one collection and never run at once.
+    [Collection("Burst game")]
+    public class BurstCoreTests
+    {
+        // The program's game; each frame the step sees the frame number and ends the run by returning true.
+        private class TTestGame : TGame
+        {
+            private static readonly TimeSpan Step = TimeSpan.FromSeconds(0.125);
+            private Func<int, bool> mStep;
+            private int mFrame;
+
+            public TTestGame(bool fastFrames, Func<int, bool> step)
+            {
+                mStep = step;
+                IsFixedTimeStep = !fastFrames;
+            }
+
+            protected override void Update(GameTime gameTime)
+            {
+                if (!IsFixedTimeStep)
+                {
+                    gameTime = new GameTime(TimeSpan.Zero, Step, gameTime.TotalGameTime, Step);
+                }
+                base.Update(gameTime);
+                if (mStep(++mFrame) || mFrame > 200)
+                {
+                    Exit();
+                }
+            }
+        }
+
+        private class TLogState : TStartState
+        {
+            public List<string> Log = new List<string>();
+
+            public override void OnEnter(TGameStateManager gameStateManager)
+            {
+                base.OnEnter(gameStateManager);
+                Log.Add("enter");
+            }
+        }
+
+        [Fact]
+        public void B1_StartStateEntersAndStartsOnEnter()
+        {
+            TextReader input = Console.In;
+            bool startedBeforeEnter = true;
+            TGame game = null;
+            game = new TTestGame(false, frame =>
+            {
+                if (frame == 10)
+                {
+                    startedBeforeEnter = game.GameStateManager.ActiveGameState.IsGameStarted;
+                    Console.SetIn(new StringReader("\n"));
+                }
+                return game.GameStateManager.ActiveGameState.IsGameStarted;
+            });
+            try
+            {
+                game.Run();
+            }
+            finally
+            {
+                Console.SetIn(input);
+            }
+
+            Assert.IsType<TStartState>(game.GameStateManager.ActiveGameState);
+            Assert.False(startedBeforeEnter);
+            Assert.True(game.GameStateManager.ActiveGameState.IsGameStarted);
+        }
+
+        [Fact]
+        public void B2_SetActiveGameStateFadesOutThenEntersAndFadesIn()
+        {
+            TLogState next = new TLogState();
+            TGameState first = null;
+            TGame game = null;
+            game = new TTestGame(true, frame =>
+            {
+                TGameState active = game.GameStateManager.ActiveGameState;
+                if (frame == 1)
+                {
+                    first = active;
+                    game.GameStateManager.SetActiveGameState(next);
+                }
+                next.Log.Add(active == first ? (first.IsGameExiting ? "out" : first.IsGameExited ? "exited" : "first")
+                    : (next.IsGameEntering ? "in" : "next"));
+                return frame == 12;
+            });
+            game.Run();
+
+            // 0.5 s fades at 0.125 s a frame: four frames out, the switch, then four frames in.
+            Assert.Equal(new[] { "out", "out", "out", "out", "exited", "enter", "in", "in", "in", "in", "next" },
+                next.Log.GetRange(0, 11));
+            Assert.Same(next, game.GameStateManager.ActiveGameState);
+        }
+
+        [Fact]
+        public void B4_SceneGraphDrawsTheNodeInFrontOfTheCameraOnly()
+        {
+            TSceneManager sceneManager = new TSceneManager();
+            TSceneNode front = new TSceneNode("front");
+            TSceneNode behind = new TSceneNode("behind");
+            TEntity frontEntity = new TEntity("front");
+            TEntity behindEntity = new TEntity("behind");
+            front.AddEntity(frontEntity);
+            behind.AddEntity(behindEntity);
+            TPointLightNode light = new TPointLightNode("light", Color.White, 10);
+            sceneManager.RootNode.AddChild(front);
+            sceneManager.RootNode.AddChild(behind);
+            behind.AddChild(light);
+
+            // The default camera stands at z = 5 and looks down -Z.
+            front.Position = new Vector3(0, 0, -10);
+            behind.Position = new Vector3(0, 0, 20);
+            sceneManager.UpdateSceneGraph(1 / 60f);
+
+            Assert.Equal(new[] { frontEntity }, sceneManager.Camera.EntitiesToRender);
+            Assert.Equal(new[] { light }, sceneManager.Camera.ActivePointLights);
+        }
+    }
+}

@@ -1,0 +1,262 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+using Zalsato.Xna.Framework;
+using Zalsato.Xna.Framework.Audio;
+using Zalsato.Xna.Framework.GameState;
+using Zalsato.Xna.Framework.Input;
+using Zalsato.Xna.Framework.UI;
+
+namespace Tests.Zalsato
+{
+    // The keyboard is the process's standard input and drawn text goes to its standard output, so
+    // these tests share the collection of the other tests that run a game.
+    [Collection("Burst game")]
+    public class ZalsatoJobTests
+    {
+        // A host as the example joins it: the services a GameScreen asks for, then the test's own
+        // components; each frame the step sees the frame number after the components updated.
+        private class HostGame : Game
+        {
+            private Action<HostGame> setup;
+            private Action<HostGame, int> step;
+            private int frames;
+            private int frame;
+
+            public HostGame(int frames, Action<HostGame> setup, Action<HostGame, int> step)
+            {
+                new GraphicsDeviceManager(this);
+                this.frames = frames;
+                this.setup = setup;
+                this.step = step;
+            }
+
+            protected override void Initialize()
+            {
+                new ScreenSpaceService(this);
+                this.Components.Add(new InputComponent(this));
+                this.Components.Add(new AudioComponent(this));
+                this.setup(this);
+                base.Initialize();
+            }
+
+            protected override void Update(GameTime gameTime)
+            {
+                base.Update(gameTime);
+                this.step(this, ++this.frame);
+                if (this.frame >= this.frames)
+                    this.Exit();
+            }
+        }
+
+        private static void Run(int frames, Action<HostGame> setup, Action<HostGame, int> step)
+        {
+            using (var game = new HostGame(frames, setup, step))
+            {
+                game.Run();
+            }
+        }
+
+        private interface IScoreService
+        {
+        }
+
+        private class ScoreService : IScoreService
+        {
+        }
+
+        private class StepScreen : GameScreen
+        {
+            public GameScreen Next;
+            public GameScreen EnteredFrom;
+            public bool Exited;
+            public int Updates;
+
+            public StepScreen(Game game, string name) : base(game, name)
+            {
+            }
+
+            public override bool GetTransition(GameTime gameTime, ref GameScreen newScreen)
+            {
+                newScreen = this.Next;
+                this.Next = null;
+                return true;
+            }
+
+            public override void Enter(GameTime gameTime, ref GameScreen previousScreen)
+            {
+                this.EnteredFrom = previousScreen;
+            }
+
+            public override void Exit(GameTime gameTime)
+            {
+                this.Exited = true;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                this.Updates++;
+                base.Update(gameTime);
+            }
+        }
+
+        private class CountingComponent : GameComponent
+        {
+            public int Updates;
+
+            public CountingComponent(Game game) : base(game)
+            {
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                this.Updates++;
+            }
+        }
+
+        [Fact]
+        public void Z1_ServicesAreScopedToTheActiveScreenOrPromoted()
+        {
+            StepScreen screen = null;
+            Run(1, game =>
+            {
+                var gameState = new GameStateComponent(game);
+                screen = new StepScreen(game, "Main");
+                gameState.Screens.Add(screen);
+                game.Components.Add(gameState);
+            }, (game, frame) =>
+            {
+                var scoped = new ScoreService();
+                game.AddService<IScoreService>(scoped);
+                Assert.Same(scoped, screen.Services.GetService(typeof(IScoreService)));
+                Assert.Null(game.Services.GetService(typeof(IScoreService)));
+                Assert.Same(scoped, game.GetService<IScoreService>());
+                Assert.Throws<GameServiceAlreadyExistsException>(() => game.AddService<IScoreService>(new ScoreService(), true));
+                // The screen's container falls back on the game's services.
+                Assert.Same(game.GetService<IInputService>(), screen.Services.GetService(typeof(IInputService)));
+
+                game.RemoveService<IScoreService>();
+                Assert.Throws<GameServiceNotFoundException>(() => game.GetService<IScoreService>());
+                var promoted = new ScoreService();
+                game.AddService<IScoreService>(promoted, true);
+                Assert.Same(promoted, game.Services.GetService(typeof(IScoreService)));
+
+                var error = Assert.Throws<ArgumentException>(() => screen.Services.AddService(typeof(IScoreService), "text"));
+                Assert.Contains(typeof(string).FullName, error.Message);
+                Assert.Contains(typeof(IScoreService).FullName, error.Message);
+            });
+        }
+
+        [Fact]
+        public void Z2_ScreenTransitionExitsEntersAndKeepsThePreviousScreenRunning()
+        {
+            GameStateComponent gameState = null;
+            StepScreen title = null, play = null;
+            CountingComponent playPart = null;
+            Run(3, game =>
+            {
+                gameState = new GameStateComponent(game);
+                title = new StepScreen(game, "Title");
+                play = new StepScreen(game, "Play");
+                playPart = new CountingComponent(game);
+                play.Components.Add(playPart);
+                gameState.Screens.Add(title);
+                gameState.Screens.Add(play);
+                game.Components.Add(gameState);
+            }, (game, frame) =>
+            {
+                if (frame == 1)
+                    title.Next = play;
+            });
+
+            Assert.Same(play, gameState.CurrentScreen);
+            Assert.Same(title, gameState.PreviousScreen);
+            Assert.True(title.Exited);
+            Assert.Same(title, play.EnteredFrom);
+            // Title: frame 1 as current, frame 3 as previous; play and its component: frames 2 and 3.
+            Assert.Equal(2, title.Updates);
+            Assert.Equal(2, play.Updates);
+            Assert.Equal(2, playPart.Updates);
+        }
+
+        [Fact]
+        public void Z3_KeyIsPressedOnceThenReleased()
+        {
+            TextReader input = Console.In;
+            int pressedFrame = 0, releasedFrame = 0, downFrames = 0;
+            try
+            {
+                Console.SetIn(new StringReader("a"));
+                Run(30, game => { }, (game, frame) =>
+                {
+                    var inputService = game.GetService<IInputService>();
+                    if (inputService.IsKeyDown(Keys.A))
+                        downFrames++;
+                    if (inputService.IsKeyPressed(Keys.A))
+                        pressedFrame = frame;
+                    if (inputService.IsKeyReleased(Keys.A))
+                        releasedFrame = frame;
+                    Assert.False(inputService.IsGamePadConnected(0));
+                    Assert.False(inputService.IsGamePadButtonPressed(0, Buttons.A));
+                });
+            }
+            finally
+            {
+                Console.SetIn(input);
+            }
+
+            Assert.NotEqual(0, pressedFrame);
+            Assert.Equal(pressedFrame + 1, releasedFrame);
+            Assert.Equal(1, downFrames);
+        }
+
+        [Fact]
+        public void Z5_DockedAndAnchoredControlsFollowTheirParentAndTextIsDrawn()
+        {
+            TextWriter output = Console.Out;
+            var drawn = new StringWriter();
+            Control panel = null, docked = null, anchored = null, stretched = null;
+            try
+            {
+                Console.SetOut(drawn);
+                Run(2, game =>
+                {
+                    var ui = new UIComponent(game);
+                    panel = new Control(game, "Panel");
+                    panel.Size = new Size(200, 100);
+                    panel.Text = "Hello";
+                    docked = new Control(game, "Docked");
+                    docked.Size = new Size(20, 10);
+                    docked.Dock = DockStyle.Right;
+                    anchored = new Control(game, "Anchored");
+                    anchored.Size = new Size(30, 20);
+                    anchored.Anchor = AnchorStyle.Right | AnchorStyle.Bottom;
+                    stretched = new Control(game, "Stretched");
+                    stretched.Size = new Size(50, 10);
+                    stretched.Anchor = AnchorStyle.Left | AnchorStyle.Right | AnchorStyle.Top;
+                    panel.Controls.Add(docked);
+                    panel.Controls.Add(anchored);
+                    panel.Controls.Add(stretched);
+                    ui.Controls.Add(panel);
+                    game.Components.Add(ui);
+                }, (game, frame) =>
+                {
+                    if (frame == 1)
+                        panel.Size = new Size(300, 150);
+                });
+            }
+            finally
+            {
+                Console.SetOut(output);
+            }
+
+            Assert.Equal(new Rectangle(280, 0, 20, 150), docked.Bounds);
+            Assert.Equal(new Rectangle(270, 130, 30, 20), anchored.Bounds);
+            Assert.Equal(new Rectangle(0, 0, 300, 10), stretched.Bounds);
+            // MiddleCenter inside the client bounds (8, 8, 284, 134) of a five by one text.
+            Assert.Contains("(147.5, 74.5) Hello", drawn.ToString());
+        }
+    }
+}
