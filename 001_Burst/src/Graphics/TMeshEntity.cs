@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Burst.Scene;
-//using XNAnimation.Controllers; // waits for the XNAnimation stand-in (stubs/XNAnimation)
+using XNAnimation.Controllers;
 
 namespace Burst.Graphics
 {
