@@ -7,12 +7,10 @@ namespace XNAnimation.Controllers
 {
     public enum InterpolationMode
     {
-        /// <summary>A bone holds each keyframe until the next one.</summary>
-        None,
         Linear
     }
 
-    /// <summary>Clips loop. While a cross-fade lasts, the clip faded from keeps playing and its pose is blended into the new clip's.</summary>
+    /// <summary>Keyframes are interpolated linearly. Clips loop. While a cross-fade lasts, the clip faded from keeps playing and its pose is blended into the new clip's.</summary>
     public class AnimationController
     {
         private readonly IList<SkinnedModelBone> skeleton;
@@ -151,11 +149,9 @@ namespace XNAnimation.Controllers
                 ? MathHelper.Clamp((float)((clipTime - from.Time).Ticks / (double)(to.Time - from.Time).Ticks), 0f, 1f)
                 : 0f;
 
-            bool linear = TranslationInterpolation == InterpolationMode.Linear;
-            translation = linear ? Lerp(from.Translation, to.Translation, amount) : from.Translation;
-            scale = linear ? Lerp(from.Scale, to.Scale, amount) : from.Scale;
-            orientation = OrientationInterpolation == InterpolationMode.Linear
-                ? Lerp(from.Orientation, to.Orientation, amount) : from.Orientation;
+            translation = Lerp(from.Translation, to.Translation, amount);
+            orientation = Lerp(from.Orientation, to.Orientation, amount);
+            scale = Lerp(from.Scale, to.Scale, amount);
         }
 
         private static Vector3 Lerp(Vector3 value1, Vector3 value2, float amount)

@@ -6,7 +6,7 @@ namespace XNAnimation.Effects
 {
     public class SkinnedModelBasicEffect : Effect
     {
-        // The XNA stand-in's Effect can only be made public-side by cloning, so a blank BasicEffect is the source.
+        // The XNA stand-in's Effect has no public constructor, only the one that clones, so a blank BasicEffect is cloned.
         public SkinnedModelBasicEffect(GraphicsDevice graphicsDevice, EffectPool effectPool)
             : base(graphicsDevice, new BasicEffect(graphicsDevice, effectPool))
         {

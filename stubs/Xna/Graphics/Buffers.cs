@@ -38,11 +38,9 @@ namespace Microsoft.Xna.Framework.Graphics
             : base(graphicsDevice)
         {
             data = new byte[sizeInBytes];
-            BufferUsage = usage;
         }
 
         public int SizeInBytes { get { return data.Length; } }
-        public BufferUsage BufferUsage { get; private set; }
 
         public void SetData<T>(T[] data) where T : struct
         {
@@ -71,7 +69,6 @@ namespace Microsoft.Xna.Framework.Graphics
             IndexElementSize = elementSize;
         }
 
-        public int SizeInBytes { get { return data.Length; } }
         public IndexElementSize IndexElementSize { get; private set; }
 
         public void SetData<T>(T[] data) where T : struct

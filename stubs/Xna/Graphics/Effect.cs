@@ -108,8 +108,6 @@ namespace Microsoft.Xna.Framework.Graphics
         {
         }
 
-        public int Count { get { return parameters.Count; } }
-
         public EffectParameter this[string name]
         {
             get
@@ -188,7 +186,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(Vector3 value) { this.value = value; }
         public void SetValue(Vector3[] value) { this.value = value.Clone(); }
         public void SetValue(Vector4 value) { this.value = value; }
-        public void SetValue(Vector4[] value) { this.value = value.Clone(); }
         public void SetValue(Matrix value) { this.value = value; }
         public void SetValue(Matrix[] value) { this.value = value.Clone(); }
         public void SetValue(Texture value) { this.value = value; }
@@ -196,9 +193,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public bool GetValueBoolean() { return Get<bool>(); }
         public int GetValueInt32() { return Get<int>(); }
         public float GetValueSingle() { return Get<float>(); }
-        public Vector2 GetValueVector2() { return Get<Vector2>(); }
         public Vector3 GetValueVector3() { return Get<Vector3>(); }
-        public Vector4 GetValueVector4() { return Get<Vector4>(); }
         public Matrix GetValueMatrix() { return Get<Matrix>(); }
         public Texture2D GetValueTexture2D() { return value as Texture2D; }
     }
@@ -208,7 +203,7 @@ namespace Microsoft.Xna.Framework.Graphics
         internal EffectTechnique(string name)
         {
             Name = name;
-            Passes = new EffectPassCollection(new EffectPass("P0"));
+            Passes = new EffectPassCollection(new EffectPass());
         }
 
         public string Name { get; private set; }
@@ -223,8 +218,6 @@ namespace Microsoft.Xna.Framework.Graphics
         internal EffectTechniqueCollection()
         {
         }
-
-        public int Count { get { return techniques.Count; } }
 
         public EffectTechnique this[string name]
         {
@@ -261,12 +254,9 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public sealed class EffectPass
     {
-        internal EffectPass(string name)
+        internal EffectPass()
         {
-            Name = name;
         }
-
-        public string Name { get; private set; }
 
         public void Begin()
         {

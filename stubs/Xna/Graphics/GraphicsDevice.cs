@@ -36,7 +36,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public IndexBuffer Indices { get; set; }
         public VertexDeclaration VertexDeclaration { get; set; }
         public DepthStencilBuffer DepthStencilBuffer { get; set; }
-        public bool IsDisposed { get; private set; }
 
         private void ApplyPresentationParameters(PresentationParameters pp)
         {
@@ -45,11 +44,6 @@ namespace Microsoft.Xna.Framework.Graphics
             DepthStencilBuffer = pp.EnableAutoDepthStencil
                 ? new DepthStencilBuffer(this, pp.BackBufferWidth, pp.BackBufferHeight, pp.AutoDepthStencilFormat)
                 : null;
-        }
-
-        public void Reset()
-        {
-            Reset(presentationParameters);
         }
 
         public void Reset(PresentationParameters presentationParameters)
@@ -138,7 +132,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 
@@ -224,11 +217,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public int FullScreenRefreshRateInHz { get; set; }
         public bool EnableAutoDepthStencil { get; set; }
         public DepthFormat AutoDepthStencilFormat { get; set; }
-
-        public PresentationParameters Clone()
-        {
-            return (PresentationParameters)MemberwiseClone();
-        }
     }
 
     public sealed class RenderState

@@ -14,7 +14,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public ModelBoneCollection Bones { get; private set; }
         public ModelMeshCollection Meshes { get; private set; }
-        public ModelBone Root { get { return Bones[0]; } }
 
         /// <summary>Each bone's transform times its parent's absolute transform; parents come before their children.</summary>
         public void CopyAbsoluteBoneTransformsTo(Matrix[] destinationBoneTransforms)
@@ -44,9 +43,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public sealed class ModelMesh
     {
-        public ModelMesh(string name, ModelBone parentBone, BoundingSphere boundingSphere, VertexBuffer vertexBuffer, IndexBuffer indexBuffer, IList<ModelMeshPart> meshParts)
+        public ModelMesh(ModelBone parentBone, BoundingSphere boundingSphere, VertexBuffer vertexBuffer, IndexBuffer indexBuffer, IList<ModelMeshPart> meshParts)
         {
-            Name = name;
             ParentBone = parentBone;
             BoundingSphere = boundingSphere;
             VertexBuffer = vertexBuffer;
@@ -54,7 +52,6 @@ namespace Microsoft.Xna.Framework.Graphics
             MeshParts = new ModelMeshPartCollection(meshParts);
         }
 
-        public string Name { get; private set; }
         public ModelBone ParentBone { get; private set; }
         public BoundingSphere BoundingSphere { get; private set; }
         public VertexBuffer VertexBuffer { get; private set; }

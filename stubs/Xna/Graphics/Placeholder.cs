@@ -48,7 +48,7 @@ namespace Microsoft.Xna.Framework.Graphics
             ModelBone root = new ModelBone("Root", 0, Matrix.Identity, null);
             ModelMeshPart part = new ModelMeshPart(0, 0, vertices.Length, 0, indices.Length / 3, stride,
                 new VertexDeclaration(device, VertexPositionNormalTexture.VertexElements), new BasicEffect(device, null));
-            ModelMesh mesh = new ModelMesh("Cube", root, new BoundingSphere(Vector3.Zero, (float)Math.Sqrt(0.75)),
+            ModelMesh mesh = new ModelMesh(root, new BoundingSphere(Vector3.Zero, (float)Math.Sqrt(0.75)),
                 vertexBuffer, indexBuffer, new[] { part });
             return new Model(new[] { root }, new[] { mesh });
         }

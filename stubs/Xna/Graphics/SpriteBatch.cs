@@ -15,15 +15,7 @@ namespace Microsoft.Xna.Framework.Graphics
         {
         }
 
-        public void Begin(SpriteBlendMode blendMode)
-        {
-        }
-
         public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode)
-        {
-        }
-
-        public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode, Matrix transformMatrix)
         {
         }
 
@@ -40,10 +32,6 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
-        {
-        }
-
-        public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color)
         {
         }
 

@@ -18,12 +18,10 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             Width = width;
             Height = height;
-            Format = format;
         }
 
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public SurfaceFormat Format { get; private set; }
 
         public void SetData<T>(T[] data) where T : struct
         {
@@ -41,33 +39,22 @@ namespace Microsoft.Xna.Framework.Graphics
         public TextureCube(GraphicsDevice graphicsDevice, int size, int numberLevels, TextureUsage usage, SurfaceFormat format)
             : base(graphicsDevice)
         {
-            Size = size;
-            Format = format;
         }
-
-        public int Size { get; private set; }
-        public SurfaceFormat Format { get; private set; }
     }
 
     public abstract class RenderTarget : GraphicsResource
     {
-        protected RenderTarget(GraphicsDevice graphicsDevice, int width, int height, SurfaceFormat format, MultiSampleType multiSampleType, int multiSampleQuality, RenderTargetUsage usage)
+        protected RenderTarget(GraphicsDevice graphicsDevice, int width, int height, SurfaceFormat format)
             : base(graphicsDevice)
         {
             Width = width;
             Height = height;
             Format = format;
-            MultiSampleType = multiSampleType;
-            MultiSampleQuality = multiSampleQuality;
-            RenderTargetUsage = usage;
         }
 
         public int Width { get; private set; }
         public int Height { get; private set; }
         public SurfaceFormat Format { get; private set; }
-        public MultiSampleType MultiSampleType { get; private set; }
-        public int MultiSampleQuality { get; private set; }
-        public RenderTargetUsage RenderTargetUsage { get; private set; }
     }
 
     public class RenderTarget2D : RenderTarget
@@ -90,7 +77,7 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public RenderTarget2D(GraphicsDevice graphicsDevice, int width, int height, int numberLevels, SurfaceFormat format, MultiSampleType multiSampleType, int multiSampleQuality, RenderTargetUsage usage)
-            : base(graphicsDevice, width, height, format, multiSampleType, multiSampleQuality, usage)
+            : base(graphicsDevice, width, height, format)
         {
         }
 
@@ -114,11 +101,9 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             Width = width;
             Height = height;
-            Format = format;
         }
 
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public DepthFormat Format { get; private set; }
     }
 }
