@@ -232,7 +232,7 @@ namespace Burst.System
             y *= tangent;
 
 
-            Vector3 localPosition = new Vector3((float)x * position.Z, (float)y * position.Z, position.Z);
+            Vector3 localPosition = new Vector3((float)x * position.Z, (float)y * position.Z, -position.Z);
 
             Matrix viewInverse = Matrix.Invert(view);
 

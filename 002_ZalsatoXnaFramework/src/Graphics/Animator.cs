@@ -150,7 +150,7 @@ namespace Zalsato.Xna.Framework.Graphics
 
                 if (value != 0f)
                 {
-                    nextFrame += Math.Sign(speed);
+                    nextFrame++;
                 }
 
                 if (frame != nextFrame)
