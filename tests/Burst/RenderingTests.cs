@@ -1,0 +1,352 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Burst.Game;
+using Burst.Graphics;
+using Burst.Scene;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+namespace Tests.Burst
+{
+    [Collection("Burst game")]
+    public class RenderingTests
+    {
+        // The game's world: what a test updates each frame.
+        private class TTestWorld : TWorldManager
+        {
+            public Action<float> OnUpdate;
+
+            public TTestWorld(TBaseGame baseGame)
+                : base(baseGame)
+            {
+            }
+
+            public override void Update(float dt)
+            {
+                if (OnUpdate != null)
+                {
+                    OnUpdate(dt);
+                }
+            }
+
+            public override void DrawAllBoxBodies()
+            {
+            }
+        }
+
+        // A started play state: the test builds its scene on enter and draws its own parts after the scene.
+        private class TPlayState : TGameState
+        {
+            public Action<TTestWorld> OnEnterWorld;
+            public Action<float> OnDraw;
+            public Action<Action> OnPostDraw;
+
+            public override void OnEnter(TGameStateManager gameStateManager)
+            {
+                base.OnEnter(gameStateManager);
+                IsGameStarted = true;
+                OnEnterWorld((TTestWorld)BaseGame.WorldManager);
+            }
+
+            public override void Draw(float dt)
+            {
+                if (OnDraw != null)
+                {
+                    OnDraw(dt);
+                }
+            }
+
+            public override void PostDraw()
+            {
+                if (OnPostDraw != null)
+                {
+                    OnPostDraw(base.PostDraw);
+                }
+                else
+                {
+                    base.PostDraw();
+                }
+            }
+        }
+
+        private class TRenderGame : TBaseGame
+        {
+            private TPlayState mState;
+            private int mFrames;
+
+            public TRenderGame(TPlayState state, int frames)
+                : base("Rendering")
+            {
+                mState = state;
+                mFrames = frames;
+            }
+
+            protected override void Initialize()
+            {
+                base.Initialize();
+                WorldManager = new TTestWorld(this);
+                GameStateManager.SetActiveGameState(mState);
+            }
+
+            protected override void Draw(GameTime gameTime)
+            {
+                base.Draw(gameTime);
+                if (--mFrames == 0)
+                {
+                    Exit();
+                }
+            }
+        }
+
+        private static TRenderGame Run(TPlayState state, int frames)
+        {
+            TRenderGame game = new TRenderGame(state, frames);
+            using (game)
+            {
+                game.Run();
+            }
+            return game;
+        }
+
+        [Fact]
+        public void B5_MeshMaterialsDrawInDepthOpaqueAlphaAndEmissivePasses()
+        {
+            TMeshEntity wall = null, crate = null, lamp = null;
+            TPlayState state = new TPlayState();
+            state.OnEnterWorld = world =>
+            {
+                TBaseGame game = world.BaseGame;
+                game.RenderManager.IsEmissiveEnabled = true;
+                TSceneNode wallNode = world.CreateSceneNodeByMesh("Wall", "Model/Wall");
+                TSceneNode crateNode = world.CreateSceneNodeByMesh("Crate", "Model/Crate");
+                TSceneNode lampNode = world.CreateSceneNodeByMesh("Lamp", "Model/Lamp");
+                wall = (TMeshEntity)wallNode.Entities[0];
+                crate = (TMeshEntity)crateNode.Entities[0];
+                lamp = (TMeshEntity)lampNode.Entities[0];
+                ((BasicEffect)lamp.Model.Meshes[0].MeshParts[0].Effect).EmissiveColor = Vector3.One;
+                wall.SetMaterial(game.MaterialManager, "Wall", "Effect/Material");
+                wall.SetTechnique(1);
+                // Faded in: SetAlpha makes it an alpha material, SetMaterialType puts it back among the opaque ones.
+                wall.SetAlpha(1f);
+                wall.SetMaterialType(TMaterialType.Opaque);
+                crate.SetMaterial(game.MaterialManager, "Crate", "Effect/Material");
+                crate.SetAlpha(0.5f);
+                lamp.SetMaterial(game.MaterialManager, "Lamp", "Effect/Material");
+                wallNode.Position = new Vector3(0, 0, -10);
+                crateNode.Position = new Vector3(2, 0, -8);
+                lampNode.Position = new Vector3(-2, 1, -8);
+                game.SceneManager.RootNode.AddChild(wallNode);
+                game.SceneManager.RootNode.AddChild(crateNode);
+                game.SceneManager.RootNode.AddChild(lampNode);
+            };
+            TRenderGame g = Run(state, 3);
+
+            Effect wallEffect = wall.GetMaterial(0).EffectInstance;
+            Effect crateEffect = crate.GetMaterial(0).EffectInstance;
+            Effect lampEffect = lamp.GetMaterial(0).EffectInstance;
+            Effect depth = g.ContentManager.Load<Effect>("Effect/DepthPass");
+            Assert.Equal(Matrix.CreateTranslation(new Vector3(0, 0, -10)), depth.Parameters["World"].GetValueMatrix());
+            Assert.Equal(Matrix.CreateTranslation(new Vector3(0, 0, -10)), wallEffect.Parameters["World"].GetValueMatrix());
+            Assert.Same(wallEffect.Techniques[1], wallEffect.CurrentTechnique);
+            Assert.Equal(Matrix.CreateTranslation(new Vector3(2, 0, -8)), crateEffect.Parameters["World"].GetValueMatrix());
+            Assert.Equal(0.5f, crateEffect.Parameters["Alpha"].GetValueSingle());
+            Assert.Equal(TMaterialType.Emissive, lamp.GetMaterial(0).MaterialType);
+            Assert.Equal(Matrix.CreateTranslation(new Vector3(-2, 1, -8)), lampEffect.Parameters["World"].GetValueMatrix());
+            Assert.Same(g.RenderManager.DepthTexture, lampEffect.Parameters["DepthTexture"].GetValueTexture2D());
+            Assert.Same(lampEffect.Techniques[0], lampEffect.CurrentTechnique);
+            Assert.Equal(g.ActiveCamera.View, g.EffectManager.GetEffect("Effect/Material").Parameters["sView"].GetValueMatrix());
+        }
+
+        [Fact]
+        public void B7_PostProcessingPassesAndQuadsReceiveTheSceneAndCamera()
+        {
+            int fadePrimitives = -1;
+            List<int> passPrimitives = new List<int>();
+            Texture2D source = null;
+            TPlayState state = new TPlayState();
+            state.OnEnterWorld = world =>
+            {
+                TRenderManager rm = world.BaseGame.RenderManager;
+                rm.IsHDREnabled = rm.IsEmissiveEnabled = rm.IsFogPassEnabled = true;
+            };
+            state.OnDraw = dt =>
+            {
+                if (passPrimitives.Count > 0)
+                {
+                    return;
+                }
+                TRenderManager rm = state.BaseGame.RenderManager;
+                GraphicsDevice device = rm.GraphicsDevice;
+                RenderTarget2D target = new RenderTarget2D(device, 64, 64, 1, SurfaceFormat.Color);
+                source = rm.SceneTarget.GetTexture();
+                TFakeBloomPass bloom = new TFakeBloomPass(rm, source, target);
+                bloom.SrcTexture2 = source;
+                TRenderPass[] passes = { new TGrayScalePass(rm, source, target), bloom, new TGaussianBlurPass(rm, source, target) };
+                foreach (TRenderPass pass in passes)
+                {
+                    int before = device.PrimitivesDrawn;
+                    device.SetRenderTarget(0, target);
+                    pass.Render();
+                    passPrimitives.Add(device.PrimitivesDrawn - before);
+                }
+                int start = device.PrimitivesDrawn;
+                new TGaussianBlur41x41(rm, 256, 256, target).Render(source, target);
+                passPrimitives.Add(device.PrimitivesDrawn - start);
+                device.SetRenderTarget(0, null);
+            };
+            state.OnPostDraw = draw =>
+            {
+                int before = state.BaseGame.GraphicsDevice.PrimitivesDrawn;
+                draw();
+                if (fadePrimitives < 0)
+                {
+                    fadePrimitives = state.BaseGame.GraphicsDevice.PrimitivesDrawn - before;
+                }
+            };
+            TRenderGame g = Run(state, 2);
+
+            TCamera camera = g.ActiveCamera;
+            Effect fog = g.ContentManager.Load<Effect>("Effect/FogPass");
+            Assert.Equal(Matrix.Invert(camera.View * camera.Projection), fog.Parameters["InvViewProjection"].GetValueMatrix());
+            Assert.Same(g.RenderManager.DepthTexture, fog.Parameters["DepthTexture"].GetValueTexture2D());
+            Effect luminance = g.ContentManager.Load<Effect>("Effect/HDR/Luminance");
+            Assert.Equal("AdaptLuminance", luminance.CurrentTechnique.Name);
+            Assert.Same(g.RenderManager.HDRPass.LuminanceTarget.GetTexture(),
+                g.ContentManager.Load<Effect>("Effect/HDR/ToneMapping").Parameters["LuminanceTexture"].GetValueTexture2D());
+            Assert.Same(g.RenderManager.EmissiveTarget.GetTexture(),
+                g.ContentManager.Load<Effect>("Effect/HDR/AddRGB").Parameters["SourceTexture2"].GetValueTexture2D());
+            Assert.Same(source, g.ContentManager.Load<Effect>("Effect/FakeBloomPass").Parameters["srcTexture2"].GetValueTexture2D());
+            // Gray scale, fake bloom: one quad; Gaussian blur: two; 41x41: four down-scales, four blurs, four adds.
+            Assert.Equal(new[] { 2, 2, 4, 24 }, passPrimitives);
+            Assert.Equal(2, fadePrimitives);
+        }
+
+        [Fact]
+        public void B8_EmittersFeedParticleSystemsAndBillboardsAreDrawn()
+        {
+            TPointParticleSystem points = null;
+            TBillboardParticleSystem trails = null;
+            TBillboardSystem billboards = null;
+            TBillboard spinning = null;
+            List<int> counts = new List<int>();
+            List<int> drawn = new List<int>();
+            TPlayState state = new TPlayState();
+            state.OnEnterWorld = world =>
+            {
+                TBaseGame game = world.BaseGame;
+                points = new TPointParticleSystem(game.GraphicsDevice, game.ContentManager);
+                trails = new TBillboardParticleSystem(game.GraphicsDevice, game.ContentManager, 100);
+                trails.IsTrailMode = true;
+                foreach (TEmitMode mode in Enum.GetValues(typeof(TEmitMode)))
+                {
+                    TParticleEmitter emitter = new TParticleEmitter(new Vector3(0, 0, -5));
+                    emitter.EmitMode = mode;
+                    emitter.EmitCount = 2;
+                    points.AddEmitter(emitter);
+                }
+                TParticleEmitter burst = new TParticleEmitter(Vector3.Zero);
+                burst.IsEnabled = false;
+                burst.EmitCount = 3;
+                burst.AddEmitPoint(new Vector3(1, 0, -5));
+                trails.AddEmitter(burst);
+                TParticleEmitter timed = new TParticleEmitter(Vector3.Zero);
+                timed.Life1 = timed.Life2 = 1.5f / 60;
+                timed.EmitCount = 1;
+                timed.Enable(2.5f / 60);
+                trails.AddEmitter(timed);
+                billboards = new TBillboardSystem(game.GraphicsDevice, game.ContentManager);
+                spinning = billboards.AddBillboard(new Vector3(0, 1, -5), Vector2.One);
+                spinning.mAngularVelocity = 6;
+                billboards.RemoveBillboard(billboards.AddBillboard(Vector3.Zero, Vector2.One));
+                billboards.AddBillboard(new Vector3(0, 2, -5), Vector2.One);
+                world.OnUpdate = dt =>
+                {
+                    points.Update(dt);
+                    trails.Update(dt);
+                    billboards.Update(dt);
+                    counts.Add(points.CurrentParticle);
+                    counts.Add(trails.CurrentParticle);
+                };
+            };
+            state.OnDraw = dt =>
+            {
+                TCamera camera = state.BaseGame.ActiveCamera;
+                Matrix view = camera.View;
+                Matrix projection = camera.Projection;
+                foreach (TParticleSystem system in new TParticleSystem[] { points, trails, billboards })
+                {
+                    int before = state.BaseGame.GraphicsDevice.PrimitivesDrawn;
+                    system.Draw(ref view, ref projection);
+                    drawn.Add(state.BaseGame.GraphicsDevice.PrimitivesDrawn - before);
+                }
+            };
+            TRenderGame g = Run(state, 4);
+
+            // Five emitters of two a frame; the burst's three, and the timed emitter's one a frame for two frames, each living two.
+            Assert.Equal(new[] { 10, 4, 20, 5, 30, 4, 40, 3 }, counts);
+            // A point each; two triangles a particle and a billboard, of the two billboards left.
+            Assert.Equal(new[] { 10, 8, 4, 20, 10, 4, 30, 8, 4, 40, 6, 4 }, drawn);
+            Assert.Equal(4 * 0.1f, spinning.mNormalAndRotation.W, 4);
+            Assert.True(trails.CurrentEffect.Parameters["IsTrailMode"].GetValueBoolean());
+            Assert.Equal(g.ActiveCamera.View, billboards.CurrentEffect.Parameters["View"].GetValueMatrix());
+        }
+
+        [Fact]
+        public void B9_SkyBoxThenSkyDomeIsDrawnAroundTheCamera()
+        {
+            TSkyBox skyBox = null;
+            TSkyDome skyDome = null;
+            Vector3 cameraPosition = new Vector3(3, 2, 10);
+            TPlayState state = new TPlayState();
+            state.OnEnterWorld = world =>
+            {
+                TBaseGame game = world.BaseGame;
+                game.ActiveCamera.Position = cameraPosition;
+                skyBox = new TSkyBox(game, "SkyBox/Clouds", 500);
+                skyDome = new TSkyDome(game.GraphicsDevice, game.ContentManager);
+                game.SkyBox = skyBox;
+                int frame = 0;
+                world.OnUpdate = dt =>
+                {
+                    if (++frame == 2)
+                    {
+                        game.SkyBox = null;
+                        game.SkyDome = skyDome;
+                    }
+                };
+            };
+            TRenderGame g = Run(state, 2);
+
+            Assert.Equal(Matrix.CreateScale(500) * Matrix.CreateTranslation(cameraPosition), skyBox.Effect.Parameters["World"].GetValueMatrix());
+            Assert.Equal(g.ActiveCamera.View, skyBox.Effect.Parameters["View"].GetValueMatrix());
+            Assert.Equal(cameraPosition, skyBox.Effect.Parameters["EyePosition"].GetValueVector3());
+            Effect dome = g.ContentManager.Load<Effect>("Effect/SkyDome_RampColor");
+            Assert.Equal(Matrix.CreateScale(10) * Matrix.CreateTranslation(cameraPosition), dome.Parameters["World"].GetValueMatrix());
+        }
+
+        [Fact]
+        public void B10_DebugStringIsShownAsText()
+        {
+            TPlayState state = new TPlayState();
+            state.OnEnterWorld = world =>
+            {
+                world.OnUpdate = dt => world.BaseGame.DebugString = "Score 42";
+            };
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Run(state, 2);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal("(10, 10) Score 42" + Environment.NewLine, output.ToString());
+        }
+    }
+}
