@@ -16,47 +16,15 @@ namespace Tests.Zalsato
     [Collection("Burst game")]
     public class ZalsatoJobTests
     {
-        // A host as the example joins it: the services a GameScreen asks for, then the test's own
-        // components; each frame the step sees the frame number after the components updated.
-        private class HostGame : Game
-        {
-            private Action<HostGame> setup;
-            private Action<HostGame, int> step;
-            private int frames;
-            private int frame;
-
-            public HostGame(int frames, Action<HostGame> setup, Action<HostGame, int> step)
-            {
-                new GraphicsDeviceManager(this);
-                this.frames = frames;
-                this.setup = setup;
-                this.step = step;
-            }
-
-            protected override void Initialize()
-            {
-                new ScreenSpaceService(this);
-                this.Components.Add(new InputComponent(this));
-                this.Components.Add(new AudioComponent(this));
-                this.setup(this);
-                base.Initialize();
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-                base.Update(gameTime);
-                this.step(this, ++this.frame);
-                if (this.frame >= this.frames)
-                    this.Exit();
-            }
-        }
-
+        // The host with the services a GameScreen asks for.
         private static void Run(int frames, Action<HostGame> setup, Action<HostGame, int> step)
         {
-            using (var game = new HostGame(frames, setup, step))
+            HostGame.Run(frames, null, game =>
             {
-                game.Run();
-            }
+                new ScreenSpaceService(game);
+                game.Components.Add(new AudioComponent(game));
+                setup(game);
+            }, step);
         }
 
         private interface IScoreService

@@ -22,51 +22,11 @@ namespace Tests.Zalsato
     {
         private static readonly TimeSpan Frame60 = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
 
-        // A host as the example joins it, with the input service; the frames run in real time,
-        // and each counts as the given step of game time; the step action sees the frame number
-        // after the components updated.
-        private class HostGame : Game
-        {
-            private TimeSpan elapsed;
-            private Action<HostGame> setup;
-            private Action<HostGame, int> step;
-            private int frames;
-            private int frame;
-
-            public HostGame(int frames, TimeSpan elapsed, Action<HostGame> setup, Action<HostGame, int> step)
-            {
-                new GraphicsDeviceManager(this);
-                this.frames = frames;
-                this.elapsed = elapsed;
-                this.setup = setup;
-                this.step = step;
-            }
-
-            protected override void Initialize()
-            {
-                this.Components.Add(new InputComponent(this));
-                this.setup(this);
-                base.Initialize();
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-                base.Update(new GameTime(TimeSpan.Zero, this.elapsed, TimeSpan.Zero, this.elapsed));
-                this.step(this, ++this.frame);
-                if (this.frame >= this.frames)
-                    this.Exit();
-            }
-        }
-
         private static void Run(int frames, TimeSpan elapsed, Action<HostGame> setup, Action<HostGame, int> step)
         {
-            using (var game = new HostGame(frames, elapsed, setup, step))
-            {
-                game.Run();
-            }
+            HostGame.Run(frames, elapsed, setup, step);
         }
 
-        // Runs with the given keys typed and returns what the game drew.
         private static string RunTyped(string keys, int frames, TimeSpan elapsed, Action<HostGame> setup, Action<HostGame, int> step)
         {
             TextReader input = Console.In;
