@@ -125,7 +125,6 @@ namespace Burst.GUI
         public Vector2 TextOffset
         {
             get { return mTextOffset; }
-            set { mTextOffset = value; }
         }
 
         #endregion
