@@ -34,7 +34,7 @@ namespace Burst.GUI
             foreach (string line in File.ReadAllLines(path))
             {
                 string[] words = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0 || words[0].StartsWith("#"))
+                if (words[0].StartsWith("#"))
                 {
                     continue;
                 }

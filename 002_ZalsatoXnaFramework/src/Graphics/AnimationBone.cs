@@ -2,7 +2,6 @@
  * One bone of an animation's bone tree, read from content-pipeline data in pre-order: the bone's
  * name as a string object, a child count as Int32, then that many child bones read the same way.
  */
-using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
 
@@ -22,16 +21,6 @@ namespace Zalsato.Xna.Framework.Graphics
             internal set { name = value; }
         }
 
-        AnimationBone parent;
-        /// <summary>
-        /// Gets the parent bone, or null for the root bone.
-        /// </summary>
-        public AnimationBone Parent
-        {
-            get { return parent; }
-            internal set { parent = value; }
-        }
-
         List<AnimationBone> children = new List<AnimationBone>();
         /// <summary>
         /// Gets the child bones.
@@ -47,12 +36,8 @@ namespace Zalsato.Xna.Framework.Graphics
 
         internal static AnimationBone Read(ContentReader input, AnimationBone parent)
         {
-            if (input == null)
-                throw new ArgumentNullException("input");
-
             AnimationBone bone = new AnimationBone();
             bone.Name = input.ReadObject<string>();
-            bone.Parent = parent;
             int childCount = input.ReadInt32();
             for (int i = 0; i < childCount; i++)
                 bone.children.Add(AnimationBone.Read(input, bone));

@@ -2,7 +2,6 @@
  * The value of one bone in one animation frame: the bone's name and its transform, read from
  * content-pipeline data as the name as a string object, then the transform as a Matrix.
  */
-using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 
@@ -38,9 +37,6 @@ namespace Zalsato.Xna.Framework.Graphics
 
         internal static AnimationChannel Read(ContentReader input)
         {
-            if (input == null)
-                throw new ArgumentNullException("input");
-
             AnimationChannel channel = new AnimationChannel();
             channel.Name = input.ReadObject<string>();
             channel.Transform = input.ReadMatrix();

@@ -1,6 +1,6 @@
 /*
- * The library's message strings. GameServiceMustBeAssignable is a format: {0} is the service
- * instance's type name and {1} the service type's name.
+ * The library's message strings, named as the other "Resources.*" messages are. GameServiceMustBeAssignable
+ * is a format: {0} is the service instance's type name and {1} the service type's name.
  */
 namespace Zalsato.Xna.Framework.Properties
 {
@@ -8,7 +8,7 @@ namespace Zalsato.Xna.Framework.Properties
     {
         internal static string GameServiceMustBeAssignable
         {
-            get { return "The service instance of type {0} is not assignable to the service type {1}."; }
+            get { return "Resources.GameServiceMustBeAssignable: {0}, {1}"; }
         }
     }
 }

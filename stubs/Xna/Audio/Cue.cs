@@ -5,8 +5,7 @@ namespace Microsoft.Xna.Framework.Audio
 {
     public enum AudioStopOptions
     {
-        AsAuthored,
-        Immediate
+        Immediate = 1
     }
 
     public class Cue : IDisposable

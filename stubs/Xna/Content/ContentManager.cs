@@ -35,8 +35,6 @@ namespace Microsoft.Xna.Framework.Content
             this.rootDirectory = rootDirectory;
         }
 
-        public IServiceProvider ServiceProvider { get { return serviceProvider; } }
-
         public string RootDirectory
         {
             get { return rootDirectory; }

@@ -16,18 +16,13 @@ namespace Microsoft.Xna.Framework.Content
     /// </summary>
     public sealed class ContentReader : BinaryReader
     {
-        private ContentManager contentManager;
         private string assetName;
 
         internal ContentReader(ContentManager contentManager, Stream input, string assetName)
             : base(input)
         {
-            this.contentManager = contentManager;
             this.assetName = assetName;
         }
-
-        public ContentManager ContentManager { get { return contentManager; } }
-        public string AssetName { get { return assetName; } }
 
         public T ReadObject<T>()
         {

@@ -5,14 +5,9 @@ namespace Microsoft.Xna.Framework.Content
 {
     public abstract class ContentTypeReader
     {
-        private Type targetType;
-
         protected ContentTypeReader(Type targetType)
         {
-            this.targetType = targetType;
         }
-
-        public Type TargetType { get { return targetType; } }
 
         protected internal abstract object Read(ContentReader input, object existingInstance);
     }

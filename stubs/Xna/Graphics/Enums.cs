@@ -7,15 +7,15 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public enum BlendFunction { Add = 1, Max = 5 }
 
-    public enum CompareFunction { Never = 1, Greater = 5, Always = 8 }
+    public enum CompareFunction { Greater = 5, Always = 8 }
 
-    public enum CullMode { None = 1, CullClockwiseFace = 2, CullCounterClockwiseFace = 3 }
+    public enum CullMode { None = 1, CullCounterClockwiseFace = 3 }
 
     public enum PrimitiveType { PointList = 1, LineList = 2, TriangleList = 4 }
 
-    public enum SurfaceFormat { Unknown = -1, Color = 1, Single = 25, HalfSingle = 28, HalfVector2 = 29, HalfVector4 = 30 }
+    public enum SurfaceFormat { Color = 1, Single = 25, HalfSingle = 28, HalfVector2 = 29, HalfVector4 = 30 }
 
-    public enum DepthFormat { Unknown = -1, Depth24 = 51, Depth24Stencil8 = 48, Depth24Stencil8Single = 50 }
+    public enum DepthFormat { Depth24 = 51, Depth24Stencil8 = 48, Depth24Stencil8Single = 50 }
 
     public enum MultiSampleType { None = 0 }
 
@@ -23,7 +23,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public enum BufferUsage { None = 0 }
 
-    public enum TextureAddressMode { Wrap = 1, Clamp = 3 }
+    public enum TextureAddressMode { Wrap = 1 }
 
     public enum TextureUsage { None = 0, Linear = 0x40000000 }
 
@@ -41,7 +41,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public enum IndexElementSize { SixteenBits = 0, ThirtyTwoBits = 1 }
 
-    public enum SpriteBlendMode { None = 0, AlphaBlend = 1 }
+    public enum SpriteBlendMode { AlphaBlend = 1 }
 
     public enum SpriteSortMode { Deferred = 0, Immediate = 1 }
 
@@ -51,5 +51,5 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SpriteEffects { None = 0 }
 
     [Flags]
-    public enum ClearOptions { Target = 1, DepthBuffer = 2, Stencil = 4 }
+    public enum ClearOptions { Target = 1, DepthBuffer = 2 }
 }

@@ -46,13 +46,6 @@ namespace Microsoft.Xna.Framework.Graphics
                 : null;
         }
 
-        public void Reset(PresentationParameters presentationParameters)
-        {
-            ApplyPresentationParameters(presentationParameters);
-            if (DeviceReset != null)
-                DeviceReset(this, EventArgs.Empty);
-        }
-
         public void SetRenderTarget(int renderTargetIndex, RenderTarget2D renderTarget)
         {
             renderTargets[renderTargetIndex] = renderTarget;

@@ -27,11 +27,6 @@ namespace Microsoft.Xna.Framework.Graphics
         {
             ResourceData.Write(ref this.data, 0, data, 0, data.Length, 0);
         }
-
-        public void GetData<T>(T[] data) where T : struct
-        {
-            ResourceData.Read(this.data, 0, data, 0, data.Length, 0);
-        }
     }
 
     public class TextureCube : Texture

@@ -1,5 +1,4 @@
 // Stand-in for XNA Framework 3.x: the viewport, with real projection to and from screen space.
-using System;
 
 namespace Microsoft.Xna.Framework.Graphics
 {

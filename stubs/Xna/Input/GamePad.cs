@@ -15,21 +15,12 @@ namespace Microsoft.Xna.Framework.Input
 
     public enum GamePadDeadZone
     {
-        IndependentAxes,
-        Circular,
-        None
     }
 
     public struct GamePadThumbSticks
     {
         private Vector2 left;
         private Vector2 right;
-
-        public GamePadThumbSticks(Vector2 leftThumbstick, Vector2 rightThumbstick)
-        {
-            left = leftThumbstick;
-            right = rightThumbstick;
-        }
 
         public Vector2 Left { get { return left; } }
         public Vector2 Right { get { return right; } }
@@ -40,18 +31,12 @@ namespace Microsoft.Xna.Framework.Input
         private float left;
         private float right;
 
-        public GamePadTriggers(float leftTrigger, float rightTrigger)
-        {
-            left = leftTrigger;
-            right = rightTrigger;
-        }
-
         public float Left { get { return left; } }
         public float Right { get { return right; } }
     }
 
     /// <summary>
-    /// The default state is that of a pad that is not connected; a constructed state is connected.
+    /// The default state is that of a pad that is not connected.
     /// </summary>
     public struct GamePadState
     {
@@ -59,19 +44,6 @@ namespace Microsoft.Xna.Framework.Input
         private Buttons buttons;
         private GamePadThumbSticks thumbSticks;
         private GamePadTriggers triggers;
-
-        public GamePadState(Vector2 leftThumbStick, Vector2 rightThumbStick, float leftTrigger, float rightTrigger, params Buttons[] buttons)
-        {
-            isConnected = true;
-            this.buttons = 0;
-            if (buttons != null)
-            {
-                foreach (Buttons button in buttons)
-                    this.buttons |= button;
-            }
-            thumbSticks = new GamePadThumbSticks(leftThumbStick, rightThumbStick);
-            triggers = new GamePadTriggers(leftTrigger, rightTrigger);
-        }
 
         public bool IsConnected { get { return isConnected; } }
         public GamePadThumbSticks ThumbSticks { get { return thumbSticks; } }

@@ -69,16 +69,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public static Color Orange { get { return new Color(255, 165, 0); } }
         public static Color BurlyWood { get { return new Color(222, 184, 135); } }
 
-        public static bool operator ==(Color a, Color b)
-        {
-            return a.packedValue == b.packedValue;
-        }
-
-        public static bool operator !=(Color a, Color b)
-        {
-            return a.packedValue != b.packedValue;
-        }
-
         public bool Equals(Color other)
         {
             return packedValue == other.packedValue;

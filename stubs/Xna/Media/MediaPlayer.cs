@@ -4,8 +4,7 @@ namespace Microsoft.Xna.Framework.Media
     public enum MediaState
     {
         Stopped,
-        Playing,
-        Paused
+        Playing
     }
 
     public sealed class Song

@@ -130,18 +130,6 @@ namespace Microsoft.Xna.Framework.Net
             throw new InvalidOperationException("No game invitation has been accepted.");
         }
 
-        public void StartGame()
-        {
-            foreach (NetworkSession session in hosted.Sessions)
-                session.pendingEvents.Enqueue(() => Raise(session.GameStarted, session, new GameStartedEventArgs()));
-        }
-
-        public void EndGame()
-        {
-            foreach (NetworkSession session in hosted.Sessions)
-                session.pendingEvents.Enqueue(() => Raise(session.GameEnded, session, new GameEndedEventArgs()));
-        }
-
         // Sends what the local gamers wrote to every other gamer, then raises the events that arrived.
         public void Update()
         {

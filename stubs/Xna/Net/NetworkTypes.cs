@@ -7,18 +7,12 @@ namespace Microsoft.Xna.Framework.Net
 {
     public enum NetworkSessionType
     {
-        Local,
-        SystemLink,
-        PlayerMatch,
-        Ranked
+        SystemLink = 1
     }
 
     public enum NetworkSessionEndReason
     {
-        ClientSignedOut,
-        HostEndedSession,
-        RemovedByHost,
-        Disconnected
+        HostEndedSession = 1
     }
 
     public class NetworkSessionProperties
