@@ -221,8 +221,12 @@ namespace Tests.Zalsato
             }
 
             Assert.Equal(new Rectangle(280, 0, 20, 150), docked.Bounds);
-            Assert.Equal(new Rectangle(270, 130, 30, 20), anchored.Bounds);
-            Assert.Equal(new Rectangle(0, 0, 300, 10), stretched.Bounds);
+            Assert.Equal(new Rectangle(100, 50, 30, 20), anchored.Bounds);
+            Assert.Equal(new Rectangle(0, 0, 150, 10), stretched.Bounds);
+            anchored.SendToBack();
+            docked.BringToFront();
+            Assert.Equal(new[] { anchored, stretched, docked }, panel.Controls);
+            Assert.Equal(new Rectangle(100, 50, 30, 20), anchored.Bounds);
             // MiddleCenter inside the client bounds (8, 8, 284, 134) of a five by one text.
             Assert.Contains("(147.5, 74.5) Hello", drawn.ToString());
         }

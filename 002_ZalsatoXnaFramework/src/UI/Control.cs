@@ -71,7 +71,7 @@ namespace Zalsato.Xna.Framework.UI
                 if (parent != value)
                 {
                     parent = value;
-                    OnParentSized(ref size);
+                    OnDockChanged();
                 }
             }
         }
@@ -329,26 +329,28 @@ namespace Zalsato.Xna.Framework.UI
 
         public void BringToFront()
         {
+            Control parent = this.parent;
             if (this.parent != null)
             {
                 int index = this.parent.Controls.IndexOf(this);
                 if (index != -1)
                 {
                     this.parent.Controls.RemoveAt(index);
-                    this.parent.Controls.Insert(this.parent.Controls.Count, this);
+                    parent.Controls.Insert(parent.Controls.Count, this);
                 }
             }
         }
         
         public void SendToBack()
         {
+            Control parent = this.parent;
             if (this.parent != null)
             {
                 int index = this.parent.Controls.IndexOf(this);
                 if (index != -1)
                 {
                     this.parent.Controls.RemoveAt(index);
-                    this.parent.Controls.Insert(0, this);
+                    parent.Controls.Insert(0, this);
                 }
             }
         }
@@ -375,8 +377,6 @@ namespace Zalsato.Xna.Framework.UI
 
         private void OnParentSized(ref Size oldSize)
         {
-            if (this.parent == null)
-                return;
             if (this.dock != DockStyle.None)
             {
                 this.OnDockChanged();
