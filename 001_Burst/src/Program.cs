@@ -1,4 +1,5 @@
 using Burst.Game;
+using Burst.Physics;
 
 namespace Burst
 {
@@ -31,13 +32,14 @@ namespace Burst
     }
 
     /// <summary>
-    /// The first game state: it has nothing to load, so it waits for Enter (or pad A) to start.
+    /// The first game state: it sets the program's world and, having nothing to load, waits for Enter (or pad A) to start.
     /// </summary>
     public class TStartState : TGameState
     {
         public override void OnEnter(TGameStateManager gameStateManager)
         {
             base.OnEnter(gameStateManager);
+            BaseGame.WorldManager = new TGameWorld(BaseGame);
             EndLoading();
         }
 
@@ -45,6 +47,33 @@ namespace Burst
         {
             base.Update(dt);
             BaseGame.DebugString = IsGameStarted ? "Game started" : "Press Enter to start";
+        }
+    }
+
+    /// <summary>
+    /// The program's world: each update steps the physics world it owns.
+    /// </summary>
+    public class TGameWorld : TWorldManager
+    {
+        private TPhysicsWorld mPhysicsWorld = new TPhysicsWorld();
+
+        public TGameWorld(TBaseGame baseGame)
+            : base(baseGame)
+        {
+        }
+
+        public override void Update(float dt)
+        {
+            mPhysicsWorld.Simulate(dt);
+        }
+
+        public override void DrawAllBoxBodies()
+        {
+        }
+
+        public TPhysicsWorld PhysicsWorld
+        {
+            get { return mPhysicsWorld; }
         }
     }
 }

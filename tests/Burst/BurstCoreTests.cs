@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Burst;
 using Burst.Game;
+using Burst.Physics;
 using Burst.Scene;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -54,19 +55,32 @@ namespace Tests.Burst
         }
 
         [Fact]
-        public void B1_StartStateEntersAndStartsOnEnter()
+        public void B1_StartStateEntersAndStartsOnEnterThenRunsItsWorld()
         {
             TextReader input = Console.In;
             bool startedBeforeEnter = true;
+            TBody body = null;
+            float heightBeforeEnter = 1;
+            int startedFrames = 0;
             TGame game = null;
             game = new TTestGame(false, frame =>
             {
+                if (frame == 1)
+                {
+                    body = new TBody(Vector3.Zero, Matrix.Identity, 1f);
+                    ((TGameWorld)game.WorldManager).PhysicsWorld.AddDynamicBody(body);
+                }
                 if (frame == 10)
                 {
                     startedBeforeEnter = game.GameStateManager.ActiveGameState.IsGameStarted;
+                    heightBeforeEnter = body.Position.Y;
                     Console.SetIn(new StringReader("\n"));
                 }
-                return game.GameStateManager.ActiveGameState.IsGameStarted;
+                if (game.GameStateManager.ActiveGameState.IsGameStarted)
+                {
+                    startedFrames++;
+                }
+                return startedFrames == 2;
             });
             try
             {
@@ -80,6 +94,9 @@ namespace Tests.Burst
             Assert.IsType<TStartState>(game.GameStateManager.ActiveGameState);
             Assert.False(startedBeforeEnter);
             Assert.True(game.GameStateManager.ActiveGameState.IsGameStarted);
+            // The world stood still until the start, then one 0.125 s step of gravity moved the body down.
+            Assert.Equal(0f, heightBeforeEnter);
+            Assert.True(body.Position.Y < 0f);
         }
 
         [Fact]
@@ -111,25 +128,45 @@ namespace Tests.Burst
         [Fact]
         public void B4_SceneGraphDrawsTheNodeInFrontOfTheCameraOnly()
         {
-            TSceneManager sceneManager = new TSceneManager();
+            TSceneManager sceneManager = null;
             TSceneNode front = new TSceneNode("front");
             TSceneNode behind = new TSceneNode("behind");
+            TSceneNode mast = new TSceneNode("mast");
+            TSceneNode flag = new TSceneNode("flag");
             TEntity frontEntity = new TEntity("front");
             TEntity behindEntity = new TEntity("behind");
             front.AddEntity(frontEntity);
             behind.AddEntity(behindEntity);
             TPointLightNode light = new TPointLightNode("light", Color.White, 10);
-            sceneManager.RootNode.AddChild(front);
-            sceneManager.RootNode.AddChild(behind);
+            front.AddChild(mast);
+            mast.AddChild(flag);
             behind.AddChild(light);
+            mast.Position = new Vector3(0, 1, 0);
+            flag.Position = new Vector3(0, 1, 0);
 
-            // The default camera stands at z = 5 and looks down -Z.
-            front.Position = new Vector3(0, 0, -10);
-            behind.Position = new Vector3(0, 0, 20);
-            sceneManager.UpdateSceneGraph(1 / 60f);
+            // The default camera stands at z = 5 and looks down -Z; the front node moves after the first frame.
+            TGame game = null;
+            game = new TTestGame(true, frame =>
+            {
+                if (frame == 1)
+                {
+                    sceneManager = game.SceneManager;
+                    sceneManager.RootNode.AddChild(front);
+                    sceneManager.RootNode.AddChild(behind);
+                    front.Position = new Vector3(0, 0, -10);
+                    behind.Position = new Vector3(0, 0, 20);
+                }
+                else
+                {
+                    front.Position = new Vector3(3, 0, -10);
+                }
+                return frame == 3;
+            });
+            game.Run();
 
             Assert.Equal(new[] { frontEntity }, sceneManager.Camera.EntitiesToRender);
             Assert.Equal(new[] { light }, sceneManager.Camera.ActivePointLights);
+            Assert.Equal(new Vector3(3, 2, -10), flag.WorldTransform.Translation);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Burst.Game;
 using Burst.GUI;
 using Burst.Physics;
@@ -146,6 +147,18 @@ namespace Tests.Burst
             Assert.False(left.GetButton(2).IsFocused);
         }
 
+        [Fact]
+        public void B11_AddButtonsGivesItsButtonsTheAskedSkin()
+        {
+            TMenuState menu = new TMenuState();
+            RunMenu(menu);
+            TButtonGroup group = new TButtonGroup(menu.GUIManager);
+            group.AddButtons(new Rectangle(0, 0, 80, 32), 10, "Button", 2, new[] { "Play", "Quit" }, TButtonDirection.Vertical);
+
+            FieldInfo skinID = typeof(TButton).GetField("mSkinID", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal(2, skinID.GetValue(group.GetButton(1)));
+        }
+
         private static TBody CreateBox(Vector3 position, Vector3 extent, float mass)
         {
             TBody body = new TBody(position, Matrix.Identity, mass);
@@ -169,6 +182,25 @@ namespace Tests.Burst
 
             Assert.Equal(0.5f, box.Position.Y, 3);
             Assert.Equal(Vector3.Zero, box.Velocity);
+        }
+
+        [Fact]
+        public void B12_FallingBodyRestsOnAChildBodyOfAStaticBody()
+        {
+            TPhysicsWorld world = new TPhysicsWorld();
+            TBody dock = CreateBox(Vector3.Zero, new Vector3(20), 0f);
+            TBody pier = CreateBox(new Vector3(10, -1, 0), new Vector3(2, 1, 2), 0f);
+            TBody box = CreateBox(new Vector3(10, 3, 0), new Vector3(0.5f), 1f);
+            dock.AddBody(pier);
+            world.AddStaticBody(dock);
+            world.AddDynamicBody(box);
+
+            for (int i = 0; i < 30; ++i)
+            {
+                world.Simulate(TPhysicsWorld.sTimeStep);
+            }
+
+            Assert.Equal(0.5f, box.Position.Y, 3);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Burst;
 using Burst.Audio;
 using Burst.Game;
@@ -213,6 +214,8 @@ namespace Tests.Burst
         public void B15_PurchaseOpensTheGuideAndGammaResolutionAndResetApply()
         {
             bool visibleBefore = true;
+            bool visibleAfterPurchase = false;
+            bool promptPending = true;
             TSceneManager first = null;
             TSceneManager afterReset = null;
             TGame game = null;
@@ -223,10 +226,15 @@ namespace Tests.Burst
                 {
                     visibleBefore = Guide.IsVisible;
                     game.Purchase(PlayerIndex.One);
+                    visibleAfterPurchase = Guide.IsVisible;
+                    game.StorageDeviceManager.PromptForDevice();
                     game.SetGamma(2);
                     first = game.SceneManager;
                     game.Reset();
                 }
+                // The Guide closed again, so this frame showed the prompt.
+                promptPending = (bool)typeof(StorageDeviceManager).GetField("mIsPromptPending",
+                    BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.StorageDeviceManager);
                 afterReset = game.SceneManager;
                 return frame == 3;
             });
@@ -241,7 +249,8 @@ namespace Tests.Burst
             }
 
             Assert.False(visibleBefore);
-            Assert.True(Guide.IsVisible);
+            Assert.True(visibleAfterPurchase);
+            Assert.False(promptPending);
             Assert.NotSame(first, afterReset);
             Assert.Equal(480, afterReset.Camera.Viewport.Height);
         }

@@ -17,6 +17,9 @@ namespace Tests.Burst
         private class TCharacterState : TGameState
         {
             public TSkinMeshEntity Skin;
+            public TSkinMeshEntity Villain;
+            public Model HeroModel, VillainModel;
+            public List<IndexBuffer> Drawn = new List<IndexBuffer>();
             public TMeshEntity Sword;
             public List<Vector3> Hand = new List<Vector3>();
             public List<Vector3> SwordAt = new List<Vector3>();
@@ -26,8 +29,10 @@ namespace Tests.Burst
                 base.OnEnter(gameStateManager);
                 IsGameStarted = true;
 
-                Model model = BaseGame.ContentManager.Load<Model>("Model/Hero");
+                Model model = HeroModel = BaseGame.ContentManager.Load<Model>("Model/Hero");
                 model.Meshes[0].MeshParts[0].Effect = new SkinnedModelBasicEffect(BaseGame.GraphicsDevice, null);
+                VillainModel = BaseGame.ContentManager.Load<Model>("Model/Villain");
+                VillainModel.Meshes[0].MeshParts[0].Effect = new SkinnedModelBasicEffect(BaseGame.GraphicsDevice, null);
                 SkinnedModelBone[] bones =
                 {
                     new SkinnedModelBone("Root", -1, Matrix.Identity, Matrix.Identity),
@@ -52,6 +57,10 @@ namespace Tests.Burst
                 hero.AddMeshPartEntities(1, new List<TMeshEntity> { Sword });
                 hero.Position = new Vector3(0, 0, -10);
                 BaseGame.SceneManager.RootNode.AddChild(hero);
+
+                Villain = new TSkinMeshEntity("Villain", BaseGame);
+                Villain.SetSkinModel(new SkinnedModel(VillainModel, bones, new[] { walk }), "Villain", "Effect/SkinnedToonShade");
+                BaseGame.SceneManager.RootNode.AddChild(new TCharacterNode("Villain", Villain));
             }
 
             // After the scene graph update, before the scene is drawn.
@@ -61,6 +70,13 @@ namespace Tests.Burst
                 Skin.GetBoneWorldTransform(1, out hand);
                 Hand.Add(hand.Translation);
                 SwordAt.Add(Sword.LocalTransform.Translation);
+
+                Matrix view = Matrix.Identity;
+                foreach (TSkinMeshEntity skin in new[] { Skin, Villain })
+                {
+                    skin.Draw(ref view, ref view);
+                    Drawn.Add(BaseGame.GraphicsDevice.Indices);
+                }
             }
         }
 
@@ -106,6 +122,9 @@ namespace Tests.Burst
                 Assert.Equal(1f, hand[frame].Y, 3);
                 Assert.Equal(hand[frame], game.State.SwordAt[frame]);
             }
+            // Each skinned model draws its own mesh.
+            Assert.Same(game.State.HeroModel.Meshes[0].IndexBuffer, game.State.Drawn[0]);
+            Assert.Same(game.State.VillainModel.Meshes[0].IndexBuffer, game.State.Drawn[1]);
         }
     }
 }

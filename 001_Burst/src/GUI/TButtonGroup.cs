@@ -69,7 +69,7 @@ namespace Burst.GUI
                                                          firstButtonBound.Y,
                                                          firstButtonBound.Width,
                                                          firstButtonBound.Height);
-                    var btn = new TButton(this.mGuiManager, buttonBoundName, buttonRect, 1, texts[i]);
+                    var btn = new TButton(this.mGuiManager, buttonBoundName, buttonRect, skinID, texts[i]);
                     this.AddButton(btn);
                 }
             }
@@ -82,7 +82,7 @@ namespace Burst.GUI
                     Rectangle buttonRect = new Rectangle(firstButtonBound.X, firstButtonBound.Y + i * buttonMargin,
                                                          firstButtonBound.Width,
                                                          firstButtonBound.Height);
-                    var btn = new TButton(this.mGuiManager, buttonBoundName, buttonRect, 1, texts[i]);
+                    var btn = new TButton(this.mGuiManager, buttonBoundName, buttonRect, skinID, texts[i]);
                     this.AddButton(btn);
                 }
             }

@@ -187,8 +187,8 @@ namespace Burst.Graphics
             int part_count = model.Meshes[0].MeshParts.Count;
             for (int j = 0; j < part_count; ++j)
             {
-                TMaterial material = mMaterialManager.GetMaterial("SkinMesh",
-                    model, j, "Effect//SkinnedToonShade");
+                TMaterial material = mMaterialManager.GetMaterial(fileID,
+                    model, j, effectFileID);
 
                 if (material.EffectInstance.Parameters["DiffuseRampTexture"].GetValueTexture2D() == null)
                 {

@@ -137,6 +137,10 @@ namespace Burst.Physics
             {
                 mShapes[i].Update();
             }
+            for (int i = 0; i < mBodies.Count; i++)
+            {
+                mBodies[i].UpdateShapes();
+            }
             if (mShapes.Count > 0)
             {
                 mAABB = mShapes[0].AABB;

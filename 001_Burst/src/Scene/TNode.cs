@@ -88,6 +88,7 @@ namespace Burst.Scene
             UpdateTransform();
 
             mNeedUpdateFromParent = false;
+            mNeedUpdateAllChildren = true;
             mNeedRebuildTransform = true;
         }
 

@@ -85,6 +85,7 @@ namespace Microsoft.Xna.Framework
                 totalGameTime += step;
 
                 Keyboard.NextFrame();
+                GamerServices.Guide.IsVisible = false;
                 Update(gameTime);
                 if (!exitRequested && (manager == null || manager.BeginDraw()))
                 {

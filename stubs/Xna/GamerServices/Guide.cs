@@ -1,4 +1,4 @@
-// Stand-in for XNA Framework 3.x: the Guide; the store answers unpaid, so showing it only makes it visible.
+// Stand-in for XNA Framework 3.x: the Guide; the store answers unpaid, so showing it only makes it visible until the next frame.
 using System;
 using System.Threading;
 using Microsoft.Xna.Framework.Storage;
@@ -7,7 +7,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public static class Guide
     {
-        public static bool IsVisible { get; private set; }
+        public static bool IsVisible { get; internal set; }
 
         public static void ShowMarketplace(PlayerIndex player)
         {
