@@ -160,6 +160,80 @@ namespace Tests.Burst
         }
 
         [Fact]
+        public void B5_TwoPartModelBoundsMaterialsAndInstanceBatches()
+        {
+            TPlayState state = new TPlayState();
+            state.OnEnterWorld = world => { };
+            TRenderGame g = Run(state, 1);
+            GraphicsDevice device = g.RenderManager.GraphicsDevice;
+
+            // Two parts share one vertex buffer; the second part's four vertices follow the first's.
+            VertexBuffer vb = new VertexBuffer(device, 8 * 12, BufferUsage.None);
+            vb.SetData(new[] { Vector3.Zero, Vector3.One, Vector3.Zero, Vector3.One, Vector3.Zero, new Vector3(5, 0, 0), Vector3.Zero, Vector3.One });
+            ModelMeshPart[] parts = { new ModelMeshPart(0, 0, 4, 0, 2, 12, null, null), new ModelMeshPart(0, 4, 4, 0, 2, 12, null, null) };
+            ModelBone bone = new ModelBone("Root", 0, Matrix.Identity, null);
+            Model model = new Model(new[] { bone }, new[] { new ModelMesh(bone, new BoundingSphere(), vb, null, parts) });
+            Assert.Equal(5f, new TMeshEntity(model).AABB.Max.X);
+
+            // A part's material and its variant draw the model with their world matrix.
+            TMaterial part0 = g.MaterialManager.GetMaterial("Twin", model, 0, "Effect/Material");
+            TMaterial part1 = g.MaterialManager.GetMaterial("Twin", model, 1, "Effect/Material");
+            part1.SetInstanceModel(model.Meshes[0], 1);
+            Matrix world = Matrix.CreateTranslation(new Vector3(1, 2, 3));
+            part1.Draw(model, ref world);
+            Assert.Equal(world, part1.EffectInstance.Parameters["World"].GetValueMatrix());
+            world = Matrix.CreateTranslation(new Vector3(4, 5, 6));
+            part1.GetVariantMaterial().Draw(model, ref world);
+            Assert.Equal(world, part1.EffectInstance.Parameters["World"].GetValueMatrix());
+
+            // A new effect instance gets the textures set before and after it.
+            Texture2D texture = g.ContentManager.Load<Texture2D>("Texture/Twin");
+            part1.SpecularTexture = texture;
+            part1.EffectInstance = g.EffectManager.GetEffect("Effect/Material");
+            part1.DiffuseTexture = texture;
+            Assert.Same(texture, part1.EffectInstance.Parameters["SpecularTexture"].GetValueTexture2D());
+            Assert.Same(texture, part1.EffectInstance.Parameters["DiffuseTexture"].GetValueTexture2D());
+
+            // Eight instances are drawn in batches of six and two, for each part.
+            Effect effect = part0.EffectInstance;
+            TMaterialRenderer renderer = new TMaterialRenderer(device, model.Meshes[0]);
+            renderer.SetEffectAndMaterial(0, effect, part0);
+            renderer.SetEffectAndMaterial(1, effect, part1);
+            for (int i = 0; i < 8; i++)
+            {
+                renderer.AddInstanceInfo(ref world, new[] { Vector3.One, Vector3.One });
+            }
+            int drawn = device.PrimitivesDrawn;
+            renderer.DrawAllInstances_ShaderInstancing(TMaterialType.None);
+            renderer.DrawAllInstances_ShaderInstancing(TMaterialType.None, effect);
+            Assert.Equal(drawn + 2 * 2 * 8 * 2, device.PrimitivesDrawn);
+        }
+
+        [Fact]
+        public void B5_VertexBufferOfTheSecondStreamConvertsToOneStream()
+        {
+            // Positions in stream 0, texture coordinates in stream 1: the buffer holds stream 1's three vertices.
+            VertexDeclaration from = new VertexDeclaration(null, new[]
+            {
+                new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
+                new VertexElement(1, 0, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
+            });
+            VertexDeclaration to = new VertexDeclaration(null, new[]
+            {
+                new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
+                new VertexElement(0, 12, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
+            });
+            VertexBuffer vb = new VertexBuffer(null, 3 * 8, BufferUsage.None);
+            vb.SetData(new[] { new Vector2(1, 2), new Vector2(3, 4), new Vector2(5, 6) });
+
+            VertexBuffer converted = VBHelper.ConvertVB(vb, from, 1, to, 0);
+            Assert.Equal(3 * 20, converted.SizeInBytes);
+            float[] data = new float[15];
+            converted.GetData(data);
+            Assert.Equal(new float[] { 0, 0, 0, 1, 2, 0, 0, 0, 3, 4, 0, 0, 0, 5, 6 }, data);
+        }
+
+        [Fact]
         public void B7_PostProcessingPassesAndQuadsReceiveTheSceneAndCamera()
         {
             int fadePrimitives = -1;

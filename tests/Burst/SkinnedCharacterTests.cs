@@ -61,6 +61,9 @@ namespace Tests.Burst
                 Villain = new TSkinMeshEntity("Villain", BaseGame);
                 Villain.SetSkinModel(new SkinnedModel(VillainModel, bones, new[] { walk }), "Villain", "Effect/SkinnedToonShade");
                 BaseGame.SceneManager.RootNode.AddChild(new TCharacterNode("Villain", Villain));
+                // Its parts are taken off again before the first frame draws it.
+                Villain.AddAttachedPart(new TMeshEntity(VillainModel), 1);
+                Villain.ClearAttachedParts();
             }
 
             // After the scene graph update, before the scene is drawn.

@@ -82,6 +82,7 @@ namespace Burst.Graphics
 			mEffect.Parameters["DiffuseTexture"].SetValue(mDiffuseTexture);
 			mEffect.Parameters["HasDiffuseTexture"].SetValue(mDiffuseTexture != null);
 			mEffect.Parameters["HasSpecularTexture"].SetValue(mSpecularTexture != null);
+			mEffect.Parameters["SpecularTexture"].SetValue(mSpecularTexture);
 			mEffect.Parameters["DiffuseColor"].SetValue(mDiffuseColor);
 			mEffect.Parameters["SpecularColor"].SetValue(mSpecularColor);
 			mEffect.Parameters["EmissiveColor"].SetValue(mEmissiveColor);
@@ -105,6 +106,7 @@ namespace Burst.Graphics
 			mtrl.mEffectParameters = new EffectParameter[(int)TParamType.TypeCount];
 			for (int i = 0; i < (int)TParamType.TypeCount; ++i)
 				mtrl.mEffectParameters[i] = mEffect.Parameters[((TParamType)i).ToString()];
+			mtrl.mWorldParameter = mWorldParameter;
 			mtrl.mDiffuseColor = mDiffuseColor;
 			mtrl.mSpecularColor = mSpecularColor;
 			mtrl.MaterialType = mMaterialType;
@@ -123,6 +125,7 @@ namespace Burst.Graphics
 			mEffectParameters = new EffectParameter[(int)TParamType.TypeCount];
 			for (int i = 0; i < (int)TParamType.TypeCount; ++i)
 				mEffectParameters[i] = mEffect.Parameters[((TParamType)i).ToString()];
+			mWorldParameter = mEffect.Parameters["World"];
 		}
 
 		public Effect GetEffect()
@@ -143,7 +146,7 @@ namespace Burst.Graphics
 		{
 			BindDynamicParameters();
 
-			ModelMesh mesh = model.Meshes[mMeshPartIndex];
+			ModelMesh mesh = model.Meshes[0];
 			foreach (ModelMeshPart part in mesh.MeshParts)
 			{
 				mGraphicsDevice.Vertices[0].SetSource(
@@ -379,6 +382,9 @@ namespace Burst.Graphics
 			set
 			{
 				mEffect = value.Clone(mGraphicsDevice);
+				mEffectParameters = new EffectParameter[(int)TParamType.TypeCount];
+				for (int i = 0; i < (int)TParamType.TypeCount; ++i)
+					mEffectParameters[i] = mEffect.Parameters[((TParamType)i).ToString()];
 
 				BindAllParameters();
 				mWorldParameter = mEffect.Parameters["World"];

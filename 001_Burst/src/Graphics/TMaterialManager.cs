@@ -219,6 +219,10 @@ namespace Burst.Graphics
         //-----------------------------------------------------------------------------
         public void ClearAllMaterial()
         {
+            foreach(TMaterial material in mMaterialMap.Values)
+            {
+                material.EffectInstance.Dispose();
+            }
             mMaterialMap.Clear();
         }
         //-----------------------------------------------------------------------------

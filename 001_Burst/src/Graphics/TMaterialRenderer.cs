@@ -246,9 +246,9 @@ namespace Burst.Graphics
 
                 for (int f = 0; f < mInstanceIndex; f += MaxShaderMatrices)
                 {
-                    int instanceIndex = mInstanceIndex;
-                    if (f + instanceIndex > MaxShaderMatrices)
-                        instanceIndex = (f + instanceIndex) % MaxShaderMatrices;
+                    int instanceIndex = mInstanceIndex - f;
+                    if (instanceIndex > MaxShaderMatrices)
+                        instanceIndex = MaxShaderMatrices;
 
                     for (int j = 0; j < instanceIndex; ++j)
                     {
@@ -272,8 +272,8 @@ namespace Burst.Graphics
 
                         passes[p].End();
                     }
+                    effect.End();
                 }
-                effect.End();
             }
         }
 
@@ -307,9 +307,9 @@ namespace Burst.Graphics
 
                     for (int f = 0; f < mInstanceIndex; f += MaxShaderMatrices)
                     {
-                        int instanceIndex = mInstanceIndex;
-                        if (f + instanceIndex > MaxShaderMatrices)
-                            instanceIndex = (f + instanceIndex) % MaxShaderMatrices;
+                        int instanceIndex = mInstanceIndex - f;
+                        if (instanceIndex > MaxShaderMatrices)
+                            instanceIndex = MaxShaderMatrices;
 
                         for (int j = 0; j < instanceIndex; ++j)
                         {

@@ -66,6 +66,7 @@ namespace Burst.Graphics
                 return;
             }
             // Look up the bounding sphere that was calculated at export time.
+            mBoundingSphere = new BoundingSphere();
             foreach (ModelMesh mesh in mModel.Meshes) {
                 mBoundingSphere = BoundingSphere.CreateMerged (mBoundingSphere, mesh.BoundingSphere);
             }
@@ -149,7 +150,7 @@ namespace Burst.Graphics
                     int stride = mpart.VertexStride;
                     int vertexArraySize = mpart.NumVertices;
                     byte[] vertexData = new byte[stride * vertexArraySize];
-                    mesh.VertexBuffer.GetData(vertexData);
+                    mesh.VertexBuffer.GetData(mpart.StreamOffset + mpart.BaseVertex * stride, vertexData, 0, vertexData.Length, 1);
                     for (int ct = 0; ct < vertexData.Length; ct += stride) {
                         float x = BitConverter.ToSingle(vertexData, ct);
                         float y = BitConverter.ToSingle(vertexData, ct + 4);

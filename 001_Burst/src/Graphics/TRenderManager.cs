@@ -145,6 +145,8 @@ namespace Burst.Graphics
             mOriginalDepthStencilBuffer = null;
             mHDRPass.Dispose();
             mSceneTarget.Dispose();
+            mDepthTarget.Dispose();
+            mEmissiveTarget.Dispose();
             mQuadBasicEffect.Dispose();
             mQuadVertexDeclaration.Dispose();
         }

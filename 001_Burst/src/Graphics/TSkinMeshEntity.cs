@@ -317,6 +317,7 @@ namespace Burst.Graphics
         public void ClearAttachedParts()
         {
             mAttachedMeshEntities.Clear();
+            mAttachedBoneIndex.Clear();
         }
 
         public void SetMaterial(TMaterialManager materialManager, string meshFileID, string effectFileID)

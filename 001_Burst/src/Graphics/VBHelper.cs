@@ -23,7 +23,7 @@ namespace Burst.Graphics {
             // order the vertex streams
             byte[] originalDataBuffer = new byte[vb.SizeInBytes];
             vb.GetData(originalDataBuffer);
-            int amountOfVertices = vb.SizeInBytes / fromDecl.GetVertexStrideSize(0);
+            int amountOfVertices = vb.SizeInBytes / fromDecl.GetVertexStrideSize(fromStreamIndex);
             var streammap = new List<int>();
             for (int e = 0; e < fromDecl.GetVertexElements().Length; e++) {
                 VertexElement v = fromDecl.GetVertexElements()[e];
@@ -31,7 +31,7 @@ namespace Burst.Graphics {
                 int num;
                 for (num = 0; num < toDecl.GetVertexElements().Length; num++) {
                     VertexElement test = toDecl.GetVertexElements()[num];
-                    if (test.Stream == toStreamIndex && v.VertexElementUsage == test.VertexElementUsage && v.UsageIndex == test.UsageIndex && v.VertexElementFormat == test.VertexElementFormat) {
+                    if (v.Stream == fromStreamIndex && test.Stream == toStreamIndex && v.VertexElementUsage == test.VertexElementUsage && v.UsageIndex == test.UsageIndex && v.VertexElementFormat == test.VertexElementFormat) {
                         found = true;
                         break;
                     }
