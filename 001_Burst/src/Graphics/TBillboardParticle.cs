@@ -34,12 +34,14 @@ namespace Burst.Graphics
         #region Overload operator
         public static bool operator !=(TBillboardParticleBase left, TBillboardParticleBase right)
         {
-            return left.GetHashCode() != right.GetHashCode();
+            return !(left == right);
         }
 
         public static bool operator ==(TBillboardParticleBase left, TBillboardParticleBase right)
         {
-            return left.GetHashCode() == right.GetHashCode();
+            return left.mPosition == right.mPosition && left.mColor == right.mColor &&
+                   left.mTexCoordAndSize == right.mTexCoordAndSize && left.mLastPosition == right.mLastPosition &&
+                   left.mNormalAndRotation == right.mNormalAndRotation && left.mTextureIndex == right.mTextureIndex;
         }
         #endregion
 
@@ -50,8 +52,8 @@ namespace Burst.Graphics
 
         public override int GetHashCode()
         {
-            return this.mPosition.GetHashCode() | this.mColor.GetHashCode() |
-                   this.mTexCoordAndSize.GetHashCode() | this.mLastPosition.GetHashCode() |
+            return this.mPosition.GetHashCode() ^ this.mColor.GetHashCode() ^
+                   this.mTexCoordAndSize.GetHashCode() ^ this.mLastPosition.GetHashCode() ^
                    this.mNormalAndRotation.GetHashCode();
         }
 
@@ -67,6 +69,7 @@ namespace Burst.Graphics
             this.mTexCoordAndSize = particle.mTexCoordAndSize;
             this.mLastPosition = particle.mLastPosition;
             this.mNormalAndRotation = particle.mNormalAndRotation;
+            this.mTextureIndex = particle.mTextureIndex;
         }
 
         public static readonly VertexElement[] VertexElements = {

@@ -238,9 +238,11 @@ namespace Burst.Graphics
             if (mFreeBillboards.Count > 0)
             {
                 // A recycled billboard gets new position, colour, size and texture index through
-                // ResetValues and is switched back on.
+                // ResetValues, the given normal and rotation, no spin, and is switched back on.
                 billboard = mFreeBillboards.Pop();
                 billboard.ResetValues(ref position, ref color, ref size, textureIndex);
+                billboard.mNormalAndRotation = normalAndRotation;
+                billboard.mAngularVelocity = billboard.mAngularAccerleration = 0.0f;
                 billboard.mIsActive = true;
             }
             else
@@ -356,9 +358,8 @@ namespace Burst.Graphics
         {
             get
             {
-                // Returns mAvailableStartIndex, which counts every billboard created so far,
-                // including ones waiting on the free stack.
-                return mAvailableStartIndex;
+                // Billboards waiting on the free stack are not in the live list.
+                return mBillboards.Count;
             }
         }
 

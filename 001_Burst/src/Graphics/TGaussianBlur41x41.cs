@@ -15,6 +15,7 @@ namespace Burst.Graphics
         private int mSrcHeight;
         private int mChainCount = 4;
         private RenderTarget2D[] mBlurChain;
+        private RenderTarget2D[] mBlurTargets;
         private EffectParameter[] mEffectParameters;
         private Effect mDownScaleEffect;
         private EffectParameter mDownScaleSrcTextureParam;
@@ -45,11 +46,13 @@ namespace Burst.Graphics
             mSrcHeight = srcHeight;
 
             mBlurChain = new RenderTarget2D[mChainCount];
+            mBlurTargets = new RenderTarget2D[mChainCount];
             for (int i = 0; i < mChainCount; ++i)
             {
                 srcWidth /= 2;
                 srcHeight /= 2;
                 mBlurChain[i] = new RenderTarget2D(mRenderManager.GraphicsDevice, srcWidth, srcHeight, 1, SurfaceFormat.Color);
+                mBlurTargets[i] = new RenderTarget2D(mRenderManager.GraphicsDevice, srcWidth, srcHeight, 1, SurfaceFormat.Color);
             }
             mDownSample4x4Pass = new TDownSample4x4(renderManager);
             mAddRGBPass = new TAddRGBPass(renderManager);
@@ -88,7 +91,7 @@ namespace Burst.Graphics
             for (int i = 0; i < mChainCount; ++i)
             {
                 SetSourceTexture(mBlurChain[i].GetTexture());
-                mGraphicsDevice.SetRenderTarget(0, mBlurChain[i]);
+                mGraphicsDevice.SetRenderTarget(0, mBlurTargets[i]);
                 Render();
             }
 
@@ -99,7 +102,7 @@ namespace Burst.Graphics
             mGraphicsDevice.SetRenderTarget(0, renderTarget);
             for (int i = 0; i < mChainCount; ++i)
             {
-                mDownSample4x4Pass.Render(mBlurChain[i].GetTexture(), renderTarget);
+                mDownSample4x4Pass.Render(mBlurTargets[i].GetTexture(), renderTarget);
             }
             mGraphicsDevice.SetRenderTarget(0, null);
             
@@ -121,6 +124,7 @@ namespace Burst.Graphics
                     {
                         mBlurChain[i].Dispose();
                         mBlurChain[i] = null;
+                        mBlurTargets[i].Dispose();
                     } 
                     mBlurChain = null;
                     mIsDisposing = true;

@@ -54,6 +54,11 @@ namespace Burst.Graphics
 		private RenderTarget2D mGlowTarget;
 
 		/// <summary>
+		/// The render target of the glow's size that the horizontal blur writes to.
+		/// </summary>
+		private RenderTarget2D mBlurTarget;
+
+		/// <summary>
 		/// The render target for adding RGB of the FP16 and scene buffer together.
 		/// </summary>
         private RenderTarget2D mAddRGBTarget;
@@ -115,16 +120,16 @@ namespace Burst.Graphics
 			mGraphicsDevice.DepthStencilBuffer = mRenderManager.DepthStencilBuffer;
 
 			// Extract bright parts from the resulting image
-			mBrightPass.Render( srcTexture, mGlowTarget);
+			mBrightPass.Render( srcTexture, mAddRGBTarget);
 			
+			// Down-sample the bright parts into the glow texture
+			mDownSample4x4.Render(mAddRGBTarget.GetTexture(), mGlowTarget);
+
 			// Glow blurring
 			mGaussianBlurPass.Horizontal = true;
-			mGaussianBlurPass.Render(mGlowTarget.GetTexture(), mGlowTarget);
+			mGaussianBlurPass.Render(mGlowTarget.GetTexture(), mBlurTarget);
 			mGaussianBlurPass.Horizontal = false;
-			mGaussianBlurPass.Render(mGlowTarget.GetTexture(), mGlowTarget);
-
-			// Down-sample glow texture 
-			mDownSample4x4.Render(mGlowTarget.GetTexture(), mGlowTarget);
+			mGaussianBlurPass.Render(mBlurTarget.GetTexture(), mGlowTarget);
 
 			mToneMapping.Render(srcTexture, mAddRGBTarget );
 			// Add both surfaces together ie. adding RGB of the FP16 and scene buffer together
@@ -152,16 +157,25 @@ namespace Burst.Graphics
 					sourceTexture.Height / glowSizeFactor, 1, 
 					SurfaceFormat.HalfVector4, pp.MultiSampleType, 
 					pp.MultiSampleQuality);
+				mBlurTarget = new RenderTarget2D( mGraphicsDevice, 
+					mGlowTarget.Width, mGlowTarget.Height, 1, 
+					SurfaceFormat.HalfVector4, pp.MultiSampleType, 
+					pp.MultiSampleQuality);
 			}
 			else if ( (mGlowTarget.Width != (sourceTexture.Width / glowSizeFactor)) ||
 				(mGlowTarget.Height != (sourceTexture.Height / glowSizeFactor)) )
 			{		
 				mGlowTarget.Dispose();
 				mGlowTarget = null;
+				mBlurTarget.Dispose();
 				// Recreate render target
 				mGlowTarget = new RenderTarget2D( mGraphicsDevice, 
 					sourceTexture.Width / glowSizeFactor, 
 					sourceTexture.Height / glowSizeFactor, 1, 
+					SurfaceFormat.HalfVector4, pp.MultiSampleType, 
+					pp.MultiSampleQuality);
+				mBlurTarget = new RenderTarget2D( mGraphicsDevice, 
+					mGlowTarget.Width, mGlowTarget.Height, 1, 
 					SurfaceFormat.HalfVector4, pp.MultiSampleType, 
 					pp.MultiSampleQuality);
 			}
@@ -195,8 +209,13 @@ namespace Burst.Graphics
 		/// </summary>
 		public void Dispose()
 		{
-			mAddRGBTarget.Dispose();
-			mGlowTarget.Dispose();
+			// The targets of the add and the glow are made by the first Render
+			if ( mAddRGBTarget != null )
+			{
+				mAddRGBTarget.Dispose();
+				mGlowTarget.Dispose();
+				mBlurTarget.Dispose();
+			}
 			mLuminanceTarget.Dispose();
 
 			IDisposable luminancePass = mLuminancePass;

@@ -89,6 +89,7 @@ namespace Burst.Graphics
 
             // Then step back we stepped one past in the loop by decrementing
             chainLength--;
+            currentSize /= 3;
 
             // Finally, we'll build the chain of render textures
             mLuminanceChain = new RenderTarget2D[chainLength];
@@ -125,6 +126,7 @@ namespace Burst.Graphics
             // Target the first luminance chain texture
             mGraphicsDevice.SetRenderTarget(0, mLuminanceChain[0]);
             GetTargetDimensions(mLuminanceChain[0], out mTargetDimensions);
+            mEffectParameters[(int)TParam.TargetDimension].SetValue(mTargetDimensions);
             SetSourceTexture(srcTexture);
             mGraphicsDevice.Clear(Color.Black);
             Render();

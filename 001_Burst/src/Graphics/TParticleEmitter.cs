@@ -81,6 +81,11 @@ namespace Burst.Graphics
             this.mIsFadeOut = emitter.mIsFadeOut;
             this.mFadeOutFactor = emitter.mFadeOutFactor;
             this.mFadeOutExpandFactor = emitter.mFadeOutExpandFactor;
+            this.mAngularSpeed1 = emitter.mAngularSpeed1;
+            this.mAngularSpeed2 = emitter.mAngularSpeed2;
+            this.mUseTextureIndex = emitter.mUseTextureIndex;
+            this.mMaxTextureIndex = emitter.mMaxTextureIndex;
+            this.mParticleSystem = emitter.mParticleSystem;
         }
 
         public TParticleEmitter(Vector3 position, float emitInterval, int emitCount,
@@ -108,7 +113,7 @@ namespace Burst.Graphics
         /// <param name="dt">tick time</param>
         public void Update(float dt)
         {
-            if (mEmitPositions.Count > 0)
+            if (mEmitPositions.Count > 0 && mParticleSystem != null)
             {
                 for (int i = 0; i < mEmitPositions.Count; i++)
                 {

@@ -124,6 +124,7 @@ namespace Burst.Graphics
             bool originalPointSpriteEnable = renderState.PointSpriteEnable;
             bool originalAlphaBlendEnable = renderState.AlphaBlendEnable;
             BlendFunction originalAlphaBlendOperation = renderState.AlphaBlendOperation;
+            Blend originalSourceBlend = renderState.SourceBlend;
             Blend originalDestinationBlend = renderState.DestinationBlend;
             bool originalDepthBufferWriteEnable = renderState.DepthBufferWriteEnable;
             bool originalDepthBufferEnable = renderState.DepthBufferEnable;
@@ -170,6 +171,9 @@ namespace Burst.Graphics
 
             if (mGraphicsDevice.RenderState.AlphaBlendOperation != originalAlphaBlendOperation)
                 mGraphicsDevice.RenderState.AlphaBlendOperation = originalAlphaBlendOperation;
+
+            if (mGraphicsDevice.RenderState.SourceBlend != originalSourceBlend)
+                mGraphicsDevice.RenderState.SourceBlend = originalSourceBlend;
 
             if (mGraphicsDevice.RenderState.DestinationBlend != originalDestinationBlend)
                 mGraphicsDevice.RenderState.DestinationBlend = originalDestinationBlend;

@@ -90,7 +90,10 @@ namespace Burst.Graphics
 		/// <param name="effect">The effect to render with.</param>
 		public void Render( Effect effect )
 		{
+			Effect activeEffect = mEffect;
+			mEffect = effect;
 			BindEffectParameters();
+			mEffect = activeEffect;
 
 			effect.Begin();
 
