@@ -224,6 +224,29 @@ namespace Tests.Burst
         }
 
         [Fact]
+        public void B7_PassRendersWithTheSuppliedEffectAndHDRPassDisposesUnrendered()
+        {
+            Texture2D source = null;
+            Effect other = null;
+            TPlayState state = new TPlayState();
+            state.OnEnterWorld = world =>
+            {
+                TRenderManager rm = world.BaseGame.RenderManager;
+                RenderTarget2D target = new RenderTarget2D(rm.GraphicsDevice, 64, 64, 1, SurfaceFormat.Color);
+                source = rm.SceneTarget.GetTexture();
+                other = world.BaseGame.ContentManager.Load<Effect>("Effect/FakeBloomPass");
+                rm.GraphicsDevice.SetRenderTarget(0, target);
+                new TGrayScalePass(rm, source, target).Render(other);
+                rm.GraphicsDevice.SetRenderTarget(0, null);
+            };
+            TRenderGame g = Run(state, 1);
+
+            Assert.Same(source, other.Parameters["srcTexture"].GetValueTexture2D());
+            // HDR stayed off, so its targets were never made.
+            g.RenderManager.Dispose();
+        }
+
+        [Fact]
         public void B8_EmittersFeedParticleSystemsAndBillboardsAreDrawn()
         {
             TPointParticleSystem points = null;
@@ -291,6 +314,61 @@ namespace Tests.Burst
             Assert.Equal(4 * 0.1f, spinning.mNormalAndRotation.W, 4);
             Assert.True(trails.CurrentEffect.Parameters["IsTrailMode"].GetValueBoolean());
             Assert.Equal(g.ActiveCamera.View, billboards.CurrentEffect.Parameters["View"].GetValueMatrix());
+        }
+
+        [Fact]
+        public void B8_RecycledBillboardsCopiedEmittersAndQueuedPointsKeepTheirSettings()
+        {
+            TBillboardParticleSystem trails = null;
+            TBillboard recycled = null;
+            int activeAfterRemove = -1;
+            Blend sourceBlend = Blend.Zero;
+            TPlayState state = new TPlayState();
+            state.OnEnterWorld = world =>
+            {
+                TBaseGame game = world.BaseGame;
+                TBillboardSystem billboards = new TBillboardSystem(game.GraphicsDevice, game.ContentManager);
+                billboards.AddBillboard(Vector3.Zero, Vector2.One);
+                TBillboard removed = billboards.AddBillboard(Vector3.Zero, Vector2.One);
+                removed.mAngularVelocity = 6;
+                billboards.RemoveBillboard(removed);
+                activeAfterRemove = billboards.ActiveBillboardCount;
+                recycled = billboards.AddBillboard(Vector3.Zero, new Vector4(0, 1, 0, 0.5f), Vector2.One);
+
+                trails = new TBillboardParticleSystem(game.GraphicsDevice, game.ContentManager, 100);
+                TParticleEmitter burst = new TParticleEmitter(Vector3.Zero);
+                burst.IsEnabled = false;
+                burst.EmitCount = 2;
+                burst.AddEmitPoint(Vector3.Zero);
+                burst.Update(0.1f);
+                trails.AddEmitter(burst);
+                TParticleEmitter textured = new TParticleEmitter(Vector3.Zero);
+                textured.UseTextureIndex = true;
+                textured.MaxTextureIndex = 1;
+                textured.EmitCount = 3;
+                textured.ParticleSystem = trails;
+                new TParticleEmitter(textured).Update(0.1f);
+                trails.Update(0.1f);
+
+                TPointParticleSystem points = new TPointParticleSystem(game.GraphicsDevice, game.ContentManager);
+                points.AddEmitter(new TParticleEmitter(Vector3.Zero));
+                points.Update(0.1f);
+                game.GraphicsDevice.RenderState.SourceBlend = Blend.One;
+                Matrix identity = Matrix.Identity;
+                points.Draw(ref identity, ref identity);
+                sourceBlend = game.GraphicsDevice.RenderState.SourceBlend;
+            };
+            Run(state, 1);
+
+            Assert.Equal(1, activeAfterRemove);
+            Assert.Equal(new Vector4(0, 1, 0, 0.5f), recycled.mNormalAndRotation);
+            Assert.Equal(0f, recycled.mAngularVelocity);
+            // The copy's three textured particles, then the point queued before the burst had a system.
+            Assert.Equal(5, trails.CurrentParticle);
+            TBillboardParticleBase[] vertices = (TBillboardParticleBase[])typeof(TBillboardParticleSystem).GetField("mBaseParticles",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(trails);
+            Assert.Equal(1f, vertices[0].mTextureIndex);
+            Assert.Equal(Blend.One, sourceBlend);
         }
 
         [Fact]
