@@ -213,6 +213,8 @@ namespace Tests.Burst
             Assert.Same(g.RenderManager.DepthTexture, fog.Parameters["DepthTexture"].GetValueTexture2D());
             Effect luminance = g.ContentManager.Load<Effect>("Effect/HDR/Luminance");
             Assert.Equal("AdaptLuminance", luminance.CurrentTechnique.Name);
+            // The adaptation reads last frame's luminance from another target than the one it writes.
+            Assert.NotSame(g.RenderManager.HDRPass.LuminanceTarget.GetTexture(), luminance.Parameters["LastLuminanceTexture"].GetValueTexture2D());
             Assert.Same(g.RenderManager.HDRPass.LuminanceTarget.GetTexture(),
                 g.ContentManager.Load<Effect>("Effect/HDR/ToneMapping").Parameters["LuminanceTexture"].GetValueTexture2D());
             Assert.Same(g.RenderManager.EmissiveTarget.GetTexture(),

@@ -47,6 +47,10 @@ namespace Burst.Graphics
 		/// </summary>
 		private RenderTarget2D mLuminanceTarget;
 
+		/// <summary>
+		/// The render target holding last frame's luminance, which the adaptation reads.
+		/// </summary>
+		private RenderTarget2D mLastLuminanceTarget;
 
 		/// <summary>
 		/// The render target for storing the glow of the bright parts in the scene.
@@ -75,6 +79,8 @@ namespace Burst.Graphics
         {
             // Create render target for storing luminance
             mLuminanceTarget = new RenderTarget2D(mGraphicsDevice, 1, 1, 1,
+                    SurfaceFormat.HalfVector2, RenderTargetUsage.DiscardContents);
+            mLastLuminanceTarget = new RenderTarget2D(mGraphicsDevice, 1, 1, 1,
                     SurfaceFormat.HalfVector2, RenderTargetUsage.DiscardContents);
 
             mLuminancePass = new TLuminanceChainPass(renderManager, 
@@ -108,7 +114,10 @@ namespace Burst.Graphics
             
 			mGraphicsDevice.DepthStencilBuffer = mRenderManager.OriginalDepthStencilBuffer;
 			
-			// Perform luminance measurement pass
+			// Perform luminance measurement pass, into the target that last frame's luminance is not in
+			RenderTarget2D lastLuminanceTarget = mLuminanceTarget;
+			mLuminanceTarget = mLastLuminanceTarget;
+			mLastLuminanceTarget = lastLuminanceTarget;
             mLuminancePass.Render(srcTexture, mLuminanceTarget);
 
 			Texture2D luminance = mLuminanceTarget.GetTexture();
@@ -217,6 +226,7 @@ namespace Burst.Graphics
 				mBlurTarget.Dispose();
 			}
 			mLuminanceTarget.Dispose();
+			mLastLuminanceTarget.Dispose();
 
 			IDisposable luminancePass = mLuminancePass;
 			luminancePass.Dispose();
