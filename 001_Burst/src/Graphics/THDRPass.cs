@@ -47,11 +47,20 @@ namespace Burst.Graphics
 		/// </summary>
 		private RenderTarget2D mLuminanceTarget;
 
+		/// <summary>
+		/// The render target holding last frame's luminance, which the adaptation reads.
+		/// </summary>
+		private RenderTarget2D mLastLuminanceTarget;
 
 		/// <summary>
 		/// The render target for storing the glow of the bright parts in the scene.
 		/// </summary>
 		private RenderTarget2D mGlowTarget;
+
+		/// <summary>
+		/// The render target of the glow's size that the horizontal blur writes to.
+		/// </summary>
+		private RenderTarget2D mBlurTarget;
 
 		/// <summary>
 		/// The render target for adding RGB of the FP16 and scene buffer together.
@@ -70,6 +79,8 @@ namespace Burst.Graphics
         {
             // Create render target for storing luminance
             mLuminanceTarget = new RenderTarget2D(mGraphicsDevice, 1, 1, 1,
+                    SurfaceFormat.HalfVector2, RenderTargetUsage.DiscardContents);
+            mLastLuminanceTarget = new RenderTarget2D(mGraphicsDevice, 1, 1, 1,
                     SurfaceFormat.HalfVector2, RenderTargetUsage.DiscardContents);
 
             mLuminancePass = new TLuminanceChainPass(renderManager, 
@@ -103,7 +114,10 @@ namespace Burst.Graphics
             
 			mGraphicsDevice.DepthStencilBuffer = mRenderManager.OriginalDepthStencilBuffer;
 			
-			// Perform luminance measurement pass
+			// Perform luminance measurement pass, into the target that last frame's luminance is not in
+			RenderTarget2D lastLuminanceTarget = mLuminanceTarget;
+			mLuminanceTarget = mLastLuminanceTarget;
+			mLastLuminanceTarget = lastLuminanceTarget;
             mLuminancePass.Render(srcTexture, mLuminanceTarget);
 
 			Texture2D luminance = mLuminanceTarget.GetTexture();
@@ -115,16 +129,16 @@ namespace Burst.Graphics
 			mGraphicsDevice.DepthStencilBuffer = mRenderManager.DepthStencilBuffer;
 
 			// Extract bright parts from the resulting image
-			mBrightPass.Render( srcTexture, mGlowTarget);
+			mBrightPass.Render( srcTexture, mAddRGBTarget);
 			
+			// Down-sample the bright parts into the glow texture
+			mDownSample4x4.Render(mAddRGBTarget.GetTexture(), mGlowTarget);
+
 			// Glow blurring
 			mGaussianBlurPass.Horizontal = true;
-			mGaussianBlurPass.Render(mGlowTarget.GetTexture(), mGlowTarget);
+			mGaussianBlurPass.Render(mGlowTarget.GetTexture(), mBlurTarget);
 			mGaussianBlurPass.Horizontal = false;
-			mGaussianBlurPass.Render(mGlowTarget.GetTexture(), mGlowTarget);
-
-			// Down-sample glow texture 
-			mDownSample4x4.Render(mGlowTarget.GetTexture(), mGlowTarget);
+			mGaussianBlurPass.Render(mBlurTarget.GetTexture(), mGlowTarget);
 
 			mToneMapping.Render(srcTexture, mAddRGBTarget );
 			// Add both surfaces together ie. adding RGB of the FP16 and scene buffer together
@@ -152,16 +166,25 @@ namespace Burst.Graphics
 					sourceTexture.Height / glowSizeFactor, 1, 
 					SurfaceFormat.HalfVector4, pp.MultiSampleType, 
 					pp.MultiSampleQuality);
+				mBlurTarget = new RenderTarget2D( mGraphicsDevice, 
+					mGlowTarget.Width, mGlowTarget.Height, 1, 
+					SurfaceFormat.HalfVector4, pp.MultiSampleType, 
+					pp.MultiSampleQuality);
 			}
 			else if ( (mGlowTarget.Width != (sourceTexture.Width / glowSizeFactor)) ||
 				(mGlowTarget.Height != (sourceTexture.Height / glowSizeFactor)) )
 			{		
 				mGlowTarget.Dispose();
 				mGlowTarget = null;
+				mBlurTarget.Dispose();
 				// Recreate render target
 				mGlowTarget = new RenderTarget2D( mGraphicsDevice, 
 					sourceTexture.Width / glowSizeFactor, 
 					sourceTexture.Height / glowSizeFactor, 1, 
+					SurfaceFormat.HalfVector4, pp.MultiSampleType, 
+					pp.MultiSampleQuality);
+				mBlurTarget = new RenderTarget2D( mGraphicsDevice, 
+					mGlowTarget.Width, mGlowTarget.Height, 1, 
 					SurfaceFormat.HalfVector4, pp.MultiSampleType, 
 					pp.MultiSampleQuality);
 			}
@@ -195,9 +218,15 @@ namespace Burst.Graphics
 		/// </summary>
 		public void Dispose()
 		{
-			mAddRGBTarget.Dispose();
-			mGlowTarget.Dispose();
+			// The targets of the add and the glow are made by the first Render
+			if ( mAddRGBTarget != null )
+			{
+				mAddRGBTarget.Dispose();
+				mGlowTarget.Dispose();
+				mBlurTarget.Dispose();
+			}
 			mLuminanceTarget.Dispose();
+			mLastLuminanceTarget.Dispose();
 
 			IDisposable luminancePass = mLuminancePass;
 			luminancePass.Dispose();
