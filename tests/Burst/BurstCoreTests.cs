@@ -168,5 +168,76 @@ namespace Tests.Burst
             Assert.Equal(new[] { light }, sceneManager.Camera.ActivePointLights);
             Assert.Equal(new Vector3(3, 2, -10), flag.WorldTransform.Translation);
         }
+
+        private class TBoxEntity : TEntity
+        {
+            public TBoxEntity(BoundingBox box)
+            {
+                mAABB = box;
+                mBoundingSphere = BoundingSphere.CreateFromBoundingBox(box);
+            }
+        }
+
+        private static void Near(Vector3 expected, Vector3 actual)
+        {
+            Assert.True((expected - actual).Length() < 1e-3f, string.Format("expected {0}, got {1}", expected, actual));
+        }
+
+        [Fact]
+        public void B4_GrandchildTakesItsAncestorsRotationAndScaleAndTheChaseCameraFacesItsNode()
+        {
+            TSceneNode ship = new TSceneNode("ship");
+            TSceneNode deck = new TSceneNode("deck");
+            TSceneNode mast = new TSceneNode("mast");
+            ship.AddChild(deck);
+            deck.AddChild(mast);
+            deck.Position = new Vector3(1, 0, 0);
+            deck.Rotation = Matrix.CreateFromAxisAngle(Vector3.UnitX, MathHelper.PiOver2);
+            deck.SetScale(2);
+            mast.Position = new Vector3(0, 1, 0);
+            BoundingBox box = new BoundingBox(-Vector3.One, Vector3.One);
+            mast.AddEntity(new TBoxEntity(box));
+            mast.AddEntity(new TBoxEntity(box));
+            TChaseCamera chase = new TChaseCamera(ship);
+
+            // The ship turns 45 degrees after the first frame and moves after the second, once the mast was drawn.
+            TGame game = null;
+            game = new TTestGame(true, frame =>
+            {
+                if (frame == 1)
+                {
+                    game.SceneManager.RootNode.AddChild(ship);
+                    game.SetCamera1(chase);
+                    ship.Rotation = Matrix.CreateFromAxisAngle(Vector3.UnitY, MathHelper.PiOver4);
+                }
+                else if (frame == 2)
+                {
+                    _ = mast.WorldTransform;
+                    ship.Position = new Vector3(0, 0, -10);
+                }
+                return frame == 3;
+            });
+            game.Run();
+
+            Matrix world = Matrix.CreateTranslation(mast.Position)
+                * Matrix.CreateScale(2) * deck.Rotation * Matrix.CreateTranslation(deck.Position)
+                * ship.Rotation * Matrix.CreateTranslation(ship.Position);
+            Vector3 point = new Vector3(1, 2, 3);
+            Near(Vector3.Transform(point, world), Vector3.Transform(point, mast.WorldTransform));
+            Vector3[] corners = new Vector3[8];
+            box.GetCorners(corners);
+            Vector3.Transform(corners, ref world, corners);
+            Vector3 min = corners[0], max = corners[0];
+            foreach (Vector3 corner in corners)
+            {
+                min = Vector3.Min(min, corner);
+                max = Vector3.Max(max, corner);
+            }
+            Near(min, mast.TransformedAABB.Min);
+            Near(max, mast.TransformedAABB.Max);
+            // Two unit boxes at the node's centre: a radius of sqrt(3), times the unit scale's length.
+            Assert.Equal(3f, mast.BoundingSphereVolume.Radius, 3);
+            Near(Vector3.Normalize(chase.LookAtPosition - chase.Position), Matrix.CreateFromQuaternion(chase.Rotation).Forward);
+        }
     }
 }

@@ -102,6 +102,7 @@ namespace Tests.Burst
             TCue3D stopped = null;
             TCue3D positioned = null;
             TCue3D reused = null;
+            AudioEmitter playingEmitter = null;
             Vector3 listenerPosition = Vector3.Zero;
             Vector3 listenerForward = Vector3.Zero;
             List<MediaState> music = new List<MediaState>();
@@ -132,6 +133,7 @@ namespace Tests.Burst
                 {
                     listenerPosition = TAudioManager.AudioListener.Position;
                     listenerForward = TAudioManager.AudioListener.Forward;
+                    playingEmitter = stopped.Emitter;
                     stopped.Cue.Stop(AudioStopOptions.Immediate);
                 }
                 else
@@ -144,7 +146,7 @@ namespace Tests.Burst
             Assert.Equal(new Vector3(10, 0, 0), listenerPosition);
             Assert.True((listenerForward - new Vector3(-1, 0, 0)).Length() < 1e-5f);
             Assert.Equal(1f, TAudioManager.Volume);
-            Assert.Same(emitter, stopped.Emitter);
+            Assert.Same(emitter, playingEmitter);
             Assert.Equal(new Vector3(1, 2, 3), positioned.Emitter.Position);
             Assert.True(positioned.Cue.IsPlaying);
             // The stopped cue was disposed and its holder went back to the pool for the next cue.

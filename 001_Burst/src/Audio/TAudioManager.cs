@@ -51,6 +51,7 @@ namespace Burst.Audio
                     {
                         // Clean up and store in the pool
                         mActive3DCues[i].Cue.Dispose();
+                        mActive3DCues[i].Emitter = null;
 
                         m3DCuePool.Push(mActive3DCues[i]);
 
@@ -70,7 +71,7 @@ namespace Burst.Audio
         {
             mVolume = MathHelper.Clamp(volume, 0.0f, 1.0f);
 
-            if(mDefaultCategory != null)
+            if(mAudioEngine != null)
                 mDefaultCategory.SetVolume(mVolume);
         }
 

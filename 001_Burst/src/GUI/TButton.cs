@@ -277,6 +277,7 @@ namespace Burst.GUI
             }
 
             mDrawCount = bounds.Length;         // 改變繪製次數
+            UpdateDestRect();
         }
         public void SetDestBound(Rectangle destRect)
         {

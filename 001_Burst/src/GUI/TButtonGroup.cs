@@ -101,6 +101,7 @@ namespace Burst.GUI
         public void RemoveAllButtons()
         {
             this.LostFocus();
+            this.mCurrentFocusIndex = 0;
             this.mButtons.Clear();
         }
         #endregion

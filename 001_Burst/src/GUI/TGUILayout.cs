@@ -212,7 +212,7 @@ namespace Burst.GUI
 			{
 				if(mButtonGroups.Count <= index)
 				{
-					if(mButtonGroups[mButtonGroups.Count-1].ButtonCount > 0)
+					if(mButtonGroups[mButtonGroups.Count-1].CanFocus && mButtonGroups[mButtonGroups.Count-1].ButtonCount > 0)
 					{
 						// Focus last group
 						mCurrentGroupIndex = mButtonGroups.Count-1;

@@ -211,7 +211,7 @@ namespace Burst.Game
 
         protected float CurrentFadingTime
         {
-            get { return mFadingTime; }
+            get { return mCurrentFadeTime; }
         }
 
         public bool IsGameExiting

@@ -329,9 +329,9 @@ namespace Burst.Physics
                 }
                 else
                 {
-                    mCollisionOffset.X = Math.Min(mCollisionOffset.X, depth.X);
-                    mCollisionOffset.Y = Math.Min(mCollisionOffset.Y, depth.Y);
-                    mCollisionOffset.Z = Math.Min(mCollisionOffset.Z, depth.Z);
+                    mCollisionOffset.X = Math.Abs(depth.X) > Math.Abs(mCollisionOffset.X) ? depth.X : mCollisionOffset.X;
+                    mCollisionOffset.Y = Math.Abs(depth.Y) > Math.Abs(mCollisionOffset.Y) ? depth.Y : mCollisionOffset.Y;
+                    mCollisionOffset.Z = Math.Abs(depth.Z) > Math.Abs(mCollisionOffset.Z) ? depth.Z : mCollisionOffset.Z;
                 }
             }
 

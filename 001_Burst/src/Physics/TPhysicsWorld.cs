@@ -18,6 +18,7 @@ namespace Burst.Physics
 
         private List<TBody> mStaticBodies = new List<TBody>();
         private List<TBody> mDynamicBodies = new List<TBody>();
+        private float mRemainingTime;
 
         #endregion
         #region Methods
@@ -33,9 +34,10 @@ namespace Burst.Physics
 
         public void SimulateFixedTimeStep(float dt)
         {
-            while (dt > 0.0f)
+            mRemainingTime += dt;
+            while (mRemainingTime >= sTimeStep)
             {
-                dt -= sTimeStep;
+                mRemainingTime -= sTimeStep;
                 AdvanceTime(sTimeStep);
             }
         }

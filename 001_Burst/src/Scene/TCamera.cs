@@ -146,8 +146,8 @@ namespace Burst.Scene
 
         public float AspectRatio { get { return mViewport.AspectRatio; } }
         public float FieldOfView { get { return mFieldOfView; } }
-        public float NearPlaneDist { get { return mViewport.MinDepth; } }
-        public float FarPlaneDist { get { return mViewport.MaxDepth; } }
+        public float NearPlaneDist { get { return mNear; } }
+        public float FarPlaneDist { get { return mFar; } }
         public Viewport Viewport { get { return mViewport; } set { mViewport = value; } }
         public Matrix View { get { return mView; } }
         public Matrix Projection { get { return mProjection; } }

@@ -66,7 +66,7 @@ namespace Burst.Scene
             this.mFrustum.Matrix = this.mView * this.mProjection;
 
             Vector3 unuseScale, unusePos;
-            this.mView.Decompose(out unuseScale, out this.mRotation, out unusePos);
+            Matrix.Invert(this.mView).Decompose(out unuseScale, out this.mRotation, out unusePos);
             this.mIsMatricesOutdated = false;
         }
         #endregion

@@ -62,7 +62,7 @@ namespace Burst.Scene
             {
                 if (mInheritOrientation)
                 {
-                    mDerivedRotation = mParent.Rotation * mRotation;
+                    mDerivedRotation = mRotation * mParent.DerivedRotation;
                 }
                 else
                 {
@@ -78,18 +78,18 @@ namespace Burst.Scene
                     mDerivedScale = mScale;
                 }
 
-                Vector3 transPosition;
-                Matrix parentRotation = mParent.Rotation;
-                Vector3.Transform(ref mPosition, ref parentRotation,out transPosition);
+                Vector3 transPosition = mParent.DerivedScale * mPosition;
+                Matrix parentRotation = mParent.DerivedRotation;
+                Vector3.Transform(ref transPosition, ref parentRotation,out transPosition);
 
                 mDerivedPosition = mParent.DerivedPosition + transPosition;
             }
 
+            mNeedRebuildTransform = true;
             UpdateTransform();
 
             mNeedUpdateFromParent = false;
             mNeedUpdateAllChildren = true;
-            mNeedRebuildTransform = true;
         }
 
         /// <summary>
@@ -177,6 +177,16 @@ namespace Burst.Scene
                 if (mNeedUpdateFromParent)
                     UpdateFromParent();
                 return mDerivedScale;
+            }
+        }
+
+        public Matrix DerivedRotation
+        {
+            get
+            {
+                if (mNeedUpdateFromParent)
+                    UpdateFromParent();
+                return mDerivedRotation;
             }
         }
 

@@ -67,6 +67,7 @@ namespace Burst.Scene
 
         public virtual void UpdateBoundingSphere()
         {
+            mBoundingSphere.Radius = mOriginalRadius;
             foreach(var entity in mEntities)
             {
                 mBoundingSphere.Radius = Math.Max(mBoundingSphere.Radius, (mBoundingSphere.Center - entity.BoundingSphereVolume.Center).Length() + entity.BoundingSphereVolume.Radius);
@@ -82,15 +83,15 @@ namespace Burst.Scene
             mBoundingSphere.Center = mDerivedPosition;
 
             var localTransform = WorldTransform;
-            Vector3 AABBMin, AABBMax;
-            Vector3.Transform(ref mAABB.Min, ref localTransform, out AABBMin);
-            Vector3.Transform(ref mAABB.Max, ref localTransform, out AABBMax);
-            Vector3 tMin = new Vector3(Math.Min(AABBMin.X, AABBMax.X),
-                                       Math.Min(AABBMin.Y, AABBMax.Y),
-                                       Math.Min(AABBMin.Z, AABBMax.Z));
-            Vector3 tMax = new Vector3(Math.Max(AABBMin.X, AABBMax.X),
-                                       Math.Max(AABBMin.Y, AABBMax.Y),
-                                       Math.Max(AABBMin.Z, AABBMax.Z));
+            Vector3[] corners = new Vector3[8];
+            mAABB.GetCorners(corners);
+            Vector3.Transform(corners, ref localTransform, corners);
+            Vector3 tMin = corners[0], tMax = corners[0];
+            for (int i = 1; i < corners.Length; ++i)
+            {
+                tMin = Vector3.Min(tMin, corners[i]);
+                tMax = Vector3.Max(tMax, corners[i]);
+            }
             
             mTransformedAABB = new BoundingBox(tMin, tMax);
         }

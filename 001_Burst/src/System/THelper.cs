@@ -74,15 +74,14 @@ namespace Burst.System
         }
 
         /// <summary>
-        /// Wraps the same way with Y in place of Z, but adds the half turn only when Y is strictly
-        /// positive, so (1,0) gives π/2 and (0,1) gives π.
+        /// Wraps the same way with Y in place of Z, so (1,0) gives 3π/2 and (0,1) gives π.
         /// </summary>
         public static float GetYawFromDirection(ref Vector2 direction)
         {
             float yaw = 0;
 
             yaw = (float)Math.Atan(direction.X / direction.Y);
-            if (direction.Y > 0.0f)
+            if (direction.Y >= 0.0f)
             {
                 yaw += MathHelper.Pi;
             }
@@ -104,7 +103,7 @@ namespace Burst.System
             float yaw = 0;
 
             yaw = (float)Math.Atan(x / z);
-            if (z > 0.0f)
+            if (z >= 0.0f)
             {
                 yaw += MathHelper.Pi;
             }
@@ -171,14 +170,9 @@ namespace Burst.System
             float x, y, z;
 
             float cosP = (float)Math.Cos(phi);
-            // With the cosine flipped and the sine already negative, a negative phi negates both x
-            // and z. On the unit equator, phi = π/3 gives (0.866, 0, 0.5) and phi = -π/3 gives
-            // (-0.866, 0, -0.5). The same flip for theta negates y as well.
-            if (phi < 0) cosP *= -1;
             float sinP = (float)Math.Sin(phi);
 
             float cosT = (float)Math.Cos(theta);
-            if (theta < 0) cosT *= -1;
             
             float sinT = (float)Math.Sin(theta);
 

@@ -43,6 +43,7 @@ namespace Burst.System
 					if (mCurrentTimer >= mMessageLife)
 					{
 						mMessages[--mCurrentMessageCount] = null;
+						mCurrentTimer = 0.0f;
 					}
 			}
 		}
