@@ -148,6 +148,34 @@ namespace Tests.Burst
         }
 
         [Fact]
+        public void B11_FocusPassesOverUnfocusableGroupsAndRestartsInARefilledGroup()
+        {
+            TMenuState menu = new TMenuState();
+            RunMenu(menu);
+            TGUILayout layout = new TGUILayout(menu.GUIManager);
+            TButtonGroup left = CreateGroup(menu.GUIManager, 0, 0, 50, 100);
+            layout.AddButtonGroup(left);
+            for (int i = 0; i < 2; ++i)
+            {
+                TButtonGroup locked = CreateGroup(menu.GUIManager, 200 + 200 * i, 0);
+                locked.CanFocus = false;
+                layout.AddButtonGroup(locked);
+            }
+
+            // Moving on from the first group finds no group that may take focus.
+            layout.FocusButton(0, 0);
+            layout.FocusNextGroup();
+            Assert.Same(left.GetButton(0), layout.CurrentFocusButton);
+
+            // A group cleared while its last button had focus starts again from its first button.
+            left.Focus(2);
+            left.RemoveAllButtons();
+            left.AddButton(new TButton(menu.GUIManager, "Button", new Rectangle(0, 0, 80, 32)));
+            left.FocusPrevious();
+            Assert.Same(left.GetButton(0), left.FocusButton);
+        }
+
+        [Fact]
         public void B11_AddButtonsGivesItsButtonsTheAskedSkin()
         {
             TMenuState menu = new TMenuState();
@@ -182,6 +210,23 @@ namespace Tests.Burst
 
             Assert.Equal(0.5f, box.Position.Y, 3);
             Assert.Equal(Vector3.Zero, box.Velocity);
+        }
+
+        [Fact]
+        public void B12_FixedStepSimulationKeepsTheRemainderForTheNextFrame()
+        {
+            TPhysicsWorld stepped = new TPhysicsWorld();
+            TPhysicsWorld halves = new TPhysicsWorld();
+            TBody once = CreateBox(Vector3.Zero, new Vector3(0.5f), 1f);
+            TBody twice = CreateBox(Vector3.Zero, new Vector3(0.5f), 1f);
+            stepped.AddDynamicBody(once);
+            halves.AddDynamicBody(twice);
+
+            stepped.Simulate(TPhysicsWorld.sTimeStep);
+            halves.SimulateFixedTimeStep(TPhysicsWorld.sTimeStep / 2);
+            Assert.Equal(0f, twice.Position.Y);
+            halves.SimulateFixedTimeStep(TPhysicsWorld.sTimeStep / 2);
+            Assert.Equal(once.Position, twice.Position);
         }
 
         [Fact]

@@ -29,6 +29,11 @@ namespace Tests.Burst
             Vector2 flat = new Vector2(-1, -2);
             Assert.Equal(THelper.GetYawFromDirection(-1, -2), THelper.GetYawFromDirection(ref flat));
             Assert.Equal(MathHelper.Pi + (float)Math.Atan(0.5), THelper.GetYawFromDirection(1, 2), 5);
+            // Straight along X, as the 3D overload and the neighbouring directions give it.
+            Vector3 right = Vector3.Right;
+            Vector2 flatRight = new Vector2(1, 0);
+            Assert.Equal(THelper.GetYawFromDirection(ref right), THelper.GetYawFromDirection(ref flatRight), 5);
+            Assert.Equal(THelper.GetYawFromDirection(ref right), THelper.GetYawFromDirection(1, 0), 5);
 
             Quaternion turned = Quaternion.CreateFromRotationMatrix(Matrix.CreateFromYawPitchRoll(0.7f, 0, 0));
             Assert.Equal(0.7f, THelper.GetYaw(ref turned), 4);
@@ -63,6 +68,8 @@ namespace Tests.Burst
 
             Vector3 pivot = Vector3.UnitX, axis = Vector3.Up, around = new Vector3(2, 0, 0);
             Near(new Vector3(1, 0, -1), THelper.RotateAroundPoint(ref around, ref pivot, ref axis, MathHelper.PiOver2));
+            // Spherical coordinates: a negative phi turns the other way round the equator.
+            Near(new Vector3(-0.866f, 0, 0.5f), THelper.GetPositionFromSC(1, -MathHelper.Pi / 3, MathHelper.PiOver2));
         }
 
         [Fact]
@@ -80,6 +87,11 @@ namespace Tests.Burst
             Assert.Equal(2, logger.MessageCount);
             Assert.Null(logger.GetMessage(2));
             Assert.Equal("c", logger.GetMessage(1));
+            // The next oldest lives a full span of its own.
+            logger.Update(0.5f);
+            Assert.Equal(2, logger.MessageCount);
+            logger.Update(0.5f);
+            Assert.Equal(1, logger.MessageCount);
         }
 
         [Fact]
