@@ -192,9 +192,9 @@ namespace Tests.Burst
             ship.AddChild(deck);
             deck.AddChild(mast);
             deck.Position = new Vector3(1, 0, 0);
-            deck.Rotation = Matrix.CreateFromAxisAngle(Vector3.UnitX, MathHelper.PiOver2);
+            deck.Rotation = Matrix.CreateFromAxisAngle(Vector3.UnitY, MathHelper.PiOver2);
             deck.SetScale(2);
-            mast.Position = new Vector3(0, 1, 0);
+            mast.Position = new Vector3(0, 0, 1);
             BoundingBox box = new BoundingBox(-Vector3.One, Vector3.One);
             mast.AddEntity(new TBoxEntity(box));
             mast.AddEntity(new TBoxEntity(box));

@@ -62,7 +62,7 @@ namespace Burst.Scene
             {
                 if (mInheritOrientation)
                 {
-                    mDerivedRotation = mRotation * mParent.DerivedRotation;
+                    mDerivedRotation = mParent.DerivedRotation * mRotation;
                 }
                 else
                 {
