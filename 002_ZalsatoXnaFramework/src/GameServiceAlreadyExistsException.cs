@@ -12,7 +12,7 @@ namespace Zalsato.Xna.Framework
 
         protected override string FormatString
         {
-            get { return "Zalsato.Xna.Framework.Properties.Resources.GameServiceAlreadyExists"; }
+            get { return Properties.Resources.GameServiceAlreadyExists; }
         }
     }
 }

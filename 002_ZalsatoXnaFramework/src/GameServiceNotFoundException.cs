@@ -12,7 +12,7 @@ namespace Zalsato.Xna.Framework
 
         protected override string FormatString
         {
-            get { return "Resources.GameServiceNotFound"; }
+            get { return Properties.Resources.GameServiceNotFound; }
         }
     }
 }

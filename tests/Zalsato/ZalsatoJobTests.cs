@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -101,12 +102,14 @@ namespace Tests.Zalsato
                 Assert.Same(scoped, screen.Services.GetService(typeof(IScoreService)));
                 Assert.Null(game.Services.GetService(typeof(IScoreService)));
                 Assert.Same(scoped, game.GetService<IScoreService>());
-                Assert.Throws<GameServiceAlreadyExistsException>(() => game.AddService<IScoreService>(new ScoreService(), true));
+                var exists = Assert.Throws<GameServiceAlreadyExistsException>(() => game.AddService<IScoreService>(new ScoreService(), true));
+                Assert.Contains(typeof(IScoreService).FullName, exists.Message);
                 // The screen's container falls back on the game's services.
                 Assert.Same(game.GetService<IInputService>(), screen.Services.GetService(typeof(IInputService)));
 
                 game.RemoveService<IScoreService>();
-                Assert.Throws<GameServiceNotFoundException>(() => game.GetService<IScoreService>());
+                var missing = Assert.Throws<GameServiceNotFoundException>(() => game.GetService<IScoreService>());
+                Assert.Contains(typeof(IScoreService).FullName, missing.Message);
                 var promoted = new ScoreService();
                 game.AddService<IScoreService>(promoted, true);
                 Assert.Same(promoted, game.Services.GetService(typeof(IScoreService)));
@@ -186,10 +189,12 @@ namespace Tests.Zalsato
             TextWriter output = Console.Out;
             var drawn = new StringWriter();
             Control panel = null, docked = null, anchored = null, stretched = null;
+            var renderTarget = typeof(Control).GetField("renderTarget", BindingFlags.NonPublic | BindingFlags.Instance);
+            object target = null;
             try
             {
                 Console.SetOut(drawn);
-                Run(2, game =>
+                Run(3, game =>
                 {
                     var ui = new UIComponent(game);
                     panel = new Control(game, "Panel");
@@ -213,6 +218,12 @@ namespace Tests.Zalsato
                 {
                     if (frame == 1)
                         panel.Size = new Size(300, 150);
+                    else if (frame == 2)
+                    {
+                        // A new text redraws the panel into the render target of its size that it already has.
+                        target = renderTarget.GetValue(panel);
+                        panel.Text = "Bye";
+                    }
                 });
             }
             finally
@@ -229,6 +240,8 @@ namespace Tests.Zalsato
             Assert.Equal(new Rectangle(100, 50, 30, 20), anchored.Bounds);
             // MiddleCenter inside the client bounds (8, 8, 284, 134) of a five by one text.
             Assert.Contains("(147.5, 74.5) Hello", drawn.ToString());
+            Assert.Contains("Bye", drawn.ToString());
+            Assert.Same(target, renderTarget.GetValue(panel));
         }
     }
 }

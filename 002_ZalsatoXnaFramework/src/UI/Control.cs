@@ -539,8 +539,8 @@ namespace Zalsato.Xna.Framework.UI
                         this.GraphicsDevice.PresentationParameters.MultiSampleType,
                         this.GraphicsDevice.PresentationParameters.MultiSampleQuality,
                         RenderTargetUsage.PreserveContents);
-                else if (this.renderTarget.Width != this.GraphicsDevice.PresentationParameters.BackBufferWidth ||
-                         this.renderTarget.Height != this.GraphicsDevice.PresentationParameters.BackBufferHeight)
+                else if (this.renderTarget.Width != this.Width ||
+                         this.renderTarget.Height != this.Height)
                 {
                     if (this.texture != null)
                         this.texture.Dispose();
@@ -625,6 +625,10 @@ namespace Zalsato.Xna.Framework.UI
                 case ImageLayout.Tile:
                     var addressU = this.GraphicsDevice.SamplerStates[0].AddressU;
                     var addressV = this.GraphicsDevice.SamplerStates[0].AddressV;
+                    // A deferred batch sets its own sampler states when it draws, so the tiles are drawn
+                    // in an immediate batch that ends before the states are restored.
+                    uiService.SpriteBatch.End();
+                    uiService.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
                     this.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
                     this.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
                     try
@@ -648,8 +652,10 @@ namespace Zalsato.Xna.Framework.UI
                     }
                     finally
                     {
+                        uiService.SpriteBatch.End();
                         this.GraphicsDevice.SamplerStates[0].AddressU = addressU;
                         this.GraphicsDevice.SamplerStates[0].AddressV = addressV;
+                        uiService.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
                     }
                     break;
 
@@ -692,7 +698,7 @@ namespace Zalsato.Xna.Framework.UI
                     case ImageLayout.Stretch:
                         uiService.SpriteBatch.Draw(texture,
                             Control.GetAlignmentRectangle(ref region, ref this.skinMargin, ContentAlignment.MiddleCenter),
-                            Control.GetAlignmentRectangle(ref this.skinRectangle, ref this.skinMargin, ContentAlignment.MiddleCenter),
+                            null,
                             Color.White);
                         break;
 
