@@ -223,6 +223,14 @@ namespace Tests.Zalsato
                         // A new text redraws the panel into the render target of its size that it already has.
                         target = renderTarget.GetValue(panel);
                         panel.Text = "Bye";
+                        // A point converted to the screen lands where Scale draws it, and converts back.
+                        var screenSpace = game.GetService<IScreenSpaceService>();
+                        var point = new Vector2(100, 50);
+                        screenSpace.Vector2ToScreen(ref point, out Vector2 onScreen);
+                        Vector3 drawn3 = Vector3.Transform(new Vector3(point, 0), screenSpace.Scale);
+                        Assert.Equal(new Vector2(drawn3.X, drawn3.Y), onScreen);
+                        screenSpace.ScreenToVector2(ref onScreen, out Vector2 back);
+                        Assert.True((point - back).Length() < 1e-3f);
                     }
                 });
             }

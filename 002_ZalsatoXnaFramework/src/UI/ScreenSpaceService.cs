@@ -160,10 +160,10 @@ namespace Zalsato.Xna.Framework.UI
         public void PointToScreen(ref Point point, out Point result)
         {
             result = new Point();
-            // Results truncate toward zero. With a ratio of 1.6, the point (401, 225) becomes
-            // (641, 360).
-            result.X = (int)(point.X * widthRatio);
-            result.Y = (int)(point.Y * heightRatio);
+            // Goes through Scale, so it lands where a point drawn through Scale is. Results truncate
+            // toward zero.
+            result.X = (int)(point.X * scale.M11 + scale.M41);
+            result.Y = (int)(point.Y * scale.M22 + scale.M42);
         }
 
         /// <summary>
@@ -178,10 +178,9 @@ namespace Zalsato.Xna.Framework.UI
         public void ScreenToPoint(ref Point point, out Point result)
         {
             result = new Point();
-            // Dividing also truncates, so a round trip can lose a unit: (641, 360) becomes (400,
-            // 225), not (401, 225).
-            result.X = (int)(point.X / widthRatio);
-            result.Y = (int)(point.Y / heightRatio);
+            // Dividing also truncates, so a round trip can lose a unit.
+            result.X = (int)((point.X - scale.M41) / scale.M11);
+            result.Y = (int)((point.Y - scale.M42) / scale.M22);
         }
 
         /// <summary>
@@ -198,8 +197,8 @@ namespace Zalsato.Xna.Framework.UI
             result = new Vector2();
             // The vector forms skip rounding, so converting there and back returns the original
             // value apart from float error.
-            result.X = vector.X * widthRatio;
-            result.Y = vector.Y * heightRatio;
+            result.X = vector.X * scale.M11 + scale.M41;
+            result.Y = vector.Y * scale.M22 + scale.M42;
         }
 
         /// <summary>
@@ -214,8 +213,8 @@ namespace Zalsato.Xna.Framework.UI
         public void ScreenToVector2(ref Vector2 point, out Vector2 result)
         {
             result = new Vector2();
-            result.X = point.X / widthRatio;
-            result.Y = point.Y / heightRatio;
+            result.X = (point.X - scale.M41) / scale.M11;
+            result.Y = (point.Y - scale.M42) / scale.M22;
         }
 
         #endregion
@@ -260,8 +259,7 @@ namespace Zalsato.Xna.Framework.UI
             float basis = (1.0f - .8f) / 2.0f;
             // Content is shrunk to 80%, scaled by the ratios, then shifted by 10% of the back
             // buffer. At 1280×720, the basis corners (0, 0) and (800, 450) land at (128, 72) and
-            // (1152, 648). The conversion methods use the bare ratios without this shrink and
-            // offset, so their results do not match positions drawn through Scale.
+            // (1152, 648). The conversion methods go through the same shrink and offset.
             scale =
                 Matrix.CreateScale(.8f, .8f, 1) *
                 Matrix.CreateScale(widthRatio, heightRatio, 1) *
