@@ -232,6 +232,16 @@ namespace Tests.Zalsato
                         screenSpace.ScreenToVector2(ref onScreen, out Vector2 back);
                         Assert.True((point - back).Length() < 1e-3f);
                     }
+                    else
+                    {
+                        // A replacement user interface takes the place of a disposed one.
+                        var ui = game.GetService<IUIService>();
+                        game.Components.Remove((IGameComponent)ui);
+                        ((UIComponent)ui).Dispose();
+                        var replacement = new UIComponent(game);
+                        game.Components.Add(replacement);
+                        Assert.Same(replacement, game.GetService<IUIService>());
+                    }
                 });
             }
             finally

@@ -63,6 +63,9 @@ namespace Zalsato.Xna.Framework.UI {
                     if(this.Game.GetService<IUIService>(false) == this) {
                         this.Game.RemoveService<IUIService>();
                     }
+                    if(this.Game.GetService<IInternalUIService>(false) == this) {
+                        this.Game.RemoveService<IInternalUIService>();
+                    }
 
                 } // lock
             }
