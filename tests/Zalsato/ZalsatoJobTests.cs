@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Zalsato.Xna.Framework;
@@ -126,6 +127,7 @@ namespace Tests.Zalsato
             GameStateComponent gameState = null;
             StepScreen title = null, play = null;
             CountingComponent playPart = null;
+            Texture2D titleArt = null;
             Run(3, game =>
             {
                 gameState = new GameStateComponent(game);
@@ -139,7 +141,10 @@ namespace Tests.Zalsato
             }, (game, frame) =>
             {
                 if (frame == 1)
+                {
                     title.Next = play;
+                    titleArt = title.Content.Load<Texture2D>("Title");
+                }
             });
 
             Assert.Same(play, gameState.CurrentScreen);
@@ -150,6 +155,8 @@ namespace Tests.Zalsato
             Assert.Equal(2, title.Updates);
             Assert.Equal(2, play.Updates);
             Assert.Equal(2, playPart.Updates);
+            // The game's end disposes the screens, and with them what they loaded.
+            Assert.True(titleArt.IsDisposed);
         }
 
         [Fact]

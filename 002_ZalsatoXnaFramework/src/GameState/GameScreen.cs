@@ -271,6 +271,8 @@ namespace Zalsato.Xna.Framework.GameState
                         if (d != null)
                             d.Dispose();
                     }
+                    // What the screen loaded through its own content manager goes with it.
+                    this.content.Dispose();
                 }
             }
 
