@@ -62,9 +62,9 @@ namespace Zalsato.Xna.Framework
                             for (int i = 0; i < part.PrimitiveCount; i++)
                             {
                                 int ind = i * 3;
-                                ushort v3 = (ushort)(shrtarray[ind + 2] + offset);
-                                ushort v2 = (ushort)(shrtarray[ind + 1] + offset);
-                                ushort v1 = (ushort)(shrtarray[ind + 0] + offset);
+                                int v3 = shrtarray[ind + 2] + offset;
+                                int v2 = shrtarray[ind + 1] + offset;
+                                int v1 = shrtarray[ind + 0] + offset;
 
                                 if (!((positions[v1] - positions[v2]).IsZeroLength()) &&
                                     !((positions[v2] - positions[v3]).IsZeroLength()) &&
@@ -80,8 +80,7 @@ namespace Zalsato.Xna.Framework
                             break;
                         case IndexElementSize.ThirtyTwoBits:
                             int[] intarray = new int[part.PrimitiveCount * 3];
-                            // This mirrors the 16-bit case, with four-byte elements and no
-                            // narrowing of the rebased indices.
+                            // This mirrors the 16-bit case, with four-byte elements.
                             mesh.IndexBuffer.GetData(part.StartIndex * sizeof(int), intarray, 0, part.PrimitiveCount * 3);
                             for (int i = 0; i < part.PrimitiveCount; i++)
                             {

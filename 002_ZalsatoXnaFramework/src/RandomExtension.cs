@@ -45,11 +45,11 @@ namespace Zalsato.Xna.Framework {
             return NextQuaternion(random, min, max, min, max, min, max);
         }
         public static Quaternion NextQuaternion(this Random random, float minX, float maxX, float minY, float maxY, float minZ, float maxZ) {
-            return Quaternion.CreateFromAxisAngle(new Vector3 {
-                    X = (float)random.NextDouble() * (maxX - minX) + minX,
-                    Y = (float)random.NextDouble() * (maxY - minY) + minY,
-                    Z = (float)random.NextDouble() * (maxZ - minZ) + minZ},
-                angle: 0f);
+            // X, Y and Z are the angles about those axes: pitch, yaw and roll.
+            return Quaternion.CreateFromYawPitchRoll(
+                    pitch: (float)random.NextDouble() * (maxX - minX) + minX,
+                    yaw: (float)random.NextDouble() * (maxY - minY) + minY,
+                    roll: (float)random.NextDouble() * (maxZ - minZ) + minZ);
         }
     }
 }

@@ -38,6 +38,9 @@ namespace Tests.Zalsato
                 PreStep(elapsed);
                 return Solve(elapsed);
             }
+
+            public void Added() { OnAdded(); }
+            public void Removed() { OnRemoved(); }
         }
 
         private static CollisionBox Box()
@@ -84,6 +87,12 @@ namespace Tests.Zalsato
         public void BoxSphereDetector_ReportsOnlyTouchingPair()
         {
             CheckDetector(new BoxSphereCollisionDetector(), Box(), x => Place(Sphere(), x));
+
+            // A center inside the box is pushed out through the nearest face.
+            var inside = new Recorder();
+            new BoxSphereCollisionDetector().Detect(Place(Box(), 0), Place(Sphere(), 0.75f), new CollisionContext(inside));
+            Assert.Equal(1.25f, inside.Depth, 4);
+            Assert.Equal(-1f, inside.Normal.X, 4);
         }
 
         [Fact]
@@ -141,6 +150,10 @@ namespace Tests.Zalsato
             Assert.Equal(-1f, normal.X, 4);
             ray.Position.Y = 2;
             Assert.False(sphere.IntersectsWith(ref ray, out position, out normal, out t));
+            // A segment shorter than the radius still hits where it crosses the surface.
+            ray = new CollisionRay { Position = new Vector3(-1.2f, 0, 0), Vector = new Vector3(0.5f, 0, 0) };
+            Assert.True(sphere.IntersectsWith(ref ray, out position, out normal, out t));
+            Assert.Equal(0.4f, t, 4);
 
             sphere.Radius = 2;
             float mass;
@@ -169,12 +182,16 @@ namespace Tests.Zalsato
             }
             link.RigidBody0 = bodies[0];
             link.RigidBody1 = bodies[1];
-            Assert.Contains(link, bodies[1].Constraints.Items);
+            // Added to the simulation, the link is in each body's list once; removed, in none.
+            link.Added();
+            Assert.Same(link, Assert.Single(bodies[1].Constraints.Items));
 
             // The anchors are 1 apart; the bodies close the gap beyond the 0.05 tolerance in one second.
             Assert.True(link.Step(1f / 60));
             Assert.True(bodies[0].Velocity.X > 0);
             Assert.Equal(0.95f, bodies[0].Velocity.X - bodies[1].Velocity.X, 4);
+            link.Removed();
+            Assert.Empty(bodies[0].Constraints.Items);
         }
     }
 }

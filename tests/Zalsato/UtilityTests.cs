@@ -173,6 +173,8 @@ namespace Tests.Zalsato
                 Assert.InRange(v.X, 0, 1);
                 Assert.InRange(v.Y, 10, 11);
                 Assert.InRange(v.Z, -5, -4);
+                // A yaw drawn between 1 and 2 turns the quaternion by that angle.
+                Assert.InRange(2 * Math.Acos(random.NextQuaternion(0, 0, 1, 2, 0, 0).W), 1, 2);
             }
         }
 
@@ -208,6 +210,12 @@ namespace Tests.Zalsato
             Assert.Equal(new[] { Vector3.One, new Vector3(0, 0, 5), new Vector3(1, 0, 5), new Vector3(0, 1, 5), new Vector3(1, 0, 5),
                 new Vector3(9, 9, 9), Vector3.Zero, Vector3.UnitX }, positions);
             Assert.Equal(new[] { 3, 2, 1, 7, 6, 5 }, indices);
+
+            // Rebased 16-bit indices run past 65535 without wrapping.
+            positions = new List<Vector3>(new Vector3[65536]);
+            indices.Clear();
+            model.Extract(positions, indices);
+            Assert.Equal(new[] { 65538, 65537, 65536, 65542, 65541, 65540 }, indices);
         }
 
         [Fact]

@@ -112,6 +112,9 @@ namespace Tests.Zalsato
                         still.Project(new Vector2(600, 150), out position, out vector);
                         Near(new Vector3(0, 0, 9.9f), position);
                         Near(-Vector3.UnitZ, Vector3.Normalize(vector));
+                        // Aligning it anew rebuilds the projection for the new viewport.
+                        still.HorizontalAlignment = ViewportHorizontalAlignment.Full;
+                        Assert.Equal(300f / 800f, still.Projection.M11 / still.Projection.M22, 4);
                         lookAt.Enabled = true;
                         break;
                     case 3:
@@ -121,6 +124,9 @@ namespace Tests.Zalsato
                     case 4:
                         // One 1/60 s step of the critically damped spring toward (0, 30, 30).
                         Near(new Vector3(0, 0.3f, 0.3f), chase.Position);
+                        // A removed active camera is no longer the active one.
+                        viewpoint.Cameras.Remove(chase);
+                        Assert.Null(viewpoint.ActiveCamera);
                         break;
                 }
             });
@@ -329,6 +335,16 @@ namespace Tests.Zalsato
                 Assert.Same(effect.Techniques["ApplyShadow"], effect.CurrentTechnique);
                 Assert.Equal(camera.View, effect.Parameters["View"].GetValueMatrix());
                 Assert.Equal(camera.Projection, effect.Parameters["Projection"].GetValueMatrix());
+
+                // A clone, whose source already holds the shadow map size, scales its splits the same way.
+                var clone = (PssmEffect)effect.Clone(game.GraphicsDevice);
+                clone.EnableDefaultLighting();
+                clone.BeginPssm(new BoundingBox(new Vector3(-10, -10, -100), new Vector3(10, 10, -1)));
+                clone.BeginCreateShadow(0);
+                clone.EndCreateShadow(0);
+                clone.BeginApplyShadow();
+                Assert.Equal(effect.Parameters["SplitViewProjections"].GetValueMatrixArray(1),
+                    clone.Parameters["SplitViewProjections"].GetValueMatrixArray(1));
             });
         }
     }

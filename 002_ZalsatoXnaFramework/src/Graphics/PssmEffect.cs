@@ -137,6 +137,9 @@ namespace Zalsato.Xna.Framework.Graphics
             light2.DiffuseColor = Vector3.Zero;
             light2.SpecularColor = Vector3.Zero;
 
+            // A clone source may already hold the size, so it is cleared first to make the
+            // assignment below build the shadow maps, texture scale and PCF samples.
+            shadowMapSizeEffectParameter.SetValue(0);
             ShadowMapSize = 1024;
             ShadowBias = 0f;
             ShadowAlpha = 0.5f;

@@ -126,10 +126,10 @@ namespace Zalsato.Xna.Framework.Input
                 direction.X = 1.0f;
             }
 
-            // The zero vector is skipped because normalizing it yields NaN. A diagonal (1,-1)
-            // becomes about (0.707,-0.707), so diagonal speed matches straight speed. Any small
-            // stick tilt is also raised to full speed.
-            if (direction.X != 0.0f || direction.Y != 0.0f)
+            // Only a direction longer than one is normalized. A diagonal (1,-1) becomes about
+            // (0.707,-0.707), so diagonal speed matches straight speed, and a small stick tilt
+            // keeps its slower speed.
+            if (direction.X * direction.X + direction.Y * direction.Y > 1.0f)
             {
                 direction.Normalize();
             }

@@ -211,11 +211,10 @@ namespace Zalsato.Xna.Framework.Input
         /// <returns>The value of the left thumbstick.</returns>
         public Vector2 GetGamePadLeftThumbStickDelta(int index)
         {
-            // Subtracts current from previous, so the sign runs opposite to the motion: a stick X
-            // that moves from 0.2 to 0.5 gives -0.3.
+            // Subtracts previous from current, so a stick X that moves from 0.2 to 0.5 gives 0.3.
             return
-                this.previousLeftThumbStick[index] -
-                this.currentLeftThumbStick[index];
+                this.currentLeftThumbStick[index] -
+                this.previousLeftThumbStick[index];
         }
         /// <summary>
         /// Gets the right thumbstick value.
@@ -240,10 +239,10 @@ namespace Zalsato.Xna.Framework.Input
         /// <returns>The value of the right thumbstick.</returns>
         public Vector2 GetGamePadRightThumbStickDelta(int index)
         {
-            // Uses the same order as the left stick, previous minus current.
+            // Uses the same order as the left stick, current minus previous.
             return
-                this.previousRightThumbStick[index] -
-                this.currentRightThumbStick[index];
+                this.currentRightThumbStick[index] -
+                this.previousRightThumbStick[index];
         }
         /// <summary>
         /// Gets the left trigger value.
@@ -260,11 +259,11 @@ namespace Zalsato.Xna.Framework.Input
         /// <returns>The value of the left trigger.</returns>
         public float GetGamePadLeftTriggerDelta(int index)
         {
-            // Previous minus current, so pulling a trigger further gives a negative value: moving
-            // from 0.1 to 0.4 yields -0.3.
+            // Current minus previous, so pulling a trigger further gives a positive value: moving
+            // from 0.1 to 0.4 yields 0.3.
             return
-                this.previousLeftTrigger[index] -
-                this.currentLeftTrigger[index];
+                this.currentLeftTrigger[index] -
+                this.previousLeftTrigger[index];
         }
         /// <summary>
         /// Gets the right trigger value.
@@ -282,8 +281,8 @@ namespace Zalsato.Xna.Framework.Input
         public float GetGamePadRightTriggerDelta(int index)
         {
             return
-                this.previousRightTrigger[index] -
-                this.currentRightTrigger[index];
+                this.currentRightTrigger[index] -
+                this.previousRightTrigger[index];
         }
         /// <summary>
         /// Gets a value indicating if the specified gamepad button is up.

@@ -63,8 +63,8 @@ namespace Zalsato.Xna.Framework.Physics
             float r2 = Radius * Radius;
             float length2 = ray.Vector.LengthSquared();
 
-            // the ray may not be shorter that the radius
-            if (length2 < r2)
+            // a ray of zero length has no direction to follow
+            if (length2 <= 0.0f)
             {
                 position = Vector3.Zero;
                 normal = Vector3.Zero;

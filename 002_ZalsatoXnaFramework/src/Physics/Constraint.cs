@@ -2,8 +2,7 @@
  * Base type for physics constraints. Each instance takes a unique id from one counter shared by
  * all subclasses. Subclasses supply PreStep, which runs before a solver iteration, and Solve,
  * which does the solving and returns a bool. OnAdded sets the Registered bit in Flags and
- * OnRemoved clears it, leaving every other bit as it was. Flags already starts with Registered
- * set.
+ * OnRemoved clears it, leaving every other bit as it was.
  */
 using System;
 using System.Linq;
@@ -48,7 +47,7 @@ namespace Zalsato.Xna.Framework.Physics
         /// <summary>
         /// A set of flags that can effect how the constraint is solved.
         /// </summary>
-        public ConstraintFlags Flags = ConstraintFlags.Registered;
+        public ConstraintFlags Flags;
 
         #endregion
 

@@ -167,13 +167,13 @@ namespace Zalsato.Xna.Framework.Viewpoint
             get { return horizontalAlignment; }
             set
             {
-                // Only the viewport is rebuilt here. Projection keeps the aspect ratio it was
-                // built with until UpdateProjection runs again, for example after a device reset
-                // or a field-of-view change.
+                // The projection is rebuilt after the viewport, since it takes the viewport's
+                // aspect ratio.
                 if (horizontalAlignment != value)
                 {
                     horizontalAlignment = value;
                     UpdateViewport();
+                    UpdateProjection();
                 }
             }
         }
@@ -190,6 +190,7 @@ namespace Zalsato.Xna.Framework.Viewpoint
                 {
                     verticalAlignment = value;
                     UpdateViewport();
+                    UpdateProjection();
                 }
             }
         }

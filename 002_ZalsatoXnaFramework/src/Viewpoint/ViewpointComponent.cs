@@ -155,6 +155,10 @@ namespace Zalsato.Xna.Framework.Viewpoint
             }
 
             e.Item.EnabledChanged -= cameraEnabledChangedEventHandler;
+            if (activeCamera == e.Item)
+            {
+                activeCamera = null;
+            }
         }
 
         private void OnCameraEnabledChanged(object sender, EventArgs e)

@@ -195,6 +195,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public float GetValueSingle() { return Get<float>(); }
         public Vector3 GetValueVector3() { return Get<Vector3>(); }
         public Matrix GetValueMatrix() { return Get<Matrix>(); }
+        public Matrix[] GetValueMatrixArray(int count) { Matrix[] values = new Matrix[count]; System.Array.Copy(Get<Matrix[]>(), values, count); return values; }
         public Texture2D GetValueTexture2D() { return value as Texture2D; }
     }
 

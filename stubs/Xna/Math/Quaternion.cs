@@ -37,6 +37,11 @@ namespace Microsoft.Xna.Framework
             return new Quaternion(axis.X * s, axis.Y * s, axis.Z * s, (float)Math.Cos(angle * 0.5f));
         }
 
+        public static Quaternion CreateFromYawPitchRoll(float yaw, float pitch, float roll)
+        {
+            return CreateFromRotationMatrix(Matrix.CreateFromYawPitchRoll(yaw, pitch, roll));
+        }
+
         // Reads the rotation out of the upper 3x3 of a row-vector matrix, through its largest diagonal term.
         public static Quaternion CreateFromRotationMatrix(Matrix matrix)
         {

@@ -134,6 +134,7 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
 
                     if (Math.Abs(den) < 1e-006f)
                     {
+                        CollisionPointCollection.Recycle(collisionPoints);
                         return;
                     }
 

@@ -3,7 +3,8 @@
  * center into the box's local frame, clamps it to the box to get the nearest box point, and
  * compares that distance with the radius widened by the tolerance. On contact, the nearest point,
  * taken back to world space, becomes the single contact. The contact carries the unit normal from
- * the sphere's center toward that point and a depth of radius minus distance. It goes to the
+ * the sphere's center toward that point and a depth of radius minus distance; a center inside the
+ * box takes the nearest face point, the reversed normal and radius plus distance. It goes to the
  * context's collided notification in a pooled collection that is recycled afterwards.
  */
 using System;
@@ -66,11 +67,24 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
                     MathHelper.Clamp(sphereCenter.Y, -box.Extents.Y, box.Extents.Y),
                     MathHelper.Clamp(sphereCenter.Z, -box.Extents.Z, box.Extents.Z));
 
+            // A center inside the box is its own closest point, so the reference point moves onto
+            // the nearest face instead; the normal is then turned around and the distance added.
+            float inside = reference == sphereCenter ? -1.0f : 1.0f;
+            if (inside < 0.0f)
+            {
+                Vector3 gap = box.Extents - new Vector3(Math.Abs(sphereCenter.X), Math.Abs(sphereCenter.Y), Math.Abs(sphereCenter.Z));
+                if (gap.X <= gap.Y && gap.X <= gap.Z)
+                    reference.X = sphereCenter.X < 0.0f ? -box.Extents.X : box.Extents.X;
+                else if (gap.Y <= gap.Z)
+                    reference.Y = sphereCenter.Y < 0.0f ? -box.Extents.Y : box.Extents.Y;
+                else
+                    reference.Z = sphereCenter.Z < 0.0f ? -box.Extents.Z : box.Extents.Z;
+            }
+
             // find delta between the reference point and the object
             float deltaX = reference.X - sphereCenter.X;
             // Clamping each local coordinate to the half-sizes gives the box point nearest the
-            // sphere's center; when the center is inside the box it equals the center and the
-            // distance is zero.
+            // sphere's center.
             float deltaY = reference.Y - sphereCenter.Y;
             // Example: extents (1,1,1), local center (3,0,0), radius 2.5 and zero tolerance give
             // reference (1,0,0) and distance squared 4. That is under 6.25, so they touch, and the
@@ -83,7 +97,7 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
             // if distance squared is less than our radius squared, we are colliding
             // similiar to sphere collision, do not alculate square roots unless we are colliding
             // http://xna.moacommunity.com/forums/yaf_postst716_XNA-3D-Collision-Detection.aspx
-            if (distanceSquared > sphereRadius * sphereRadius)
+            if (inside > 0.0f && distanceSquared > sphereRadius * sphereRadius)
                 return;
 
             // Convert the reference point back to world space
@@ -101,21 +115,20 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
 
             // Normal is from sphere's center to box's reference point
             Vector3 normal;
-            normal.X = deltaX - sphere.Position.X;
-            normal.Y = deltaY - sphere.Position.Y;
-            normal.Z = deltaZ - sphere.Position.Z;
-            // For a pure rotation, when the sphere's center lies inside or on the box the
-            // reference point equals it, so this vector is zero.
+            normal.X = (deltaX - sphere.Position.X) * inside;
+            normal.Y = (deltaY - sphere.Position.Y) * inside;
+            normal.Z = (deltaZ - sphere.Position.Z) * inside;
+            // For a pure rotation, when the sphere's center lies on the box the reference point
+            // equals it, so this vector is zero.
             Vector3Extension.SafeNormalize(ref normal);
 
             // The sphere's radius minus the distance between reference point and sphere's center is the depth of the collision
-            float depth = sphere.Radius - (float)Math.Sqrt(distanceSquared);
+            float depth = sphere.Radius - inside * (float)Math.Sqrt(distanceSquared);
 
             // Retrieve an intersection point
             CollisionPoint collisionPoint = CollisionPoint.Retrieve();
             // Depth leaves out the tolerance, so a contact accepted only because of it has
-            // negative depth, and a center inside the box always gives a depth equal to the
-            // radius.
+            // negative depth.
             collisionPoint.RelativePosition0.X = deltaX - shape0.CollisionGroup.Position.X;
             collisionPoint.RelativePosition0.Y = deltaY - shape0.CollisionGroup.Position.Y;
             collisionPoint.RelativePosition0.Z = deltaZ - shape0.CollisionGroup.Position.Z;
