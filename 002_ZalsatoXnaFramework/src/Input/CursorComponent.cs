@@ -2,9 +2,9 @@
  * Draws a texture as an on-screen pointer and moves it each frame from the left thumbstick, the
  * d-pad or the W, A, S and D keys, keeping it inside the graphics viewport. Initialize fetches the
  * input service and places the pointer at the viewport centre. Update turns input into a
- * direction, normalizes it, scales it by Speed in pixels per second and clamps the result. Setting
- * TextureName loads the texture, and the texture's centre becomes the draw origin, so Position
- * marks the middle of the sprite. LoadContent creates the sprite batch that Draw uses.
+ * direction, normalizes it if longer than one, scales it by Speed in pixels per second and clamps
+ * the result. Setting TextureName loads the texture, and the texture's centre becomes the draw
+ * origin, so Position marks the middle of the sprite. LoadContent creates the sprite batch that Draw uses.
  */
 using System;
 using Microsoft.Xna.Framework;
