@@ -2,9 +2,9 @@
  * Draws a texture as an on-screen pointer and moves it each frame from the left thumbstick, the
  * d-pad or the W, A, S and D keys, keeping it inside the graphics viewport. Initialize fetches the
  * input service and places the pointer at the viewport centre. Update turns input into a
- * direction, normalizes it, scales it by Speed in pixels per second and clamps the result. Setting
- * TextureName loads the texture, and the texture's centre becomes the draw origin, so Position
- * marks the middle of the sprite. LoadContent creates the sprite batch that Draw uses.
+ * direction, normalizes it if longer than one, scales it by Speed in pixels per second and clamps
+ * the result. Setting TextureName loads the texture, and the texture's centre becomes the draw
+ * origin, so Position marks the middle of the sprite. LoadContent creates the sprite batch that Draw uses.
  */
 using System;
 using Microsoft.Xna.Framework;
@@ -126,10 +126,10 @@ namespace Zalsato.Xna.Framework.Input
                 direction.X = 1.0f;
             }
 
-            // The zero vector is skipped because normalizing it yields NaN. A diagonal (1,-1)
-            // becomes about (0.707,-0.707), so diagonal speed matches straight speed. Any small
-            // stick tilt is also raised to full speed.
-            if (direction.X != 0.0f || direction.Y != 0.0f)
+            // Only a direction longer than one is normalized. A diagonal (1,-1) becomes about
+            // (0.707,-0.707), so diagonal speed matches straight speed, and a small stick tilt
+            // keeps its slower speed.
+            if (direction.X * direction.X + direction.Y * direction.Y > 1.0f)
             {
                 direction.Normalize();
             }
