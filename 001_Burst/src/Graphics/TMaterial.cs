@@ -103,10 +103,7 @@ namespace Burst.Graphics
 			                               mMaterialRenderer,
 			                               mRendererIndex);
 			mtrl.mEffect = mEffect;
-			mtrl.mEffectParameters = new EffectParameter[(int)TParamType.TypeCount];
-			for (int i = 0; i < (int)TParamType.TypeCount; ++i)
-				mtrl.mEffectParameters[i] = mEffect.Parameters[((TParamType)i).ToString()];
-			mtrl.mWorldParameter = mWorldParameter;
+			mtrl.LookUpEffectParameters();
 			mtrl.mDiffuseColor = mDiffuseColor;
 			mtrl.mSpecularColor = mSpecularColor;
 			mtrl.MaterialType = mMaterialType;
@@ -122,6 +119,11 @@ namespace Burst.Graphics
 		{
 			mMaterialRenderer.SetEffectAndMaterial(mRendererIndex, effect, this);
 			mEffect = effect;
+			LookUpEffectParameters();
+		}
+
+		private void LookUpEffectParameters()
+		{
 			mEffectParameters = new EffectParameter[(int)TParamType.TypeCount];
 			for (int i = 0; i < (int)TParamType.TypeCount; ++i)
 				mEffectParameters[i] = mEffect.Parameters[((TParamType)i).ToString()];
@@ -382,12 +384,9 @@ namespace Burst.Graphics
 			set
 			{
 				mEffect = value.Clone(mGraphicsDevice);
-				mEffectParameters = new EffectParameter[(int)TParamType.TypeCount];
-				for (int i = 0; i < (int)TParamType.TypeCount; ++i)
-					mEffectParameters[i] = mEffect.Parameters[((TParamType)i).ToString()];
+				LookUpEffectParameters();
 
 				BindAllParameters();
-				mWorldParameter = mEffect.Parameters["World"];
 			}
 		}
 
