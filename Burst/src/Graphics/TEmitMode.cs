@@ -11,11 +11,4 @@ namespace Burst.Graphics
         DiskMode,
         RingMode, RingSpreadMode
     }
-
-    public enum TAlignMode
-    {
-        ViewAilgn,
-        NormalAlign,
-        ModeCount
-    }
 }

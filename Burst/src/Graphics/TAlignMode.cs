@@ -1,0 +1,9 @@
+namespace Burst.Graphics
+{
+    public enum TAlignMode
+    {
+        ViewAilgn,
+        NormalAlign,
+        ModeCount
+    }
+}
