@@ -47,7 +47,7 @@ namespace Burst.Graphics
                 return;
             }
 
-            ts = TimeSpan.FromSeconds(dt);
+            mElapsedTime = TimeSpan.FromSeconds(dt);
         }
 
         // Return bone's world transform.
@@ -62,12 +62,12 @@ namespace Burst.Graphics
 
         public override void PreDraw()
         {
-            if (ts.TotalMilliseconds > 0.0)
+            if (mElapsedTime.TotalMilliseconds > 0.0)
             {
-                mAnimationController.Update(ts, mOffsetMatrix);
+                mAnimationController.Update(mElapsedTime, mOffsetMatrix);
                 if (mIsTwoBodyPart)
-                    mAnimationControllerUpper.Update(ts, mOffsetMatrix);
-                ts = sZeroTimeSpan;
+                    mAnimationControllerUpper.Update(mElapsedTime, mOffsetMatrix);
+                mElapsedTime = sZeroTimeSpan;
             }
 
 
@@ -125,8 +125,8 @@ namespace Burst.Graphics
                 // This is for body parameter
                 for (int meshIndex = 0; meshIndex < mMeshEntities.Count; ++meshIndex)
                 {
-                    int material_count = mMeshEntities[meshIndex].MaterialCount;
-                    for (int p = 0; p < material_count; p++)
+                    int materialCount = mMeshEntities[meshIndex].MaterialCount;
+                    for (int p = 0; p < materialCount; p++)
                     {
                         TMaterial material = mMeshEntities[meshIndex].GetMaterial(p);
                         material.GetCachedParameter(0).SetValue(mBoneMatrices);
@@ -184,8 +184,8 @@ namespace Burst.Graphics
 
             TMeshEntity meshEntity = new TMeshEntity(mSkinnedModel.Model);
             Model model = mSkinnedModel.Model;
-            int part_count = model.Meshes[0].MeshParts.Count;
-            for (int j = 0; j < part_count; ++j)
+            int partCount = model.Meshes[0].MeshParts.Count;
+            for (int j = 0; j < partCount; ++j)
             {
                 TMaterial material = mMaterialManager.GetMaterial(fileID,
                     model, j, effectFileID);
@@ -220,10 +220,10 @@ namespace Burst.Graphics
             mMeshEntities.Add(meshEntity);
 
             // Setup effects
-            int part_count = meshEntity.MaterialCount;
+            int partCount = meshEntity.MaterialCount;
             TextureCube cubeTexture = mMaterialManager.ContentManager.Load<TextureCube>(
                 "Texture/CubeMap/CustomCubeRamp");
-            for (int j = 0; j < part_count; ++j)
+            for (int j = 0; j < partCount; ++j)
             {
                 TMaterial material = meshEntity.GetMaterial(j);
                 material.AddCachedParameter("Bones");
@@ -504,7 +504,7 @@ namespace Burst.Graphics
 
         static TimeSpan sZeroTimeSpan = TimeSpan.FromSeconds(0);
         static int sUniqueIndex = 0;
-        TimeSpan ts;
+        TimeSpan mElapsedTime;
     }
 
 }
