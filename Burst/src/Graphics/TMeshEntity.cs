@@ -136,15 +136,14 @@ namespace Burst.Graphics
             }
 
             for(int i = 0; i < mMaterials.Count; i ++) {
-                ref Vector3 vec = ref mColors[i];
-                vec = mMaterials[i].VDiffuseColor;
+                mColors[i] = mMaterials[i].VDiffuseColor;
             }
         }
 
 
         public static BoundingBox GetmodelBB(Model model) {
-            Vector3 minVertex = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            Vector3 maxVertex = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+            Vector3 maxVertex = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+            Vector3 minVertex = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             foreach (ModelMesh mesh in model.Meshes) {
                 foreach (ModelMeshPart mpart in mesh.MeshParts) {
                     int stride = mpart.VertexStride;
@@ -155,16 +154,16 @@ namespace Burst.Graphics
                         float x = BitConverter.ToSingle(vertexData, ct);
                         float y = BitConverter.ToSingle(vertexData, ct + 4);
                         float z = BitConverter.ToSingle(vertexData, ct + 8);
-                        if (x < maxVertex.X) maxVertex.X = x;
-                        if (x > minVertex.X) minVertex.X = x;
-                        if (y < maxVertex.Y) maxVertex.Y = y;
-                        if (y > minVertex.Y) minVertex.Y = y;
-                        if (z < maxVertex.Z) maxVertex.Z = z;
-                        if (z > minVertex.Z) minVertex.Z = z;
+                        if (x < minVertex.X) minVertex.X = x;
+                        if (x > maxVertex.X) maxVertex.X = x;
+                        if (y < minVertex.Y) minVertex.Y = y;
+                        if (y > maxVertex.Y) maxVertex.Y = y;
+                        if (z < minVertex.Z) minVertex.Z = z;
+                        if (z > maxVertex.Z) maxVertex.Z = z;
                     }
                 }
             }
-            return new BoundingBox(maxVertex, minVertex);
+            return new BoundingBox(minVertex, maxVertex);
         }
 
         public TMaterial GetMaterial(int index) {
