@@ -87,7 +87,7 @@ namespace Burst.Graphics
         #region Declare variables
         public TParticleEmitter mEmitter;
         public TBillboardParticleBase mParticleBase;
-        public Vector3 mLastPosition;
+        public Vector3 mVelocity;
         public Vector3 mAcceleration;
         public float mLifeTime;
         public float mCurrentLifeTime;
@@ -98,7 +98,7 @@ namespace Burst.Graphics
         {
             this.mEmitter = emitter;
             this.mParticleBase = particleBase;
-            this.mLastPosition = velocity;
+            this.mVelocity = velocity;
             this.mAcceleration = acceleration;
             this.mLifeTime = lifeTime;
             this.mCurrentLifeTime = lifeTime;
@@ -116,13 +116,13 @@ namespace Burst.Graphics
             this.mParticleBase.mLastPosition.Y = this.mParticleBase.mPosition.Y;
             this.mParticleBase.mLastPosition.Z = this.mParticleBase.mPosition.Z;
 
-            this.mLastPosition.X += this.mAcceleration.X * dt;
-            this.mLastPosition.Y += this.mAcceleration.Y * dt;
-            this.mLastPosition.Z += this.mAcceleration.Z * dt;
+            this.mVelocity.X += this.mAcceleration.X * dt;
+            this.mVelocity.Y += this.mAcceleration.Y * dt;
+            this.mVelocity.Z += this.mAcceleration.Z * dt;
 
-            this.mParticleBase.mPosition.X += this.mLastPosition.X * dt;
-            this.mParticleBase.mPosition.Y += this.mLastPosition.Y * dt;
-            this.mParticleBase.mPosition.Z += this.mLastPosition.Z * dt;
+            this.mParticleBase.mPosition.X += this.mVelocity.X * dt;
+            this.mParticleBase.mPosition.Y += this.mVelocity.Y * dt;
+            this.mParticleBase.mPosition.Z += this.mVelocity.Z * dt;
 
             if (this.mEmitter != null && this.mEmitter.IsFadeOut)
             {
@@ -269,7 +269,7 @@ namespace Burst.Graphics
             this.mParticles[this.mAvailableStartIndex].mParticleBase.mTexCoordAndSize.Z = size;
             this.mParticles[this.mAvailableStartIndex].mParticleBase.mTexCoordAndSize.W = size;
 
-            this.mParticles[this.mAvailableStartIndex].mLastPosition = velocity;
+            this.mParticles[this.mAvailableStartIndex].mVelocity = velocity;
             this.mParticles[this.mAvailableStartIndex].mAcceleration = acceleration;
             this.mParticles[this.mAvailableStartIndex].mLifeTime = lifeTime;
             this.mParticles[this.mAvailableStartIndex].mCurrentLifeTime = lifeTime;
