@@ -46,7 +46,7 @@ namespace Burst.Graphics
             base.BindEffectParameters();
 
 			mEffect.Parameters["srcTexture2"].SetValue(
-				(Texture)mSrcTexture2 );
+				mSrcTexture2 );
         }
 
 		/// <summary>

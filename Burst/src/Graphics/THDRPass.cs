@@ -228,8 +228,7 @@ namespace Burst.Graphics
 			mLuminanceTarget.Dispose();
 			mLastLuminanceTarget.Dispose();
 
-			IDisposable luminancePass = mLuminancePass;
-			luminancePass.Dispose();
+			mLuminancePass.Dispose();
 			mLuminancePass = null;
 		}
 		

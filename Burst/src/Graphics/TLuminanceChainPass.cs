@@ -28,7 +28,7 @@ namespace Burst.Graphics
             DeltaTime
         }
 
-        private Microsoft.Xna.Framework.Graphics.RenderTarget2D[] mLuminanceChain;
+        private RenderTarget2D[] mLuminanceChain;
 
         /// <summary>
         /// Effect and parameters

@@ -15,7 +15,7 @@ namespace Burst.Graphics
         private Effect[] mEffects;
         private TMaterial[] mMaterials;
 
-        EffectParameter[][] mEffectParameters = new EffectParameter[2][];
+        EffectParameter[][] mEffectParameters = new EffectParameter[(int)TEffectParamType.TypeCount][];
         List<Matrix> mWorldMatrices = new List<Matrix>();
 
         List<Vector3>[] mDiffuseColors;
@@ -106,7 +106,7 @@ namespace Burst.Graphics
 
             for (int i = 0; i < mMesh.MeshParts.Count; ++i)
             {
-                ModelMeshPart part = (ModelMeshPart)mMesh.MeshParts[i];
+                ModelMeshPart part = mMesh.MeshParts[i];
                 mGraphicsDevice.Vertices[0].SetSource(mMesh.VertexBuffer, part.StreamOffset, part.VertexStride);
                 mGraphicsDevice.VertexDeclaration = part.VertexDeclaration;
 
@@ -155,7 +155,7 @@ namespace Burst.Graphics
                 if (mMaterials[i].MaterialType != materialType && !(materialType == TMaterialType.None && mMaterials[i].MaterialType != TMaterialType.Alpha))
                     continue;
 
-                ModelMeshPart part = (ModelMeshPart) mMesh.MeshParts[i];
+                ModelMeshPart part = mMesh.MeshParts[i];
                 mGraphicsDevice.Vertices[0].SetSource(mMesh.VertexBuffer, part.StreamOffset, part.VertexStride);
                 mGraphicsDevice.VertexDeclaration = part.VertexDeclaration;
 
@@ -236,7 +236,7 @@ namespace Burst.Graphics
                 if (mMaterials[i].MaterialType != materialType && !(materialType == TMaterialType.None && mMaterials[i].MaterialType != TMaterialType.Alpha))
                     continue;
 
-                ModelMeshPart part = (ModelMeshPart)mMesh.MeshParts[i];
+                ModelMeshPart part = mMesh.MeshParts[i];
                 mGraphicsDevice.Vertices[0].SetSource(mMesh.VertexBuffer, part.StreamOffset, part.VertexStride);
                 mGraphicsDevice.VertexDeclaration = part.VertexDeclaration;
 
@@ -293,7 +293,7 @@ namespace Burst.Graphics
                 if (mMaterials[i].MaterialType != materialType && !(materialType == TMaterialType.None && mMaterials[i].MaterialType != TMaterialType.Alpha))
                     continue;
 
-                ModelMeshPart part = (ModelMeshPart)mMesh.MeshParts[i];
+                ModelMeshPart part = mMesh.MeshParts[i];
                 mGraphicsDevice.Vertices[0].SetSource(mMesh.VertexBuffer, part.StreamOffset, part.VertexStride);
                 mGraphicsDevice.VertexDeclaration = part.VertexDeclaration;
 

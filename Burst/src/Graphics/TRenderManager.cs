@@ -187,7 +187,7 @@ namespace Burst.Graphics
             // update fog parameters based on scene
             UpdateFogParameters();
 
-            mDevice.SetRenderTarget(0, (RenderTarget2D)null);
+            mDevice.SetRenderTarget(0, null);
 
             // set the scene target for rendering
             mDevice.SetRenderTarget(0, mSceneTarget);
@@ -292,14 +292,14 @@ namespace Burst.Graphics
             // draw materials
             mBaseGame.MaterialManager.DrawMaterialInstancesByEffect(TMaterialType.Opaque, mDepthEffect);
 
-            mDevice.SetRenderTarget(0, (RenderTarget2D)null);
+            mDevice.SetRenderTarget(0, null);
             mDevice.DepthStencilBuffer = mOriginalDepthStencilBuffer;
         }
 
         public void PostDraw()
         {
             // set to default framebuffer
-            mDevice.SetRenderTarget(0, (RenderTarget2D)null); // prevents the competition for texture / competition for pixel shader and allows generateMipMaps to work
+            mDevice.SetRenderTarget(0, null); // prevents the competition for texture / competition for pixel shader and allows generateMipMaps to work
             
             // copy scene render target to texture
             mSceneTexture = mSceneTarget.GetTexture();
@@ -328,14 +328,14 @@ namespace Burst.Graphics
             // apply square blur to scene store in scene target
             if (mIsHDREnabled)
             {
-                mDevice.SetRenderTarget(0, (RenderTarget2D)null);
+                mDevice.SetRenderTarget(0, null);
                 mHDRPass.Render(mSceneTarget.GetTexture(), mSceneTarget);
             }
 
             // combine scene render target with emissive target
             if (mIsEmissiveEnabled)
             {
-                mDevice.SetRenderTarget(0, (RenderTarget2D)null);
+                mDevice.SetRenderTarget(0, null);
 
                 // apply gaussian blur to the emissive target
                 // horizontal and vertical are done seperately, so we set both
@@ -351,7 +351,7 @@ namespace Burst.Graphics
             }
 
             // restore default
-            mDevice.SetRenderTarget(0, (RenderTarget2D)null);
+            mDevice.SetRenderTarget(0, null);
             mDevice.DepthStencilBuffer = mOriginalDepthStencilBuffer;
 
             // copy scene render target to back buffer
@@ -367,7 +367,7 @@ namespace Burst.Graphics
             mFogPass.Render();
 
             // restore default
-            mDevice.SetRenderTarget(0, (RenderTarget2D)null);
+            mDevice.SetRenderTarget(0, null);
 
             // copy scene render target to texture
             mSceneTexture = mSceneTarget.GetTexture();

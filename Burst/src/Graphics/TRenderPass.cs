@@ -139,7 +139,7 @@ namespace Burst.Graphics
 		/// </summary>
 		protected virtual void BindEffectParameters()
 		{
-			mEffect.Parameters["srcTexture"].SetValue( (Texture)mSrcTexture );
+			mEffect.Parameters["srcTexture"].SetValue( mSrcTexture );
 		}
 
 		/// <summary>
