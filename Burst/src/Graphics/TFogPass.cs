@@ -30,11 +30,11 @@ namespace Burst.Graphics
             TCamera c = mRenderManager.ActiveCamera;
             // XNA uses row vectors, so View times Projection maps world to clip space and its
             // inverse maps clip space back to world.
-            Matrix myInv = c.View * c.Projection;
+            Matrix invViewProjection = c.View * c.Projection;
             // Inverting in place uses the ref overload and so avoids a second matrix.
-            Matrix.Invert(ref myInv, out myInv);
+            Matrix.Invert(ref invViewProjection, out invViewProjection);
 
-            mEffect.Parameters["InvViewProjection"].SetValue(myInv);
+            mEffect.Parameters["InvViewProjection"].SetValue(invViewProjection);
             mEffect.Parameters["CameraCorners"].SetValue(new Vector4(c.Left, c.Right, c.Top, c.Bottom));
             // Near and far planes go in X and Y; Z and W are fixed at 0.5.
             mEffect.Parameters["CameraInfo"].SetValue(new Vector4(c.Near, c.Far, 0.5f, 0.5f));

@@ -310,13 +310,13 @@ namespace Burst.Graphics
 
 			BindDynamicParameters();
 
-			ModelMeshPart mesh = mModelMesh.MeshParts[mMeshPartIndex];
+			ModelMeshPart meshPart = mModelMesh.MeshParts[mMeshPartIndex];
 			// Set the mesh for drawing
 			mGraphicsDevice.Vertices[0].SetSource(
 				mModelMesh.VertexBuffer,
-				mesh.StreamOffset,
-				mesh.VertexStride);
-			mGraphicsDevice.VertexDeclaration = mesh.VertexDeclaration;
+				meshPart.StreamOffset,
+				meshPart.VertexStride);
+			mGraphicsDevice.VertexDeclaration = meshPart.VertexDeclaration;
 			mGraphicsDevice.Indices = mModelMesh.IndexBuffer;
 
 			// Then effect start
@@ -331,11 +331,11 @@ namespace Burst.Graphics
 					mEffect.CommitChanges();
 					mGraphicsDevice.DrawIndexedPrimitives(
 						PrimitiveType.TriangleList,
-						mesh.BaseVertex,
+						meshPart.BaseVertex,
 						0,
-						mesh.NumVertices,
-						mesh.StartIndex,
-						mesh.PrimitiveCount);
+						meshPart.NumVertices,
+						meshPart.StartIndex,
+						meshPart.PrimitiveCount);
 				}
 
 				mEffect.CurrentTechnique.Passes[i].End();

@@ -246,11 +246,11 @@ namespace Burst.Graphics
 
                 for (int f = 0; f < mInstanceIndex; f += MaxShaderMatrices)
                 {
-                    int instanceIndex = mInstanceIndex - f;
-                    if (instanceIndex > MaxShaderMatrices)
-                        instanceIndex = MaxShaderMatrices;
+                    int instanceCount = mInstanceIndex - f;
+                    if (instanceCount > MaxShaderMatrices)
+                        instanceCount = MaxShaderMatrices;
 
-                    for (int j = 0; j < instanceIndex; ++j)
+                    for (int j = 0; j < instanceCount; ++j)
                     {
                         int index = f + j;
                         mTempMatrices[j] = mWorldMatrices[index];
@@ -267,8 +267,8 @@ namespace Burst.Graphics
                         passes[p].Begin();
 
                         mGraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex,
-                                                              0, instanceIndex * part.NumVertices,
-                                                              part.StartIndex, instanceIndex * part.PrimitiveCount);
+                                                              0, instanceCount * part.NumVertices,
+                                                              part.StartIndex, instanceCount * part.PrimitiveCount);
 
                         passes[p].End();
                     }
@@ -307,11 +307,11 @@ namespace Burst.Graphics
 
                     for (int f = 0; f < mInstanceIndex; f += MaxShaderMatrices)
                     {
-                        int instanceIndex = mInstanceIndex - f;
-                        if (instanceIndex > MaxShaderMatrices)
-                            instanceIndex = MaxShaderMatrices;
+                        int instanceCount = mInstanceIndex - f;
+                        if (instanceCount > MaxShaderMatrices)
+                            instanceCount = MaxShaderMatrices;
 
-                        for (int j = 0; j < instanceIndex; ++j)
+                        for (int j = 0; j < instanceCount; ++j)
                         {
                             int index = f + j;
                             mTempMatrices[j] = mWorldMatrices[index];
@@ -325,8 +325,8 @@ namespace Burst.Graphics
                         effect.CommitChanges();
 
                         mGraphicsDevice.DrawIndexedPrimitives(PrimitiveType.TriangleList, part.BaseVertex,
-                                                              0, instanceIndex * part.NumVertices,
-                                                              part.StartIndex, instanceIndex * part.PrimitiveCount);
+                                                              0, instanceCount * part.NumVertices,
+                                                              part.StartIndex, instanceCount * part.PrimitiveCount);
                     }
                     passes[p].End();
                 }

@@ -28,9 +28,9 @@ namespace Burst.Graphics {
             for (int e = 0; e < fromDecl.GetVertexElements().Length; e++) {
                 VertexElement v = fromDecl.GetVertexElements()[e];
                 bool found = false;
-                int num;
-                for (num = 0; num < toDecl.GetVertexElements().Length; num++) {
-                    VertexElement test = toDecl.GetVertexElements()[num];
+                int dest;
+                for (dest = 0; dest < toDecl.GetVertexElements().Length; dest++) {
+                    VertexElement test = toDecl.GetVertexElements()[dest];
                     if (v.Stream == fromStreamIndex && test.Stream == toStreamIndex && v.VertexElementUsage == test.VertexElementUsage && v.UsageIndex == test.UsageIndex && v.VertexElementFormat == test.VertexElementFormat) {
                         found = true;
                         break;
@@ -38,7 +38,7 @@ namespace Burst.Graphics {
                 }
 
                 if (found) {
-                    streammap.Add(num);
+                    streammap.Add(dest);
                 } else {
                     streammap.Add(-1);
                 }
