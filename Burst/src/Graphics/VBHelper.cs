@@ -84,7 +84,7 @@ namespace Burst.Graphics {
                 if (nextElement != -1) {
                     ret = list[nextElement].Offset - e.Offset;
                 } else {
-                    ret = decl.GetVertexStrideSize((int)e.Stream) - e.Offset;
+                    ret = decl.GetVertexStrideSize(e.Stream) - e.Offset;
                 }
             }
             return ret;
