@@ -239,7 +239,7 @@ namespace Burst.Physics
         }
 
 
-        public void PrepareCollisionPhrase(float dt)
+        public void PrepareCollisionPhase(float dt)
         {
             if (mIsTransformDirty)
             {
@@ -247,7 +247,7 @@ namespace Burst.Physics
             }
 
             //wake up
-            if (!mIsActive && mVelocity.LengthSquared() > TPhysicsWorld.sEclipse)
+            if (!mIsActive && mVelocity.LengthSquared() > TPhysicsWorld.sEpsilon)
             {
                 mIsActive = true;
             }
@@ -270,7 +270,7 @@ namespace Burst.Physics
                 mForce.Y = 0f;
                 mForce.Z = 0f;
 
-                if (mVelocity.LengthSquared() < TPhysicsWorld.sEclipse)
+                if (mVelocity.LengthSquared() < TPhysicsWorld.sEpsilon)
                 {
                     ++mInactiveTurnCount;
                     if (mInactiveTurnCount >= sInactiveTurnCount)
@@ -294,15 +294,15 @@ namespace Burst.Physics
             mPosition.Y += mVelocity.Y * dt * mCollisionTime.Y;
             mPosition.Z += mVelocity.Z * dt * mCollisionTime.Z;
 
-            if (mCollisionTime.X < TPhysicsWorld.sEclipse)
+            if (mCollisionTime.X < TPhysicsWorld.sEpsilon)
             {
                 mVelocity.X = 0f;
             }
-            if (mCollisionTime.Y < TPhysicsWorld.sEclipse)
+            if (mCollisionTime.Y < TPhysicsWorld.sEpsilon)
             {
                 mVelocity.Y = 0f;
             }
-            if (mCollisionTime.Z < TPhysicsWorld.sEclipse)
+            if (mCollisionTime.Z < TPhysicsWorld.sEpsilon)
             {
                 mVelocity.Z = 0f;
             }

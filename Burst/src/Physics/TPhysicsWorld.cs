@@ -10,7 +10,7 @@ namespace Burst.Physics
 
         public static Vector3 sGravity = new Vector3(0.0f, -9.8f, 0.0f);
         public static float sTimeStep = 0.033333335f;
-        public static readonly float sEclipse = 0.00001f;
+        public static readonly float sEpsilon = 0.00001f;
 
         #endregion
 
@@ -46,7 +46,7 @@ namespace Burst.Physics
         {
             for (int i = 0; i < mDynamicBodies.Count; ++i)
             {
-                mDynamicBodies[i].PrepareCollisionPhrase(dt);
+                mDynamicBodies[i].PrepareCollisionPhase(dt);
                 if (mDynamicBodies[i].IsActive)
                 {
                     mDynamicBodies[i].ProcessCollisionWithStaticBodies(

@@ -82,15 +82,15 @@ namespace Burst.Physics
                 vDepth.X = Math.Abs(dist.X) - (mWorldExtent.X + shape.mWorldExtent.X);
                 vDepth.Y = Math.Abs(dist.Y) - (mWorldExtent.Y + shape.mWorldExtent.Y);
                 vDepth.Z = Math.Abs(dist.Z) - (mWorldExtent.Z + shape.mWorldExtent.Z);
-                if (vDepth.X * vDepth.X < TPhysicsWorld.sEclipse)
+                if (vDepth.X * vDepth.X < TPhysicsWorld.sEpsilon)
                 {
                     vDepth.X = 0.0f;
                 }
-                if (vDepth.Y * vDepth.Y < TPhysicsWorld.sEclipse)
+                if (vDepth.Y * vDepth.Y < TPhysicsWorld.sEpsilon)
                 {
                     vDepth.Y = 0.0f;
                 }
-                if (vDepth.Z * vDepth.Z < TPhysicsWorld.sEclipse)
+                if (vDepth.Z * vDepth.Z < TPhysicsWorld.sEpsilon)
                 {
                     vDepth.Z = 0.0f;
                 }
@@ -133,19 +133,19 @@ namespace Burst.Physics
                     
                 }
                 
-                if (t1 < TPhysicsWorld.sEclipse)
+                if (t1 < TPhysicsWorld.sEpsilon)
                 {
-                    if (vDepth.X < TPhysicsWorld.sEclipse && vDepth.Y < TPhysicsWorld.sEclipse && vDepth.Z < TPhysicsWorld.sEclipse)
+                    if (vDepth.X < TPhysicsWorld.sEpsilon && vDepth.Y < TPhysicsWorld.sEpsilon && vDepth.Z < TPhysicsWorld.sEpsilon)
                     {
-                        if (vDepth.X >= 0 && vDepth.X < TPhysicsWorld.sEclipse && dist.X * velocity.X >= 0)
+                        if (vDepth.X >= 0 && vDepth.X < TPhysicsWorld.sEpsilon && dist.X * velocity.X >= 0)
                             vDepth.X = t1;
                         else
                             vDepth.X = 1f;
-                        if (vDepth.Y >= 0 && vDepth.Y < TPhysicsWorld.sEclipse && dist.Y * velocity.Y > 0)
+                        if (vDepth.Y >= 0 && vDepth.Y < TPhysicsWorld.sEpsilon && dist.Y * velocity.Y > 0)
                             vDepth.Y = t1;
                         else
                             vDepth.Y = 1f;
-                        if (vDepth.Z >= 0 && vDepth.Z < TPhysicsWorld.sEclipse && dist.Z * velocity.Z > 0)
+                        if (vDepth.Z >= 0 && vDepth.Z < TPhysicsWorld.sEpsilon && dist.Z * velocity.Z > 0)
                             vDepth.Z = t1;
                         else
                             vDepth.Z = 1f;
@@ -220,19 +220,19 @@ namespace Burst.Physics
 
                     return;
                 }
-                if (t1 < TPhysicsWorld.sEclipse)
+                if (t1 < TPhysicsWorld.sEpsilon)
                 {
-                    if (vDepth.X < TPhysicsWorld.sEclipse && vDepth.Y < TPhysicsWorld.sEclipse && vDepth.Z < TPhysicsWorld.sEclipse)
+                    if (vDepth.X < TPhysicsWorld.sEpsilon && vDepth.Y < TPhysicsWorld.sEpsilon && vDepth.Z < TPhysicsWorld.sEpsilon)
                     {
-                        if (vDepth.X >= 0 && vDepth.X < TPhysicsWorld.sEclipse && dist.X * velocity.X > TPhysicsWorld.sEclipse)
+                        if (vDepth.X >= 0 && vDepth.X < TPhysicsWorld.sEpsilon && dist.X * velocity.X > TPhysicsWorld.sEpsilon)
                             vDepth.X = t1;
                         else
                             vDepth.X = 1f;
-                        if (vDepth.Y >= 0 && vDepth.Y < TPhysicsWorld.sEclipse && dist.Y * velocity.Y > TPhysicsWorld.sEclipse)
+                        if (vDepth.Y >= 0 && vDepth.Y < TPhysicsWorld.sEpsilon && dist.Y * velocity.Y > TPhysicsWorld.sEpsilon)
                             vDepth.Y = t1;
                         else
                             vDepth.Y = 1f;
-                        if (vDepth.Z >= 0 && vDepth.Z < TPhysicsWorld.sEclipse && dist.Z * velocity.Z > TPhysicsWorld.sEclipse)
+                        if (vDepth.Z >= 0 && vDepth.Z < TPhysicsWorld.sEpsilon && dist.Z * velocity.Z > TPhysicsWorld.sEpsilon)
                             vDepth.Z = t1;
                         else
                             vDepth.Z = 1f;
