@@ -18,7 +18,7 @@ namespace Burst.GUI
         #region Button Event
 
         public delegate void TButtonEvent(TButton button);
-        public delegate void TButtonPressEvent(TButton button, PlayerIndex playIndex);
+        public delegate void TButtonPressEvent(TButton button, PlayerIndex playerIndex);
         private TButtonPressEvent mPressEvent;
         private TButtonEvent mReleaseEvent;
         private TButtonEvent mFocusEvent;
@@ -215,8 +215,8 @@ namespace Burst.GUI
                 }
                 else if (mTextAlignMode == TextAlignMode.Right)
                 {
-                    Vector2 half = mGuiManager.Font.MeasureString(mText);
-                    Vector2 textPosition = new Vector2(mDestRect.Right - half.X, mCenter.Y - half.Y * 0.5f + 1);
+                    Vector2 textSize = mGuiManager.Font.MeasureString(mText);
+                    Vector2 textPosition = new Vector2(mDestRect.Right - textSize.X, mCenter.Y - textSize.Y * 0.5f + 1);
                     if (!IsEnabled) spriteBatch.DrawString(mGuiManager.Font, mText, textPosition, mDisabledTextColor);
                     else if (IsPressed) spriteBatch.DrawString(mGuiManager.Font, mText, textPosition, mPressedTextColor);
                     else if (IsFocused) spriteBatch.DrawString(mGuiManager.Font, mText, textPosition, mFocusedTextColor);

@@ -26,7 +26,7 @@ namespace Burst.GUI
         private Point mButtonSize;
         private Point mButtonMargin;
 
-        private TReachBoundEvent mReachBonudEvent;
+        private TReachBoundEvent mReachBoundEvent;
         #endregion
 
         #region Constructor and Destructor
@@ -61,11 +61,11 @@ namespace Burst.GUI
             //水平摆放
             if (buttonDirection == TButtonDirection.Horizontal)
             {
-                int buttonMargin = firstButtonBound.Width + margin;
+                int buttonSpacing = firstButtonBound.Width + margin;
 
                 for (int i = 0; i < texts.Length; ++i)
                 {
-                    Rectangle buttonRect = new Rectangle(firstButtonBound.X + i * buttonMargin,
+                    Rectangle buttonRect = new Rectangle(firstButtonBound.X + i * buttonSpacing,
                                                          firstButtonBound.Y,
                                                          firstButtonBound.Width,
                                                          firstButtonBound.Height);
@@ -75,11 +75,11 @@ namespace Burst.GUI
             }
             else //按垂直摆放
             {
-                int buttonMargin = firstButtonBound.Height + margin;
+                int buttonSpacing = firstButtonBound.Height + margin;
 
                 for (int i = 0; i < texts.Length; ++i)
                 {
-                    Rectangle buttonRect = new Rectangle(firstButtonBound.X, firstButtonBound.Y + i * buttonMargin,
+                    Rectangle buttonRect = new Rectangle(firstButtonBound.X, firstButtonBound.Y + i * buttonSpacing,
                                                          firstButtonBound.Width,
                                                          firstButtonBound.Height);
                     var btn = new TButton(this.mGuiManager, buttonBoundName, buttonRect, skinID, texts[i]);
@@ -199,9 +199,9 @@ namespace Burst.GUI
             }
             else //reach boundary!
             {
-                if (this.mReachBonudEvent != null)
+                if (this.mReachBoundEvent != null)
                 {
-                    this.mReachBonudEvent(this.mButtonDirection == TButtonDirection.Horizontal
+                    this.mReachBoundEvent(this.mButtonDirection == TButtonDirection.Horizontal
                                               ? TDirection.Left
                                               : TDirection.Up);
                 }
@@ -230,9 +230,9 @@ namespace Burst.GUI
             }
             else //Reach boundary!
             {
-                if (this.mReachBonudEvent != null)
+                if (this.mReachBoundEvent != null)
                 {
-                    this.mReachBonudEvent(this.mButtonDirection == TButtonDirection.Horizontal
+                    this.mReachBoundEvent(this.mButtonDirection == TButtonDirection.Horizontal
                                               ? TDirection.Right
                                               : TDirection.Down);
                 }
@@ -378,12 +378,12 @@ namespace Burst.GUI
         {
             get
             {
-                return this.mReachBonudEvent;
+                return this.mReachBoundEvent;
             }
 
             set
             {
-                this.mReachBonudEvent = value;
+                this.mReachBoundEvent = value;
             }
         }
         #endregion

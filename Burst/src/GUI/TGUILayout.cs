@@ -54,7 +54,7 @@ namespace Burst.GUI
 		public TButtonGroup	CurrentFocusButtonGroup { get { return mFocusButtonGroup; } }
 		public TButton		CurrentFocusButton { get { return mFocusButton; } }
 
-		public TGUIManager GuiManger
+		public TGUIManager GuiManager
 		{
 			get { return mGuiManager; }
 			set { mGuiManager = value; }
@@ -99,10 +99,10 @@ namespace Burst.GUI
 			if(mIsVisible == false)
 				return;
 
-			SpriteBatch spritBatch = mGuiManager.SpriteBatch;
+			SpriteBatch spriteBatch = mGuiManager.SpriteBatch;
 
 			for(int i = 0; i < mBackgroundImages.Count; ++i)
-				mBackgroundImages[i].Draw(spritBatch, mGuiManager);
+				mBackgroundImages[i].Draw(spriteBatch, mGuiManager);
 
 			for(int i = 0; i < mButtonGroups.Count; ++i)
 				mButtonGroups[i].Draw(dt);
@@ -112,13 +112,13 @@ namespace Burst.GUI
 			{
 				Vector2 pos = mTextPositions[i];
 				if(mTextEffects[i] == TTextEffect.BlackOutline)
-					TGUIManager.DrawStringWithOutline(spritBatch, font, mTexts[i], ref pos, mTextColors[i], mOutlineOffset);
+					TGUIManager.DrawStringWithOutline(spriteBatch, font, mTexts[i], ref pos, mTextColors[i], mOutlineOffset);
 				else
-					spritBatch.DrawString(font, mTexts[i], pos, mTextColors[i]);
+					spriteBatch.DrawString(font, mTexts[i], pos, mTextColors[i]);
 			}
 
 			for(int i = 0; i < mTopImages.Count; ++i)
-				mTopImages[i].Draw(spritBatch, mGuiManager);
+				mTopImages[i].Draw(spriteBatch, mGuiManager);
 		}
 
 		public void AddButtonGroup(TButtonGroup buttonGroup)
