@@ -74,8 +74,7 @@ namespace Burst.Network
 
             /// <summary>
             /// Its value is the operation count that sizes the handle and callback arrays. Entry
-            /// order must match the callback initializer in Init and the indices 0, 1 and 2 used by
-            /// the EndEvent properties.
+            /// order must match the callback initializer in Init.
             /// </summary>
             TypeCount
         }
@@ -91,7 +90,7 @@ namespace Burst.Network
         /// <summary>
         /// Set once the reader and writer are closed, so a second Dispose does nothing.
         /// </summary>
-        bool mIsDisposing = false;
+        bool mIsDisposed = false;
 
         #endregion
 
@@ -104,14 +103,14 @@ namespace Burst.Network
 
         void Dispose(bool disposing)
         {
-            if (mIsDisposing == false)
+            if (mIsDisposed == false)
             {
                 if (disposing)
                 {
                     mPacketReader.Close();
                     mPacketWriter.Close();
 
-                    mIsDisposing = true;
+                    mIsDisposed = true;
                 }
             }   
         }
@@ -158,7 +157,7 @@ namespace Burst.Network
         /// </summary>
         public void Update()
         {
-            UpdateAsynResults();
+            UpdateAsyncResults();
 
             // If we are currently in a network session, update it.
             if (mNetworkSession != null)
@@ -193,11 +192,11 @@ namespace Burst.Network
 
                     // Every sender must start a packet with an Int32 type; bytes the handler
                     // leaves unread are dropped when the next ReceiveData refills the reader.
-                    int outputType = mPacketReader.ReadInt32();
+                    int packetType = mPacketReader.ReadInt32();
 
                     if (mIncomingPacketsEvent != null)
                     {
-                        mIncomingPacketsEvent(outputType, sender, mPacketReader);
+                        mIncomingPacketsEvent(packetType, sender, mPacketReader);
                     }
                 }
             }
@@ -212,7 +211,7 @@ namespace Burst.Network
         /// Each slot is cleared after its callback returns, so every completed operation is handled
         /// exactly once.
         /// </summary>
-        public void UpdateAsynResults()
+        public void UpdateAsyncResults()
         {
             for (int i = 0; i < mAsyncResults.Length; i++)
             {
@@ -242,7 +241,7 @@ namespace Burst.Network
         #region Methods
 
         /// <summary>
-        /// BeginCreate gets no callback; completion is found by polling in UpdateAsynResults, which
+        /// BeginCreate gets no callback; completion is found by polling in UpdateAsyncResults, which
         /// calls OnHostGameCompleted. The 0 reserves no private slots, and if BeginCreate throws,
         /// the slot keeps its earlier handle.
         /// </summary>
@@ -324,17 +323,17 @@ namespace Burst.Network
         }
 
         /// <summary>
-        /// gamerConut replaces MaxGamer as the session's maximum number of gamers.
+        /// gamerCount replaces MaxGamer as the session's maximum number of gamers.
         /// </summary>
         public void HostGame(NetworkSessionType sessionType, IEnumerable<SignedInGamer> gamers,
-            int gamerConut, NetworkSessionProperties properties)
+            int gamerCount, NetworkSessionProperties properties)
         {
             try
             {
                 mSessionType = sessionType;
 
                 IAsyncResult result = NetworkSession.BeginCreate(sessionType, gamers,
-                                                                 gamerConut, 0, properties, null, null);
+                                                                 gamerCount, 0, properties, null, null);
 
                 SetAsyncResult(TAsyncResultType.HostGame, result);
             }
@@ -512,12 +511,12 @@ namespace Burst.Network
 
         void OnGamerJoined(object sender, GamerJoinedEventArgs e)
         {
-            int removeIndex = mNetworkSession.AllGamers.IndexOf(e.Gamer);
+            int gamerIndex = mNetworkSession.AllGamers.IndexOf(e.Gamer);
 
             StringBuilder builder = new StringBuilder();
             builder.Append(e.Gamer.Gamertag);
             builder.Append(" with index ");
-            builder.Append(removeIndex);
+            builder.Append(gamerIndex);
             builder.Append(" joined game.");
 
             mMessageLogger.AddMessage(builder.ToString());
@@ -534,12 +533,12 @@ namespace Burst.Network
             // IndexOf gives -1 for a gamer no longer listed.
             if (mNetworkSession != null)
             {
-                int removeIndex = mNetworkSession.AllGamers.IndexOf(e.Gamer);
+                int gamerIndex = mNetworkSession.AllGamers.IndexOf(e.Gamer);
 
                 StringBuilder builder = new StringBuilder();
                 builder.Append(e.Gamer.Gamertag);
                 builder.Append(" with index ");
-                builder.Append(removeIndex);
+                builder.Append(gamerIndex);
                 builder.Append(" left game.");
 
                 mMessageLogger.AddMessage(builder.ToString());
@@ -677,34 +676,34 @@ namespace Burst.Network
         }
  #region Operation Complete Events
         /// <summary>
-        /// Index 0 is HostGame. A handler set here replaces OnHostGameCompleted, so it receives the
+        /// A handler set here replaces OnHostGameCompleted, so it receives the
         /// handle and must call NetworkSession.EndCreate itself, and OnSessionCreated's setup no
         /// longer runs.
         /// </summary>
         public TOperationCompletedEvent HostGameEndEvent
         {
-            get { return mOperationCompleteCallbacks[0]; }
-            set { mOperationCompleteCallbacks[0] = value; }
+            get { return mOperationCompleteCallbacks[(int)TAsyncResultType.HostGame]; }
+            set { mOperationCompleteCallbacks[(int)TAsyncResultType.HostGame] = value; }
         }
 
         /// <summary>
-        /// Index 1 is FindGame; a replacement takes the handle instead of OnFindGameCompleted, so
+        /// A replacement takes the handle instead of OnFindGameCompleted, so
         /// AvailableSessions is no longer filled.
         /// </summary>
         public TOperationCompletedEvent FindGameEndEvent
         {
-            get { return mOperationCompleteCallbacks[1]; }
-            set { mOperationCompleteCallbacks[1] = value; }
+            get { return mOperationCompleteCallbacks[(int)TAsyncResultType.FindGame]; }
+            set { mOperationCompleteCallbacks[(int)TAsyncResultType.FindGame] = value; }
         }
 
         /// <summary>
-        /// Index 2 is JoinGame; a replacement takes over ending the join and any session setup from
+        /// A replacement takes over ending the join and any session setup from
         /// OnJoinGameCompleted.
         /// </summary>
         public TOperationCompletedEvent JoinGameEndEvent
         {
-            get { return mOperationCompleteCallbacks[2]; }
-            set { mOperationCompleteCallbacks[2] = value; }
+            get { return mOperationCompleteCallbacks[(int)TAsyncResultType.JoinGame]; }
+            set { mOperationCompleteCallbacks[(int)TAsyncResultType.JoinGame] = value; }
         }
         #endregion
         #endregion
