@@ -35,7 +35,7 @@ namespace Burst.Game
 
         protected TInputManager mInputManager;
 
-        private bool mIsRuningSlow;
+        private bool mIsRunningSlow;
 
         protected TSkyBox mSkyBox;
         protected TSkyDome mSkyDome;
@@ -67,11 +67,8 @@ namespace Burst.Game
         {
             Window.Title = windowTitle;
             mGraphicsDeviceManager = new GraphicsDeviceManager(this);
-            int WIDTH = 1280;
-            int HEIGHT = 720;
-
-            mGraphicsDeviceManager.PreferredBackBufferWidth = WIDTH;
-            mGraphicsDeviceManager.PreferredBackBufferHeight = HEIGHT;
+            mGraphicsDeviceManager.PreferredBackBufferWidth = 1280;
+            mGraphicsDeviceManager.PreferredBackBufferHeight = 720;
 
             Components.Add(new GamerServicesComponent(this));
 
@@ -138,7 +135,7 @@ namespace Burst.Game
                 mSceneManager.UpdateSceneGraph(dt);
             }
 
-            mIsRuningSlow = gameTime.IsRunningSlowly;
+            mIsRunningSlow = gameTime.IsRunningSlowly;
 
             mGameStateManager.ActiveGameState.PreDraw();
 
@@ -179,9 +176,9 @@ namespace Burst.Game
             mDevice.Viewport = camera.Viewport;
         }
 
-        private void DrawSceneByCamera(float dt, TCamera camera, int drawID)
+        private void DrawSceneByCamera(float dt, TCamera camera, int cameraID)
         {
-            SetActiveCamera(camera, drawID);
+            SetActiveCamera(camera, cameraID);
             if (mGameStateManager.ActiveGameState.IsGameStarted)
             {
                 mRenderManager.DrawScene(dt, mSkyBox, mSkyDome);
@@ -193,9 +190,9 @@ namespace Burst.Game
             mLineManager.Draw(ref view, ref projection);
         }
 
-        private void DrawInterfaceByCamera(float dt, TCamera camera, int drawID)
+        private void DrawInterfaceByCamera(float dt, TCamera camera, int cameraID)
         {
-            SetActiveCamera(camera, drawID);
+            SetActiveCamera(camera, cameraID);
             mGameStateManager.DrawInterface(dt);
         }
 
@@ -402,7 +399,7 @@ namespace Burst.Game
             get { return mSpriteFont; }
         }
 
-        public bool IsRunningSlow { get { return mIsRuningSlow; } }
+        public bool IsRunningSlow { get { return mIsRunningSlow; } }
 
         //===============================================================
         // Music Stuff
@@ -511,10 +508,10 @@ namespace Burst.Game
 
         public void DrawLogoTexture()
         {
-            int BackBufferWidth =
+            int backBufferWidth =
                 base.GraphicsDevice.PresentationParameters.BackBufferWidth;
 
-            int BackBufferHeight =
+            int backBufferHeight =
                 base.GraphicsDevice.PresentationParameters.BackBufferHeight;
 
             SpriteBatch.Begin(
@@ -524,8 +521,8 @@ namespace Burst.Game
 
             SpriteBatch.Draw(
                 mLogoTexture,
-                new Vector2((BackBufferWidth - mLogoTexture.Width) / 2,
-                (BackBufferHeight - mLogoTexture.Height) / 2),
+                new Vector2((backBufferWidth - mLogoTexture.Width) / 2,
+                (backBufferHeight - mLogoTexture.Height) / 2),
                 Color.White);
 
             SpriteBatch.End();
@@ -575,7 +572,7 @@ namespace Burst.Game
             for (int i = 0; i < 256; i++)
             {
                 values[i] = (short)Math.Min(65535, Math.Max(0,
-                    Math.Pow((float)i / (256), gamma) * 65535 + 0.5));
+                    Math.Pow((float)i / 256, gamma) * 65535 + 0.5));
             }
             gammaRamp.SetRed(values);
             gammaRamp.SetGreen(values);

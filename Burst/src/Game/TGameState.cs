@@ -32,15 +32,15 @@ namespace Burst.Game
         #region DisposeObjects Methods
 
         private GUI.TGUIManager mGuiManager;
-        private bool mIsDisposing = false;
+        private bool mIsDisposed = false;
         protected virtual void Dispose(bool disposing)
         {
-            if (!mIsDisposing)
+            if (!mIsDisposed)
             {
                 if (disposing)
                 {
                     mGuiManager.Dispose();
-                    mIsDisposing = true;
+                    mIsDisposed = true;
                 }
             }
         }
