@@ -248,9 +248,9 @@ namespace Burst.Scene
             mIsMatricesOutdated = true;
         }
 
-        public void SetPositionAndTarget(Vector3 postiion, Vector3 lookAtPosition)
+        public void SetPositionAndTarget(Vector3 position, Vector3 lookAtPosition)
         {
-            mTargetPosition = postiion;
+            mTargetPosition = position;
             mLookAtTargetPosition = lookAtPosition;
         }
 

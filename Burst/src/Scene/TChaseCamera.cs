@@ -65,8 +65,8 @@ namespace Burst.Scene
             Matrix.CreateLookAt(ref this.mPosition, ref this.mLookAtPosition, ref this.mUpVector, out this.mView);
             this.mFrustum.Matrix = this.mView * this.mProjection;
 
-            Vector3 unuseScale, unusePos;
-            Matrix.Invert(this.mView).Decompose(out unuseScale, out this.mRotation, out unusePos);
+            Vector3 unusedScale, unusedPosition;
+            Matrix.Invert(this.mView).Decompose(out unusedScale, out this.mRotation, out unusedPosition);
             this.mIsMatricesOutdated = false;
         }
         #endregion

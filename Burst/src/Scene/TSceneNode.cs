@@ -82,10 +82,10 @@ namespace Burst.Scene
         {
             mBoundingSphere.Center = mDerivedPosition;
 
-            var localTransform = WorldTransform;
+            var worldTransform = WorldTransform;
             Vector3[] corners = new Vector3[8];
             mAABB.GetCorners(corners);
-            Vector3.Transform(corners, ref localTransform, corners);
+            Vector3.Transform(corners, ref worldTransform, corners);
             Vector3 tMin = corners[0], tMax = corners[0];
             for (int i = 1; i < corners.Length; ++i)
             {
