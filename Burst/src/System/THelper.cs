@@ -26,8 +26,7 @@ namespace Burst.System
         /// </summary>
         public static float GetYaw(ref Quaternion q)
         {
-            float test = -2.0f * (q.X * q.Z - q.W * q.Y);
-            return (float)Math.Asin(test);
+            return (float)Math.Asin(-2.0f * (q.X * q.Z - q.W * q.Y));
         }
 
         public static void GetRotationByDirection(ref Vector3 direction, out Matrix rotation)
@@ -37,12 +36,12 @@ namespace Burst.System
             // below is nonzero and perpendicular to it; that becomes the Right axis. Up then comes
             // from Right crossed with the direction, and the direction should be unit length
             // because it is stored as given.
-            Vector3 rvec = new Vector3(direction.X, direction.Y - 0.01f, direction.Z);
-            rvec.Normalize();
-            Vector3 vRy = Vector3.Cross(rvec, direction); vRy.Normalize();
-            Vector3 vRx = Vector3.Cross(vRy, direction); vRx.Normalize();
+            Vector3 offDirection = new Vector3(direction.X, direction.Y - 0.01f, direction.Z);
+            offDirection.Normalize();
+            Vector3 right = Vector3.Cross(offDirection, direction); right.Normalize();
+            Vector3 up = Vector3.Cross(right, direction); up.Normalize();
             rotation.Forward = direction;
-            rotation.Up = vRx; rotation.Right = vRy;
+            rotation.Up = up; rotation.Right = right;
         }
 
         /// <summary>
