@@ -148,7 +148,7 @@ namespace Zalsato.Xna.Framework.Physics
                 float e = Vector3Extension.GetComponent(ref Extents, (VectorIndex)i);
 
                 // A segment parallel to this pair of faces misses unless it lies between them.
-                if (Math.Abs(v) < 1e-006f)
+                if (Math.Abs(v) < MathExtension.Epsilon)
                 {
                     if (Math.Abs(s) > e)
                         return false;

@@ -273,7 +273,7 @@ namespace Zalsato.Xna.Framework.Physics
 
 			// A tiny or non-positive denominator applies nothing, as when both bodies have zero
 			// inverse mass and zero inverse inertia.
-			if (denominator > 0.000001f)
+			if (denominator > MathExtension.Epsilon)
 			{
 
 				// Impulse magnitude that cancels the whole relative velocity along n; body0

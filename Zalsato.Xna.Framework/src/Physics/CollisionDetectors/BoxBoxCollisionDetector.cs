@@ -87,7 +87,7 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
 
             intersectionPoints.Clear();
 
-            if (penetrationDepth > -1e-006f)
+            if (penetrationDepth > -MathExtension.Epsilon)
             {
                 GetIntersectionPoints(box0, box1, intersectionPoints);
                 GetIntersectionPoints(box1, box0, intersectionPoints);
@@ -132,7 +132,7 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
 
                     var den = (axis0.X * axis.X) + (axis0.Y * axis.Y) + (axis0.Z * axis.Z);
 
-                    if (Math.Abs(den) < 1e-006f)
+                    if (Math.Abs(den) < MathExtension.Epsilon)
                     {
                         CollisionPointCollection.Recycle(collisionPoints);
                         return;
@@ -180,7 +180,7 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
         private static bool GetPenetrationDepth(CollisionBox box0, CollisionBox box1, ref Vector3 axis, ref Vector3 difference, float collisionTolerance, out float depth)
         {
             var l2 = (axis.X * axis.X) + (axis.Y * axis.Y) + (axis.Z * axis.Z);
-            if (l2 < 1e-006f)
+            if (l2 < MathExtension.Epsilon)
             {
                 depth = float.MaxValue;
                 return false;
@@ -196,7 +196,7 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
                     box1.Extents.Z * Math.Abs((axis.X * box1.Orientation.M31) + (axis.Y * box1.Orientation.M32) + (axis.Z * box1.Orientation.M33)) -
                     Math.Abs(axisDotCenterDifference);
 
-            if (depth < -(collisionTolerance + 1e-006f))
+            if (depth < -(collisionTolerance + MathExtension.Epsilon))
             {
                 return true;
             }
@@ -219,13 +219,13 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
 
             var ret = (axis.X * box.Orientation.M11) + (axis.Y * box.Orientation.M12) + (axis.Z * box.Orientation.M13);
 
-            if (ret < -1e-006f)
+            if (ret < -MathExtension.Epsilon)
             {
                 result.X = result.X + (box.Orientation.M11 * box.Extents.X);
                 result.Y = result.Y + (box.Orientation.M12 * box.Extents.X);
                 result.Z = result.Z + (box.Orientation.M13 * box.Extents.X);
             }
-            else if (ret >= 1e-006f)
+            else if (ret >= MathExtension.Epsilon)
             {
                 result.X = result.X - (box.Orientation.M11 * box.Extents.X);
                 result.Y = result.Y - (box.Orientation.M12 * box.Extents.X);
@@ -233,13 +233,13 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
             }
 
             ret = (axis.X * box.Orientation.M21) + (axis.Y * box.Orientation.M22) + (axis.Z * box.Orientation.M23);
-            if (ret < -1e-006f)
+            if (ret < -MathExtension.Epsilon)
             {
                 result.X = result.X + (box.Orientation.M21 * box.Extents.Y);
                 result.Y = result.Y + (box.Orientation.M22 * box.Extents.Y);
                 result.Z = result.Z + (box.Orientation.M23 * box.Extents.Y);
             }
-            else if (ret >= 1e-006f)
+            else if (ret >= MathExtension.Epsilon)
             {
                 result.X = result.X - (box.Orientation.M21 * box.Extents.Y);
                 result.Y = result.Y - (box.Orientation.M22 * box.Extents.Y);
@@ -247,13 +247,13 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
             }
 
             ret = (axis.X * box.Orientation.M31) + (axis.Y * box.Orientation.M32) + (axis.Z * box.Orientation.M33);
-            if (ret < -1e-006f)
+            if (ret < -MathExtension.Epsilon)
             {
                 result.X = result.X + (box.Orientation.M31 * box.Extents.Z);
                 result.Y = result.Y + (box.Orientation.M32 * box.Extents.Z);
                 result.Z = result.Z + (box.Orientation.M33 * box.Extents.Z);
             }
-            else if (ret >= 1e-006f)
+            else if (ret >= MathExtension.Epsilon)
             {
                 result.X = result.X - (box.Orientation.M31 * box.Extents.Z);
                 result.Y = result.Y - (box.Orientation.M32 * box.Extents.Z);
@@ -330,15 +330,15 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
 
                     var t = float.MinValue;
 
-                    if (p0 * p1 < -1e-006f)
+                    if (p0 * p1 < -MathExtension.Epsilon)
                     {
                         t = -p0 / (p1 - p0);
                     }
-                    else if (Math.Abs(p0) < 1e-006f)
+                    else if (Math.Abs(p0) < MathExtension.Epsilon)
                     {
                         t = 0;
                     }
-                    else if (Math.Abs(p1) < 1e-006f)
+                    else if (Math.Abs(p1) < MathExtension.Epsilon)
                     {
                         t = 1;
                     }
@@ -354,8 +354,8 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
                         var c1 = Vector3Extension.GetComponent(ref intersectionPoint, (VectorIndex)axis0);
                         var c2 = Vector3Extension.GetComponent(ref intersectionPoint, (VectorIndex)axis1);
 
-                        var extent0 = Vector3Extension.GetComponent(ref box.Extents, (VectorIndex)axis0) + 1e-006f;
-                        var extent1 = Vector3Extension.GetComponent(ref box.Extents, (VectorIndex)axis1) + 1e-006f;
+                        var extent0 = Vector3Extension.GetComponent(ref box.Extents, (VectorIndex)axis0) + MathExtension.Epsilon;
+                        var extent1 = Vector3Extension.GetComponent(ref box.Extents, (VectorIndex)axis1) + MathExtension.Epsilon;
                         if (c1 > -extent0 && c1 < extent0 && c2 > -extent1 && c2 < extent1)
                         {
                             Vector3 addPoint;
