@@ -174,10 +174,10 @@ namespace Zalsato.Xna.Framework.Physics
 				// Scales the error to its excess over Tolerance, divided by Timescale, which must
 				// be nonzero. Example: a gap of 0.25 with Tolerance 0.05 and Timescale 1 gives a
 				// factor of 0.8, so the correction is 0.2 long along the error.
-				float invLength = (length - this.Tolerance) / (length * this.Timescale);
-				this.correctionVector.X = errorVector.X * invLength;
-				this.correctionVector.Y = errorVector.Y * invLength;
-				this.correctionVector.Z = errorVector.Z * invLength;
+				float correctionScale = (length - this.Tolerance) / (length * this.Timescale);
+				this.correctionVector.X = errorVector.X * correctionScale;
+				this.correctionVector.Y = errorVector.Y * correctionScale;
+				this.correctionVector.Z = errorVector.Z * correctionScale;
 
 				this.satisfied = false;
 
@@ -197,28 +197,28 @@ namespace Zalsato.Xna.Framework.Physics
 			// applying an impulse leaves it satisfied.
 			this.satisfied = true;
 
-			// Applies nothing to the pair when bit 1 is set in both bodies' flags.
-			if (((int)this.rigidBody0.Flags & (int)this.rigidBody1.Flags & 1) == 1)
+			// Applies nothing to the pair when both bodies are Disabled.
+			if ((this.rigidBody0.Flags & this.rigidBody1.Flags & RigidBodyFlags.Disabled) == RigidBodyFlags.Disabled)
 			{
 				return false;
 			}
 
 			// Finds the velocity of each anchor point: the body's linear velocity plus Rotation
 			// crossed with the anchor's world offset.
-			float angxV0 = this.rigidBody0.Velocity.X + (this.rigidBody0.Rotation.Y * this.position0.Z - this.rigidBody0.Rotation.Z * this.position0.Y);
-			float angyV0 = this.rigidBody0.Velocity.Y + (this.rigidBody0.Rotation.Z * this.position0.X - this.rigidBody0.Rotation.X * this.position0.Z);
-			float angzV0 = this.rigidBody0.Velocity.Z + (this.rigidBody0.Rotation.X * this.position0.Y - this.rigidBody0.Rotation.Y * this.position0.X);
+			float anchorVelocity0X = this.rigidBody0.Velocity.X + (this.rigidBody0.Rotation.Y * this.position0.Z - this.rigidBody0.Rotation.Z * this.position0.Y);
+			float anchorVelocity0Y = this.rigidBody0.Velocity.Y + (this.rigidBody0.Rotation.Z * this.position0.X - this.rigidBody0.Rotation.X * this.position0.Z);
+			float anchorVelocity0Z = this.rigidBody0.Velocity.Z + (this.rigidBody0.Rotation.X * this.position0.Y - this.rigidBody0.Rotation.Y * this.position0.X);
 
-			float angxV1 = this.rigidBody1.Velocity.X + (this.rigidBody1.Rotation.Y * this.position1.Z - this.rigidBody1.Rotation.Z * this.position1.Y);
-			float angyV1 = this.rigidBody1.Velocity.Y + (this.rigidBody1.Rotation.Z * this.position1.X - this.rigidBody1.Rotation.X * this.position1.Z);
-			float angzV1 = this.rigidBody1.Velocity.Z + (this.rigidBody1.Rotation.X * this.position1.Y - this.rigidBody1.Rotation.Y * this.position1.X);
+			float anchorVelocity1X = this.rigidBody1.Velocity.X + (this.rigidBody1.Rotation.Y * this.position1.Z - this.rigidBody1.Rotation.Z * this.position1.Y);
+			float anchorVelocity1Y = this.rigidBody1.Velocity.Y + (this.rigidBody1.Rotation.Z * this.position1.X - this.rigidBody1.Rotation.X * this.position1.Z);
+			float anchorVelocity1Z = this.rigidBody1.Velocity.Z + (this.rigidBody1.Rotation.X * this.position1.Y - this.rigidBody1.Rotation.Y * this.position1.X);
 
 			Vector3 relativeVelocity;
 			// Relative anchor velocity with the positional correction added, so a separated pair
 			// at rest still gets pushed together.
-			relativeVelocity.X = this.correctionVector.X + angxV0 - angxV1;
-			relativeVelocity.Y = this.correctionVector.Y + angyV0 - angyV1;
-			relativeVelocity.Z = this.correctionVector.Z + angzV0 - angzV1;
+			relativeVelocity.X = this.correctionVector.X + anchorVelocity0X - anchorVelocity1X;
+			relativeVelocity.Y = this.correctionVector.Y + anchorVelocity0Y - anchorVelocity1Y;
+			relativeVelocity.Z = this.correctionVector.Z + anchorVelocity0Z - anchorVelocity1Z;
 
 			float length = relativeVelocity.Length();
 			// Below 0.0009 nothing is applied. Above 25 the magnitude is clamped to 25 but the
@@ -243,33 +243,33 @@ namespace Zalsato.Xna.Framework.Physics
 			// Builds the effective inverse mass along the normalized direction n. For each body
 			// this is inverseMass plus n dot ((I^-1 (r x n)) x r), where r is that body's anchor
 			// offset.
-			float impx = this.position0.Y * normalizedVelocity.Z - this.position0.Z * normalizedVelocity.Y;
-			float impy = this.position0.Z * normalizedVelocity.X - this.position0.X * normalizedVelocity.Z;
-			float impz = this.position0.X * normalizedVelocity.Y - this.position0.Y * normalizedVelocity.X;
+			float crossX = this.position0.Y * normalizedVelocity.Z - this.position0.Z * normalizedVelocity.Y;
+			float crossY = this.position0.Z * normalizedVelocity.X - this.position0.X * normalizedVelocity.Z;
+			float crossZ = this.position0.X * normalizedVelocity.Y - this.position0.Y * normalizedVelocity.X;
 
-			float rvvx = impx * this.rigidBody0.inverseInertiaTensorWorld.M11 + impy * this.rigidBody0.inverseInertiaTensorWorld.M21 + impz * this.rigidBody0.inverseInertiaTensorWorld.M31;
-			float rvvy = impx * this.rigidBody0.inverseInertiaTensorWorld.M12 + impy * this.rigidBody0.inverseInertiaTensorWorld.M22 + impz * this.rigidBody0.inverseInertiaTensorWorld.M32;
-			float rvvz = impx * this.rigidBody0.inverseInertiaTensorWorld.M13 + impy * this.rigidBody0.inverseInertiaTensorWorld.M23 + impz * this.rigidBody0.inverseInertiaTensorWorld.M33;
+			float angularX = crossX * this.rigidBody0.inverseInertiaTensorWorld.M11 + crossY * this.rigidBody0.inverseInertiaTensorWorld.M21 + crossZ * this.rigidBody0.inverseInertiaTensorWorld.M31;
+			float angularY = crossX * this.rigidBody0.inverseInertiaTensorWorld.M12 + crossY * this.rigidBody0.inverseInertiaTensorWorld.M22 + crossZ * this.rigidBody0.inverseInertiaTensorWorld.M32;
+			float angularZ = crossX * this.rigidBody0.inverseInertiaTensorWorld.M13 + crossY * this.rigidBody0.inverseInertiaTensorWorld.M23 + crossZ * this.rigidBody0.inverseInertiaTensorWorld.M33;
 
-			impx = rvvy * this.position0.Z - rvvz * this.position0.Y;
-			impy = rvvz * this.position0.X - rvvx * this.position0.Z;
-			impz = rvvx * this.position0.Y - rvvy * this.position0.X;
+			crossX = angularY * this.position0.Z - angularZ * this.position0.Y;
+			crossY = angularZ * this.position0.X - angularX * this.position0.Z;
+			crossZ = angularX * this.position0.Y - angularY * this.position0.X;
 
-			float denominator = this.rigidBody0.inverseMass + (normalizedVelocity.X * impx + normalizedVelocity.Y * impy + normalizedVelocity.Z * impz);
+			float denominator = this.rigidBody0.inverseMass + (normalizedVelocity.X * crossX + normalizedVelocity.Y * crossY + normalizedVelocity.Z * crossZ);
 
-			impx = this.position1.Y * normalizedVelocity.Z - this.position1.Z * normalizedVelocity.Y;
-			impy = this.position1.Z * normalizedVelocity.X - this.position1.X * normalizedVelocity.Z;
-			impz = this.position1.X * normalizedVelocity.Y - this.position1.Y * normalizedVelocity.X;
+			crossX = this.position1.Y * normalizedVelocity.Z - this.position1.Z * normalizedVelocity.Y;
+			crossY = this.position1.Z * normalizedVelocity.X - this.position1.X * normalizedVelocity.Z;
+			crossZ = this.position1.X * normalizedVelocity.Y - this.position1.Y * normalizedVelocity.X;
 
-			rvvx = impx * this.rigidBody1.inverseInertiaTensorWorld.M11 + impy * this.rigidBody1.inverseInertiaTensorWorld.M21 + impz * this.rigidBody1.inverseInertiaTensorWorld.M31;
-			rvvy = impx * this.rigidBody1.inverseInertiaTensorWorld.M12 + impy * this.rigidBody1.inverseInertiaTensorWorld.M22 + impz * this.rigidBody1.inverseInertiaTensorWorld.M32;
-			rvvz = impx * this.rigidBody1.inverseInertiaTensorWorld.M13 + impy * this.rigidBody1.inverseInertiaTensorWorld.M23 + impz * this.rigidBody1.inverseInertiaTensorWorld.M33;
+			angularX = crossX * this.rigidBody1.inverseInertiaTensorWorld.M11 + crossY * this.rigidBody1.inverseInertiaTensorWorld.M21 + crossZ * this.rigidBody1.inverseInertiaTensorWorld.M31;
+			angularY = crossX * this.rigidBody1.inverseInertiaTensorWorld.M12 + crossY * this.rigidBody1.inverseInertiaTensorWorld.M22 + crossZ * this.rigidBody1.inverseInertiaTensorWorld.M32;
+			angularZ = crossX * this.rigidBody1.inverseInertiaTensorWorld.M13 + crossY * this.rigidBody1.inverseInertiaTensorWorld.M23 + crossZ * this.rigidBody1.inverseInertiaTensorWorld.M33;
 
-			impx = rvvy * this.position1.Z - rvvz * this.position1.Y;
-			impy = rvvz * this.position1.X - rvvx * this.position1.Z;
-			impz = rvvx * this.position1.Y - rvvy * this.position1.X;
+			crossX = angularY * this.position1.Z - angularZ * this.position1.Y;
+			crossY = angularZ * this.position1.X - angularX * this.position1.Z;
+			crossZ = angularX * this.position1.Y - angularY * this.position1.X;
 
-			denominator += this.rigidBody1.inverseMass + (normalizedVelocity.X * impx + normalizedVelocity.Y * impy + normalizedVelocity.Z * impz);
+			denominator += this.rigidBody1.inverseMass + (normalizedVelocity.X * crossX + normalizedVelocity.Y * crossY + normalizedVelocity.Z * crossZ);
 
 			// A tiny or non-positive denominator applies nothing, as when both bodies have zero
 			// inverse mass and zero inverse inertia.
@@ -278,12 +278,12 @@ namespace Zalsato.Xna.Framework.Physics
 
 				// Impulse magnitude that cancels the whole relative velocity along n; body0
 				// receives it and body1 receives the negated impulse.
-				float velocity = -length / denominator;
+				float impulseMagnitude = -length / denominator;
 
 				Vector3 impulse;
-				impulse.X = normalizedVelocity.X * velocity;
-				impulse.Y = normalizedVelocity.Y * velocity;
-				impulse.Z = normalizedVelocity.Z * velocity;
+				impulse.X = normalizedVelocity.X * impulseMagnitude;
+				impulse.Y = normalizedVelocity.Y * impulseMagnitude;
+				impulse.Z = normalizedVelocity.Z * impulseMagnitude;
 
 				this.rigidBody0.ApplyForceImpulse(ref impulse, ref this.worldPosition);
 
