@@ -64,7 +64,7 @@ namespace Zalsato.Xna.Framework.Graphics
         Viewpoint.Camera camera;
         float cameraFarPlaneDistance;
         Matrix cameraProjection = Matrix.Identity;
-        BoundingFrustum frustrum = new BoundingFrustum(Matrix.Identity);
+        BoundingFrustum frustum = new BoundingFrustum(Matrix.Identity);
         Vector3[] frustumCorners = new Vector3[8];
         Vector3[] corners = new Vector3[8];
 
@@ -400,7 +400,7 @@ namespace Zalsato.Xna.Framework.Graphics
             Vector3 lightColor = new Vector3(1, 0.9607844f, 0.8078432f);
 
             DirectionalLight0.DiffuseColor = lightColor;
-            DirectionalLight0.Position = new Vector3((float)(-210 * Math.Sin((double)lightAngle)), 210, (float)(-210 * Math.Cos((double)lightAngle)));
+            DirectionalLight0.Position = new Vector3((float)(-210 * Math.Sin(lightAngle)), 210, (float)(-210 * Math.Cos(lightAngle)));
             DirectionalLight0.Direction = Vector3.Normalize(Vector3.Zero - light0.Position);
             DirectionalLight0.SpecularColor = lightColor;
             DirectionalLight0.Enabled = true;
@@ -488,11 +488,11 @@ namespace Zalsato.Xna.Framework.Graphics
 
         void CalculateSplitDistances()
         {
-            float far_near = cameraFarPlaneDistance / camera.NearPlaneDistance;
+            float farNearRatio = cameraFarPlaneDistance / camera.NearPlaneDistance;
             for (int i = 0; i < splitCount; ++i)
             {
-                float fraction = (float)(i * inverseSplitCount);
-                float log = (float)(camera.NearPlaneDistance * Math.Pow(far_near, fraction));
+                float fraction = i * inverseSplitCount;
+                float log = (float)(camera.NearPlaneDistance * Math.Pow(farNearRatio, fraction));
                 float linear = camera.NearPlaneDistance + (cameraFarPlaneDistance - camera.NearPlaneDistance) * fraction;
                 splitDistances[i] = log * splitSchemeLambda + linear * (1f - splitSchemeLambda);
             }
@@ -507,48 +507,48 @@ namespace Zalsato.Xna.Framework.Graphics
                 camera.Viewport.AspectRatio,
                 nearPlaneDistance,
                 farPlaneDistance);
-            frustrum.Matrix = camera.View * projection;
-            frustrum.GetCorners(frustumCorners);
+            frustum.Matrix = camera.View * projection;
+            frustum.GetCorners(frustumCorners);
         }
 
         void CalculateLightSplitProjection()
         {
             // 计算必需的光源视口投影矩阵
             Matrix.CreatePerspectiveFieldOfView(light0.FieldOfView, 1, light0.NearPlaneDistance, light0.farPlaneMaximum, out light0.projection);
-            Matrix minusSpaceProjection = light0.view * light0.projection;
-            BoundingBox minusSpaceBounds = BoundingBoxExtension.Empty;
-            minusSpaceBounds.Max.Z = 0;
+            Matrix lightViewProjection = light0.view * light0.projection;
+            BoundingBox lightSpaceBounds = BoundingBoxExtension.Empty;
+            lightSpaceBounds.Max.Z = 0;
             for (int i = 0; i < 8; i++)
             {
                 Vector4 temp;
-                Vector4.Transform(ref frustumCorners[i], ref minusSpaceProjection, out temp);
+                Vector4.Transform(ref frustumCorners[i], ref lightViewProjection, out temp);
                 float inverseW = 1f / temp.W;
                 temp.X *= inverseW;
                 temp.Y *= inverseW;
-                if (temp.X < minusSpaceBounds.Min.X)
-                    minusSpaceBounds.Min.X = temp.X;
-                if (temp.X > minusSpaceBounds.Max.X)
-                    minusSpaceBounds.Max.X = temp.X;
-                if (temp.Y < minusSpaceBounds.Min.Y)
-                    minusSpaceBounds.Min.Y = temp.Y;
-                if (temp.Y > minusSpaceBounds.Max.Y)
-                    minusSpaceBounds.Max.Y = temp.Y;
-                if (temp.Z < minusSpaceBounds.Min.Z)
-                    minusSpaceBounds.Min.Z = temp.Z;
-                if (temp.Z > minusSpaceBounds.Max.Z)
-                    minusSpaceBounds.Max.Z = temp.Z;
+                if (temp.X < lightSpaceBounds.Min.X)
+                    lightSpaceBounds.Min.X = temp.X;
+                if (temp.X > lightSpaceBounds.Max.X)
+                    lightSpaceBounds.Max.X = temp.X;
+                if (temp.Y < lightSpaceBounds.Min.Y)
+                    lightSpaceBounds.Min.Y = temp.Y;
+                if (temp.Y > lightSpaceBounds.Max.Y)
+                    lightSpaceBounds.Max.Y = temp.Y;
+                if (temp.Z < lightSpaceBounds.Min.Z)
+                    lightSpaceBounds.Min.Z = temp.Z;
+                if (temp.Z > lightSpaceBounds.Max.Z)
+                    lightSpaceBounds.Max.Z = temp.Z;
             }
-            minusSpaceBounds.Min.X = MathHelper.Clamp(minusSpaceBounds.Min.X, -1, 1);
-            minusSpaceBounds.Max.X = MathHelper.Clamp(minusSpaceBounds.Max.X, -1, 1);
-            minusSpaceBounds.Min.Y = MathHelper.Clamp(minusSpaceBounds.Min.Y, -1, 1);
-            minusSpaceBounds.Max.Y = MathHelper.Clamp(minusSpaceBounds.Max.Y, -1, 1);
-            minusSpaceBounds.Min.Z = 0;
-            float scaleX = 2f / (minusSpaceBounds.Max.X - minusSpaceBounds.Min.X);
-            float offsetX = -0.5f * (minusSpaceBounds.Max.X + minusSpaceBounds.Min.X) * scaleX;
-            float scaleY = 2f / (minusSpaceBounds.Max.Y - minusSpaceBounds.Min.Y);
-            float offsetY = -0.5f * (minusSpaceBounds.Max.Y + minusSpaceBounds.Min.Y) * scaleY;
-            float scaleZ = 1f / (minusSpaceBounds.Max.Z - minusSpaceBounds.Min.Z);
-            float offsetZ = -minusSpaceBounds.Min.Z * scaleZ;
+            lightSpaceBounds.Min.X = MathHelper.Clamp(lightSpaceBounds.Min.X, -1, 1);
+            lightSpaceBounds.Max.X = MathHelper.Clamp(lightSpaceBounds.Max.X, -1, 1);
+            lightSpaceBounds.Min.Y = MathHelper.Clamp(lightSpaceBounds.Min.Y, -1, 1);
+            lightSpaceBounds.Max.Y = MathHelper.Clamp(lightSpaceBounds.Max.Y, -1, 1);
+            lightSpaceBounds.Min.Z = 0;
+            float scaleX = 2f / (lightSpaceBounds.Max.X - lightSpaceBounds.Min.X);
+            float offsetX = -0.5f * (lightSpaceBounds.Max.X + lightSpaceBounds.Min.X) * scaleX;
+            float scaleY = 2f / (lightSpaceBounds.Max.Y - lightSpaceBounds.Min.Y);
+            float offsetY = -0.5f * (lightSpaceBounds.Max.Y + lightSpaceBounds.Min.Y) * scaleY;
+            float scaleZ = 1f / (lightSpaceBounds.Max.Z - lightSpaceBounds.Min.Z);
+            float offsetZ = -lightSpaceBounds.Min.Z * scaleZ;
             Matrix lightProjectionCrop = new Matrix(
                 scaleX, 0.0f, 0.0f, 0.0f,
                 0.0f, scaleY, 0.0f, 0.0f,
