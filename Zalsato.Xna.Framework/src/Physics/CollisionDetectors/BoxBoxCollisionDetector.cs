@@ -143,20 +143,20 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
                     Vector3 point1;
                     GetExtremePoint(box1, -normal, out point1);
 
-                    var ret1 = (axis.X * point1.X) + (axis.Y * point1.Y) + (axis.Z * point1.Z);
-                    var ret0 = (axis.X * point0.X) + (axis.Y * point0.Y) + (axis.Z * point0.Z) ;
+                    var projection1 = (axis.X * point1.X) + (axis.Y * point1.Y) + (axis.Z * point1.Z);
+                    var projection0 = (axis.X * point0.X) + (axis.Y * point0.Y) + (axis.Z * point0.Z) ;
 
-                    var t = (ret1 - ret0) / den;
+                    var t = (projection1 - projection0) / den;
 
                     point0.X = point0.X + (axis0.X * t);
                     point0.Y = point0.Y + (axis0.Y * t);
                     point0.Z = point0.Z + (axis0.Z * t);
 
-                    var sign = penetrationDepth * 0.5f;
+                    var halfDepth = penetrationDepth * 0.5f;
 
-                    axis.X = point0.X + (normal.X * sign);
-                    axis.Y = point0.Y + (normal.Y * sign);
-                    axis.Z = point0.Z + (normal.Z * sign);
+                    axis.X = point0.X + (normal.X * halfDepth);
+                    axis.Y = point0.Y + (normal.Y * halfDepth);
+                    axis.Z = point0.Z + (normal.Z * halfDepth);
                 }
 
                 var collisionPoint = CollisionPoint.Retrieve();
@@ -179,8 +179,8 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
 
         private static bool GetPenetrationDepth(CollisionBox box0, CollisionBox box1, ref Vector3 axis, ref Vector3 difference, float collisionTolerance, out float depth)
         {
-            var l2 = (axis.X * axis.X) + (axis.Y * axis.Y) + (axis.Z * axis.Z);
-            if (l2 < MathExtension.Epsilon)
+            var lengthSquared = (axis.X * axis.X) + (axis.Y * axis.Y) + (axis.Z * axis.Z);
+            if (lengthSquared < MathExtension.Epsilon)
             {
                 depth = float.MaxValue;
                 return false;
@@ -201,7 +201,7 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
                 return true;
             }
 
-            var scale = 1.0f / (float)Math.Sqrt(l2);
+            var scale = 1.0f / (float)Math.Sqrt(lengthSquared);
             axis.X = axis.X * scale;
             axis.Y = axis.Y * scale;
             axis.Z = axis.Z * scale;
@@ -217,43 +217,43 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
             result.Y = box.Position.Y;
             result.Z = box.Position.Z;
 
-            var ret = (axis.X * box.Orientation.M11) + (axis.Y * box.Orientation.M12) + (axis.Z * box.Orientation.M13);
+            var projection = (axis.X * box.Orientation.M11) + (axis.Y * box.Orientation.M12) + (axis.Z * box.Orientation.M13);
 
-            if (ret < -MathExtension.Epsilon)
+            if (projection < -MathExtension.Epsilon)
             {
                 result.X = result.X + (box.Orientation.M11 * box.Extents.X);
                 result.Y = result.Y + (box.Orientation.M12 * box.Extents.X);
                 result.Z = result.Z + (box.Orientation.M13 * box.Extents.X);
             }
-            else if (ret >= MathExtension.Epsilon)
+            else if (projection >= MathExtension.Epsilon)
             {
                 result.X = result.X - (box.Orientation.M11 * box.Extents.X);
                 result.Y = result.Y - (box.Orientation.M12 * box.Extents.X);
                 result.Z = result.Z - (box.Orientation.M13 * box.Extents.X);
             }
 
-            ret = (axis.X * box.Orientation.M21) + (axis.Y * box.Orientation.M22) + (axis.Z * box.Orientation.M23);
-            if (ret < -MathExtension.Epsilon)
+            projection = (axis.X * box.Orientation.M21) + (axis.Y * box.Orientation.M22) + (axis.Z * box.Orientation.M23);
+            if (projection < -MathExtension.Epsilon)
             {
                 result.X = result.X + (box.Orientation.M21 * box.Extents.Y);
                 result.Y = result.Y + (box.Orientation.M22 * box.Extents.Y);
                 result.Z = result.Z + (box.Orientation.M23 * box.Extents.Y);
             }
-            else if (ret >= MathExtension.Epsilon)
+            else if (projection >= MathExtension.Epsilon)
             {
                 result.X = result.X - (box.Orientation.M21 * box.Extents.Y);
                 result.Y = result.Y - (box.Orientation.M22 * box.Extents.Y);
                 result.Z = result.Z - (box.Orientation.M23 * box.Extents.Y);
             }
 
-            ret = (axis.X * box.Orientation.M31) + (axis.Y * box.Orientation.M32) + (axis.Z * box.Orientation.M33);
-            if (ret < -MathExtension.Epsilon)
+            projection = (axis.X * box.Orientation.M31) + (axis.Y * box.Orientation.M32) + (axis.Z * box.Orientation.M33);
+            if (projection < -MathExtension.Epsilon)
             {
                 result.X = result.X + (box.Orientation.M31 * box.Extents.Z);
                 result.Y = result.Y + (box.Orientation.M32 * box.Extents.Z);
                 result.Z = result.Z + (box.Orientation.M33 * box.Extents.Z);
             }
-            else if (ret >= MathExtension.Epsilon)
+            else if (projection >= MathExtension.Epsilon)
             {
                 result.X = result.X - (box.Orientation.M31 * box.Extents.Z);
                 result.Y = result.Y - (box.Orientation.M32 * box.Extents.Z);

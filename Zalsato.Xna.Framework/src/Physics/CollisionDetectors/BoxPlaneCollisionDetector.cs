@@ -57,15 +57,15 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
             // plane it lies on.  If the depth is positive, then the
             // corner is below the plane; if negative, then the corner
             // is above the plane.
-            for (int x = 0; x < box.Corners.Length; x++)
+            for (int i = 0; i < box.Corners.Length; i++)
             {
                 // d is the corner's signed distance negated, so it is positive behind the plane.
                 // For example, with normal (0,1,0) and Distance 0, a corner at y = -0.2 gives d =
                 // 0.2. A corner at y = 0.05 with tolerance 0.1 gives d = -0.05, which still passes
                 // and is reported with a negative depth.
-                float d = -(plane.Normal.X * box.Corners[x].X + 
-                    plane.Normal.Y * box.Corners[x].Y + 
-                    plane.Normal.Z * box.Corners[x].Z + plane.Distance);
+                float d = -(plane.Normal.X * box.Corners[i].X + 
+                    plane.Normal.Y * box.Corners[i].Y + 
+                    plane.Normal.Z * box.Corners[i].Z + plane.Distance);
 
                 // If the depth is greater than the negative tolerance...
                 if (d > -context.Tolerance)
@@ -74,24 +74,24 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
                     CollisionPoint point = CollisionPoint.Retrieve();
 
                     // Position as relative offset for first collision shape.
-                    point.RelativePosition0.X = box.Corners[x].X -
+                    point.RelativePosition0.X = box.Corners[i].X -
                         shape0.CollisionGroup.Position.X;
                     // Offsets are measured from the owning CollisionGroup's position rather than
                     // from the box's own position, so a box placed off-centre in its group gets
                     // lever arms about the group origin.
-                    point.RelativePosition0.Y = box.Corners[x].Y -
+                    point.RelativePosition0.Y = box.Corners[i].Y -
                         shape0.CollisionGroup.Position.Y;
-                    point.RelativePosition0.Z = box.Corners[x].Z -
+                    point.RelativePosition0.Z = box.Corners[i].Z -
                         shape0.CollisionGroup.Position.Z;
 
                     // Position as relative offset for second collision shape.
-                    point.RelativePosition1.X = box.Corners[x].X -
+                    point.RelativePosition1.X = box.Corners[i].X -
                         shape1.CollisionGroup.Position.X;
                     // The plane's offset uses its own group's position, so a plane group sitting
                     // at the origin gets the corner coordinates unchanged.
-                    point.RelativePosition1.Y = box.Corners[x].Y -
+                    point.RelativePosition1.Y = box.Corners[i].Y -
                         shape1.CollisionGroup.Position.Y;
-                    point.RelativePosition1.Z = box.Corners[x].Z -
+                    point.RelativePosition1.Z = box.Corners[i].Z -
                         shape1.CollisionGroup.Position.Z;
 
                     // Calculate the penetration depth of the collision.

@@ -34,7 +34,7 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
             axis.Y = sphere0.Position.Y - sphere1.Position.Y;
             axis.Z = sphere0.Position.Z - sphere1.Position.Z;
             // ...get squared length of vector.
-            float distance = axis.X * axis.X + axis.Y * axis.Y + axis.Z * axis.Z;
+            float distanceSquared = axis.X * axis.X + axis.Y * axis.Y + axis.Z * axis.Z;
             // Check if the sum of the radii greater or equal to the distance between their positions
             //  which means that there is a collision.
             float sum = sphere0.Radius + sphere1.Radius;
@@ -45,19 +45,19 @@ namespace Zalsato.Xna.Framework.Physics.CollisionDetectors
             // and 2 with tolerance 0.1 give a threshold of 3.1 squared, 9.61. Centers 3.05 apart
             // (9.3025) still count as a contact, and the depth below then comes out as -0.05
             // because it leaves out the tolerance.
-            if (distance >= sum2 * sum2)
+            if (distanceSquared >= sum2 * sum2)
                 return;
 
             // Normalize the axis vector.
-            float length = (float)Math.Sqrt(distance);
+            float length = (float)Math.Sqrt(distanceSquared);
             // Coincident centers give no axis to push along, so no contact is reported for them.
             if (length <= 0.0f)
                 return;
 
-            float item = 1.0f / length;
-            axis.X = axis.X * item;
-            axis.Y = axis.Y * item;
-            axis.Z = axis.Z * item;
+            float inverseLength = 1.0f / length;
+            axis.X = axis.X * inverseLength;
+            axis.Y = axis.Y * inverseLength;
+            axis.Z = axis.Z * inverseLength;
 
             // We then find one intersecting point by adding the positions and the 
             // radii of the two spheres and then multiply that with the axis.
