@@ -81,29 +81,29 @@ namespace Zalsato.Xna.Framework
         /// <param name="result">Multiplied matrix..</param>
         public static void Multiply33(ref Matrix matrix1, ref Matrix matrix2, out Matrix result)
         {
-            float num1 = matrix1.M11 * matrix2.M11 + matrix1.M12 * matrix2.M21 + matrix1.M13 * matrix2.M31;
-            float num2 = matrix1.M11 * matrix2.M12 + matrix1.M12 * matrix2.M22 + matrix1.M13 * matrix2.M32;
-            float num3 = matrix1.M11 * matrix2.M13 + matrix1.M12 * matrix2.M23 + matrix1.M13 * matrix2.M33;
-            float num4 = matrix1.M21 * matrix2.M11 + matrix1.M22 * matrix2.M21 + matrix1.M23 * matrix2.M31;
-            float num5 = matrix1.M21 * matrix2.M12 + matrix1.M22 * matrix2.M22 + matrix1.M23 * matrix2.M32;
-            float num6 = matrix1.M21 * matrix2.M13 + matrix1.M22 * matrix2.M23 + matrix1.M23 * matrix2.M33;
-            float num7 = matrix1.M31 * matrix2.M11 + matrix1.M32 * matrix2.M21 + matrix1.M33 * matrix2.M31;
-            float num8 = matrix1.M31 * matrix2.M12 + matrix1.M32 * matrix2.M22 + matrix1.M33 * matrix2.M32;
-            float num9 = matrix1.M31 * matrix2.M13 + matrix1.M32 * matrix2.M23 + matrix1.M33 * matrix2.M33;
+            float m11 = matrix1.M11 * matrix2.M11 + matrix1.M12 * matrix2.M21 + matrix1.M13 * matrix2.M31;
+            float m12 = matrix1.M11 * matrix2.M12 + matrix1.M12 * matrix2.M22 + matrix1.M13 * matrix2.M32;
+            float m13 = matrix1.M11 * matrix2.M13 + matrix1.M12 * matrix2.M23 + matrix1.M13 * matrix2.M33;
+            float m21 = matrix1.M21 * matrix2.M11 + matrix1.M22 * matrix2.M21 + matrix1.M23 * matrix2.M31;
+            float m22 = matrix1.M21 * matrix2.M12 + matrix1.M22 * matrix2.M22 + matrix1.M23 * matrix2.M32;
+            float m23 = matrix1.M21 * matrix2.M13 + matrix1.M22 * matrix2.M23 + matrix1.M23 * matrix2.M33;
+            float m31 = matrix1.M31 * matrix2.M11 + matrix1.M32 * matrix2.M21 + matrix1.M33 * matrix2.M31;
+            float m32 = matrix1.M31 * matrix2.M12 + matrix1.M32 * matrix2.M22 + matrix1.M33 * matrix2.M32;
+            float m33 = matrix1.M31 * matrix2.M13 + matrix1.M32 * matrix2.M23 + matrix1.M33 * matrix2.M33;
 
             result = new Matrix();
 
-            result.M11 = num1;
-            result.M12 = num2;
-            result.M13 = num3;
+            result.M11 = m11;
+            result.M12 = m12;
+            result.M13 = m13;
             result.M14 = 0f;
-            result.M21 = num4;
-            result.M22 = num5;
-            result.M23 = num6;
+            result.M21 = m21;
+            result.M22 = m22;
+            result.M23 = m23;
             result.M24 = 0f;
-            result.M31 = num7;
-            result.M32 = num8;
-            result.M33 = num9;
+            result.M31 = m31;
+            result.M32 = m32;
+            result.M33 = m33;
             result.M34 = 0f;
             result.M41 = 0f;
             result.M42 = 0f;
@@ -348,28 +348,28 @@ namespace Zalsato.Xna.Framework
         /// <param name="result">The first matrix's basis relative to the second matrix.</param>
         public static void ConvertBasis33(ref Matrix matrix1, ref Matrix matrix2, out Matrix result)
         {
-            float num1 = matrix2.M11 * matrix1.M11 + matrix2.M21 * matrix1.M12 + matrix2.M31 * matrix1.M13;
-            float num2 = matrix2.M11 * matrix1.M21 + matrix2.M21 * matrix1.M22 + matrix2.M31 * matrix1.M23;
-            float num3 = matrix2.M11 * matrix1.M31 + matrix2.M21 * matrix1.M32 + matrix2.M31 * matrix1.M33;
-            float num4 = matrix2.M12 * matrix1.M11 + matrix2.M22 * matrix1.M12 + matrix2.M32 * matrix1.M13;
-            float num5 = matrix2.M12 * matrix1.M21 + matrix2.M22 * matrix1.M22 + matrix2.M32 * matrix1.M23;
-            float num6 = matrix2.M12 * matrix1.M31 + matrix2.M22 * matrix1.M32 + matrix2.M32 * matrix1.M33;
-            float num7 = matrix2.M13 * matrix1.M11 + matrix2.M23 * matrix1.M12 + matrix2.M33 * matrix1.M13;
-            float num8 = matrix2.M13 * matrix1.M21 + matrix2.M23 * matrix1.M22 + matrix2.M33 * matrix1.M23;
-            float num9 = matrix2.M13 * matrix1.M31 + matrix2.M23 * matrix1.M32 + matrix2.M33 * matrix1.M33;
+            float m0 = matrix2.M11 * matrix1.M11 + matrix2.M21 * matrix1.M12 + matrix2.M31 * matrix1.M13;
+            float m1 = matrix2.M11 * matrix1.M21 + matrix2.M21 * matrix1.M22 + matrix2.M31 * matrix1.M23;
+            float m2 = matrix2.M11 * matrix1.M31 + matrix2.M21 * matrix1.M32 + matrix2.M31 * matrix1.M33;
+            float m3 = matrix2.M12 * matrix1.M11 + matrix2.M22 * matrix1.M12 + matrix2.M32 * matrix1.M13;
+            float m4 = matrix2.M12 * matrix1.M21 + matrix2.M22 * matrix1.M22 + matrix2.M32 * matrix1.M23;
+            float m5 = matrix2.M12 * matrix1.M31 + matrix2.M22 * matrix1.M32 + matrix2.M32 * matrix1.M33;
+            float m6 = matrix2.M13 * matrix1.M11 + matrix2.M23 * matrix1.M12 + matrix2.M33 * matrix1.M13;
+            float m7 = matrix2.M13 * matrix1.M21 + matrix2.M23 * matrix1.M22 + matrix2.M33 * matrix1.M23;
+            float m8 = matrix2.M13 * matrix1.M31 + matrix2.M23 * matrix1.M32 + matrix2.M33 * matrix1.M33;
 
             result = new Matrix();
-            result.M11 = num1 * matrix2.M11 + num2 * matrix2.M21 + num3 * matrix2.M31;
-            result.M21 = num1 * matrix2.M12 + num2 * matrix2.M22 + num3 * matrix2.M32;
-            result.M31 = num1 * matrix2.M13 + num2 * matrix2.M23 + num3 * matrix2.M33;
+            result.M11 = m0 * matrix2.M11 + m1 * matrix2.M21 + m2 * matrix2.M31;
+            result.M21 = m0 * matrix2.M12 + m1 * matrix2.M22 + m2 * matrix2.M32;
+            result.M31 = m0 * matrix2.M13 + m1 * matrix2.M23 + m2 * matrix2.M33;
             result.M41 = 0f;
-            result.M12 = num4 * matrix2.M11 + num5 * matrix2.M21 + num6 * matrix2.M31;
-            result.M22 = num4 * matrix2.M12 + num5 * matrix2.M22 + num6 * matrix2.M32;
-            result.M32 = num4 * matrix2.M13 + num5 * matrix2.M23 + num6 * matrix2.M33;
+            result.M12 = m3 * matrix2.M11 + m4 * matrix2.M21 + m5 * matrix2.M31;
+            result.M22 = m3 * matrix2.M12 + m4 * matrix2.M22 + m5 * matrix2.M32;
+            result.M32 = m3 * matrix2.M13 + m4 * matrix2.M23 + m5 * matrix2.M33;
             result.M42 = 0f;
-            result.M13 = num7 * matrix2.M11 + num8 * matrix2.M21 + num9 * matrix2.M31;
-            result.M23 = num7 * matrix2.M12 + num8 * matrix2.M22 + num9 * matrix2.M32;
-            result.M33 = num7 * matrix2.M13 + num8 * matrix2.M23 + num9 * matrix2.M33;
+            result.M13 = m6 * matrix2.M11 + m7 * matrix2.M21 + m8 * matrix2.M31;
+            result.M23 = m6 * matrix2.M12 + m7 * matrix2.M22 + m8 * matrix2.M32;
+            result.M33 = m6 * matrix2.M13 + m7 * matrix2.M23 + m8 * matrix2.M33;
             result.M43 = 0f;
             result.M14 = 0f;
             result.M24 = 0f;
