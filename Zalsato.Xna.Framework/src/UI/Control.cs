@@ -401,18 +401,18 @@ namespace Zalsato.Xna.Framework.UI
             if ((this.anchor & AnchorStyle.Left) == AnchorStyle.None &&
                 (this.anchor & AnchorStyle.Right) == AnchorStyle.None)
             {
-                int number = parent.Width - oldSize.Width;
-                if (this.Width % 2 != 0 && number != 0)
-                    number += number / System.Math.Abs(number);
-                offset.X = number >> 1;
+                int delta = parent.Width - oldSize.Width;
+                if (this.Width % 2 != 0 && delta != 0)
+                    delta += delta / System.Math.Abs(delta);
+                offset.X = delta >> 1;
             }
             if ((this.anchor & AnchorStyle.Top) == AnchorStyle.None &&
                 (this.anchor & AnchorStyle.Bottom) == AnchorStyle.None)
             {
-                int number = parent.Height - oldSize.Height;
-                if (this.Height % 2 != 0 && number != 0)
-                    number += number / System.Math.Abs(number);
-                offset.Y = number >> 1;
+                int delta = parent.Height - oldSize.Height;
+                if (this.Height % 2 != 0 && delta != 0)
+                    delta += delta / System.Math.Abs(delta);
+                offset.Y = delta >> 1;
             }
             if (offset != Point.Zero)
             {
@@ -512,9 +512,9 @@ namespace Zalsato.Xna.Framework.UI
         {
             if (this.texture != null)
             {
-                var absolutelocation = this.AbsoluteLocation;
+                var absoluteLocation = this.AbsoluteLocation;
                 this.uiService.SpriteBatch.Draw(this.texture,
-                    new Vector2(absolutelocation.X, absolutelocation.Y), Color.White);
+                    new Vector2(absoluteLocation.X, absoluteLocation.Y), Color.White);
             }
 
             for (int i = 0; i < this.controls.Count; i++)
