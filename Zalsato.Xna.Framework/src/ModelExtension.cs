@@ -55,16 +55,16 @@ namespace Zalsato.Xna.Framework
                     switch (mesh.IndexBuffer.IndexElementSize)
                     {
                         case IndexElementSize.SixteenBits:
-                            ushort[] shrtarray = new ushort[part.PrimitiveCount * 3];
+                            ushort[] shortIndices = new ushort[part.PrimitiveCount * 3];
                             // The index buffer offset is in bytes, so StartIndex is scaled by the
                             // two-byte element size.
-                            mesh.IndexBuffer.GetData(part.StartIndex * sizeof(ushort), shrtarray, 0, part.PrimitiveCount * 3);
+                            mesh.IndexBuffer.GetData(part.StartIndex * sizeof(ushort), shortIndices, 0, part.PrimitiveCount * 3);
                             for (int i = 0; i < part.PrimitiveCount; i++)
                             {
-                                int ind = i * 3;
-                                int v3 = shrtarray[ind + 2] + offset;
-                                int v2 = shrtarray[ind + 1] + offset;
-                                int v1 = shrtarray[ind + 0] + offset;
+                                int baseIndex = i * 3;
+                                int v3 = shortIndices[baseIndex + 2] + offset;
+                                int v2 = shortIndices[baseIndex + 1] + offset;
+                                int v1 = shortIndices[baseIndex + 0] + offset;
 
                                 if (!((positions[v1] - positions[v2]).IsZeroLength()) &&
                                     !((positions[v2] - positions[v3]).IsZeroLength()) &&
@@ -79,15 +79,15 @@ namespace Zalsato.Xna.Framework
                             }
                             break;
                         case IndexElementSize.ThirtyTwoBits:
-                            int[] intarray = new int[part.PrimitiveCount * 3];
+                            int[] intIndices = new int[part.PrimitiveCount * 3];
                             // This mirrors the 16-bit case, with four-byte elements.
-                            mesh.IndexBuffer.GetData(part.StartIndex * sizeof(int), intarray, 0, part.PrimitiveCount * 3);
+                            mesh.IndexBuffer.GetData(part.StartIndex * sizeof(int), intIndices, 0, part.PrimitiveCount * 3);
                             for (int i = 0; i < part.PrimitiveCount; i++)
                             {
-                                int ind = i * 3;
-                                int v3 = intarray[ind + 2] + offset;
-                                int v2 = intarray[ind + 1] + offset;
-                                int v1 = intarray[ind + 0] + offset;
+                                int baseIndex = i * 3;
+                                int v3 = intIndices[baseIndex + 2] + offset;
+                                int v2 = intIndices[baseIndex + 1] + offset;
+                                int v1 = intIndices[baseIndex + 0] + offset;
 
                                 if (!((positions[v1] - positions[v2]).IsZeroLength()) &&
                                     !((positions[v2] - positions[v3]).IsZeroLength()) &&
