@@ -137,25 +137,25 @@ namespace Zalsato.Xna.Framework.Graphics
                     break;
             }
 
-            var framef = Math.Min((float)time.TotalSeconds * animation.FrameRate, animation.Frames.Count - 1);
-            frame = (int)Math.Floor(framef);
+            var framePosition = Math.Min((float)time.TotalSeconds * animation.FrameRate, animation.Frames.Count - 1);
+            frame = (int)Math.Floor(framePosition);
 
             animation.CopyAbsoluteBoneTransformsTo(model, Transforms, frame);
 
             if (Interpolate)
             {
                 // Calculate the interpolation value.
-                var value = framef - frame;
+                var fraction = framePosition - frame;
                 var nextFrame = frame;
 
-                if (value != 0f)
+                if (fraction != 0f)
                 {
                     nextFrame++;
                 }
 
                 if (frame != nextFrame)
                 {
-                    var amount = frame < nextFrame ? value : 1f - value;
+                    var amount = frame < nextFrame ? fraction : 1f - fraction;
 
                     animation.CopyAbsoluteBoneTransformsTo(model, nextTransforms, nextFrame);
                     for (int i = 0; i < Transforms.Length; i++)
