@@ -13,7 +13,7 @@ namespace Zalsato.Xna.Framework.Viewpoint.Cameras
         public float MaximumArc;
         public float MinimumArc = -MathHelper.PiOver2;
         public float MaximumDistance = 200.0f;
-        public float MinimmDistance = 50.0f;
+        public float MinimumDistance = 50.0f;
 
         private IInputService inputService;        
 
@@ -87,7 +87,7 @@ namespace Zalsato.Xna.Framework.Viewpoint.Cameras
                 distance += elapsedTime * 0.5f;
             }
 
-            distance = MathHelper.Clamp(distance, MinimmDistance, MaximumDistance);
+            distance = MathHelper.Clamp(distance, MinimumDistance, MaximumDistance);
 
             // Recompose the matrix based on new changes.
             Matrix.CreateFromYawPitchRoll(heading, pitch, roll, out Orientation);          
