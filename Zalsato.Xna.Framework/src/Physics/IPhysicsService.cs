@@ -12,7 +12,7 @@ namespace Zalsato.Xna.Framework.Physics
         CollisionSystem CollisionSystem { get; }
 
         IList<RigidBody> RigidBodies { get; }
-        IList<Constraint> Constaints { get; }
+        IList<Constraint> Constraints { get; }
         IList<IPhysicsListener> Listeners { get; }
         #endregion
     }
