@@ -152,13 +152,13 @@ namespace Zalsato.Xna.Framework.Viewpoint.Cameras
 
             // This is the displacement from the desired position, which is what the spring acts
             // on.
-            Vector3 x = Position - targetPosition;
+            Vector3 displacement = Position - targetPosition;
 
-            Vector3 l1 = x * -Stiffness;
-            Vector3 l2 = velocity * Damping;
+            Vector3 springForce = displacement * -Stiffness;
+            Vector3 dampingForce = velocity * Damping;
 
             // The spring pulls against the displacement and the damping term opposes velocity.
-            Vector3 force = l1 - l2;
+            Vector3 force = springForce - dampingForce;
 
             Vector3 acceleration = force * inverseMass;
 
