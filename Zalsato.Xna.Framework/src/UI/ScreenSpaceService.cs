@@ -255,16 +255,16 @@ namespace Zalsato.Xna.Framework.UI
             heightRatio = game.GraphicsDevice.PresentationParameters.BackBufferHeight
                 / BasisHeight;
 
-            // basis is 0.1, the margin on each side left after shrinking content to 80%.
-            float basis = (1.0f - .8f) / 2.0f;
+            // margin is 0.1, the space on each side left after shrinking content to 80%.
+            float margin = (1.0f - .8f) / 2.0f;
             // Content is shrunk to 80%, scaled by the ratios, then shifted by 10% of the back
             // buffer. At 1280×720, the basis corners (0, 0) and (800, 450) land at (128, 72) and
             // (1152, 648). The conversion methods go through the same shrink and offset.
             scale =
                 Matrix.CreateScale(.8f, .8f, 1) *
                 Matrix.CreateScale(widthRatio, heightRatio, 1) *
-                Matrix.CreateTranslation(new Vector3(basis *
-                    game.GraphicsDevice.PresentationParameters.BackBufferWidth, basis *
+                Matrix.CreateTranslation(new Vector3(margin *
+                    game.GraphicsDevice.PresentationParameters.BackBufferWidth, margin *
                     game.GraphicsDevice.PresentationParameters.BackBufferHeight, 0));
         }
 
