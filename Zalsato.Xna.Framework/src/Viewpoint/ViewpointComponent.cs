@@ -77,10 +77,9 @@ namespace Zalsato.Xna.Framework.Viewpoint
             {
                 lock (this)
                 {
-                    // The cast to object makes this a reference comparison. The service is removed
-                    // only when it is this instance, so another registered viewpoint service is
-                    // left alone.
-                    if ((object)Game.GetService<IViewpointService>(false) == this)
+                    // The service is removed only when it is this instance, so another registered
+                    // viewpoint service is left alone.
+                    if (Game.GetService<IViewpointService>(false) == this)
                     {
                         Game.RemoveService<IViewpointService>();
                     }
