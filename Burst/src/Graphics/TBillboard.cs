@@ -12,7 +12,7 @@ namespace Burst.Graphics
 
         public Vector4 mNormalAndRotation;
         public float mAngularVelocity;
-        public float mAngularAccerleration;
+        public float mAngularAcceleration;
         
         public float mTextureIndex;
         

@@ -155,7 +155,7 @@ namespace Burst.Graphics
         public TBillboardParticleSystem(GraphicsDevice graphicsDevice, ContentManager contentManager)
             : base(graphicsDevice, contentManager) //base first
         {
-            this.mVertexDeclration = new VertexDeclaration(this.mGraphicsDevice, TBillboardParticleBase.VertexElements);
+            this.mVertexDeclaration = new VertexDeclaration(this.mGraphicsDevice, TBillboardParticleBase.VertexElements);
             this.mBaseParticles = new TBillboardParticleBase[this.mMaxParticle * 6];
             this.mParticles = new TBillboardParticle[this.mMaxParticle];
 
@@ -168,7 +168,7 @@ namespace Burst.Graphics
         public TBillboardParticleSystem(GraphicsDevice graphicsDevice, ContentManager contentManager, int maxParticle)
             : base(graphicsDevice, contentManager, maxParticle)
         {
-            this.mVertexDeclration = new VertexDeclaration(this.mGraphicsDevice, TBillboardParticleBase.VertexElements);
+            this.mVertexDeclaration = new VertexDeclaration(this.mGraphicsDevice, TBillboardParticleBase.VertexElements);
             this.mBaseParticles = new TBillboardParticleBase[this.mMaxParticle * 6];
             this.mParticles = new TBillboardParticle[this.mMaxParticle];
 
@@ -223,7 +223,7 @@ namespace Burst.Graphics
                 return;
             }
 
-            this.mGraphicsDevice.VertexDeclaration = this.mVertexDeclration;
+            this.mGraphicsDevice.VertexDeclaration = this.mVertexDeclaration;
             //Setup Effect parameter
             this.mEffect.Parameters["View"].SetValue(view);
             this.mEffect.Parameters["Projection"].SetValue(projection);

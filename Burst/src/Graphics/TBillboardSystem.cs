@@ -61,7 +61,7 @@ namespace Burst.Graphics
 
             // The declaration comes from the same vertex layout that fills mBaseBillboards, so the
             // device reads the packed fields correctly.
-            mVertexDeclration = new VertexDeclaration(mGraphicsDevice, TBillboardParticleBase.VertexElements);
+            mVertexDeclaration = new VertexDeclaration(mGraphicsDevice, TBillboardParticleBase.VertexElements);
 
             // Cloning gives this system its own effect instance, so the texture, technique and
             // trail settings set here do not change the shared asset that ContentManager returns
@@ -80,7 +80,7 @@ namespace Burst.Graphics
         {
             SetCapacity(capacity);
 
-            mVertexDeclration = new VertexDeclaration(mGraphicsDevice, TBillboardParticleBase.VertexElements);
+            mVertexDeclaration = new VertexDeclaration(mGraphicsDevice, TBillboardParticleBase.VertexElements);
 
             mEffect = mContentManager.Load<Effect>("Effect//Billboard").Clone(mGraphicsDevice);
             IsTrailMode = false;
@@ -101,10 +101,10 @@ namespace Burst.Graphics
                     // Only spinning billboards do work; the W component of mNormalAndRotation
                     // holds the rotation angle.
                     if (mBillboards[i].mAngularVelocity != 0.0f ||
-                        mBillboards[i].mAngularAccerleration != 0.0f)
+                        mBillboards[i].mAngularAcceleration != 0.0f)
                     {
                         // Update angular velocity first
-                        mBillboards[i].mAngularVelocity += mBillboards[i].mAngularAccerleration * dt;
+                        mBillboards[i].mAngularVelocity += mBillboards[i].mAngularAcceleration * dt;
                         // Update angular given the angular velocity
                         mBillboards[i].mNormalAndRotation.W += mBillboards[i].mAngularVelocity * dt;
                     }
@@ -125,7 +125,7 @@ namespace Burst.Graphics
             if (mActiveBillboardCount < 1)
                 return;
 
-            mGraphicsDevice.VertexDeclaration = mVertexDeclration;
+            mGraphicsDevice.VertexDeclaration = mVertexDeclaration;
 
             mEffect.Parameters["View"].SetValue(view);
             mEffect.Parameters["Projection"].SetValue(projection);
@@ -242,7 +242,7 @@ namespace Burst.Graphics
                 billboard = mFreeBillboards.Pop();
                 billboard.ResetValues(ref position, ref color, ref size, textureIndex);
                 billboard.mNormalAndRotation = normalAndRotation;
-                billboard.mAngularVelocity = billboard.mAngularAccerleration = 0.0f;
+                billboard.mAngularVelocity = billboard.mAngularAcceleration = 0.0f;
                 billboard.mIsActive = true;
             }
             else

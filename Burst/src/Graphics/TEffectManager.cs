@@ -44,7 +44,7 @@ namespace Burst.Graphics
 
         public void BindSharedParameters(ref Matrix view, 
             ref Matrix projection, 
-            Vector3 cameraPostiion,
+            Vector3 cameraPosition,
             Color skyColor,
             Color groundColor,
             Vector3 sunDirection,
@@ -58,7 +58,7 @@ namespace Burst.Graphics
                 effect.Parameters["sProjection"].SetValue(projection);
                 effect.Parameters["sSunDirection"].SetValue(sunDirection);
                 effect.Parameters["sSunColor"].SetValue(sunColor.ToVector3());
-                effect.Parameters["sEyePosition"].SetValue(cameraPostiion);
+                effect.Parameters["sEyePosition"].SetValue(cameraPosition);
                 effect.Parameters["sSkyColor"].SetValue(skyColor.ToVector3());
                 effect.Parameters["sGroundColor"].SetValue(groundColor.ToVector3());
                 effect.Parameters["sFogColor"].SetValue(TRenderManager.sFogColor.ToVector3());

@@ -22,7 +22,7 @@ namespace Burst.Graphics
         private TDownSample4x4 mDownSample4x4Pass;
         private TAddRGBPass mAddRGBPass;
         private RenderTarget2D mBlurResult;
-        private bool mIsDisposing = false;
+        private bool mIsDisposed = false;
         #endregion
 
         #region Public Enum
@@ -115,7 +115,7 @@ namespace Burst.Graphics
 
         protected virtual void Dispose(bool disposing)
         {
-            if (!mIsDisposing)
+            if (!mIsDisposed)
             {
                 if (disposing)
                 {
@@ -127,7 +127,7 @@ namespace Burst.Graphics
                         mBlurTargets[i].Dispose();
                     } 
                     mBlurChain = null;
-                    mIsDisposing = true;
+                    mIsDisposed = true;
                 }
             }
         }

@@ -19,7 +19,7 @@ namespace Burst.Graphics
         protected Blend                     mDestinationBlend   = Blend.One;
         
 
-        protected VertexDeclaration         mVertexDeclration = null;
+        protected VertexDeclaration         mVertexDeclaration = null;
         
         protected bool                      mIsDepthBufferEnabled = false;
                 
@@ -35,7 +35,7 @@ namespace Burst.Graphics
         protected int mAvailableStartIndex = 0;
         protected int mCurrentParticle     = 0;
 
-        private bool  mIsDisposing = false;
+        private bool  mIsDisposed = false;
         //--------------------------------------------------------------------------
         // Constructor
         //--------------------------------------------------------------------------
@@ -67,13 +67,13 @@ namespace Burst.Graphics
         //--------------------------------------------------------------------------
         protected virtual void Dispose(bool disposing)
         {
-            if(!mIsDisposing)
+            if(!mIsDisposed)
             {    
                 if(disposing)
                 {
-                    mVertexDeclration.Dispose();
+                    mVertexDeclaration.Dispose();
                 
-                    mIsDisposing = true;
+                    mIsDisposed = true;
                 }
             }
         }

@@ -13,7 +13,7 @@ namespace Burst.Graphics
         
         public TPointParticleSystem(GraphicsDevice graphicsDevice, ContentManager contentManager) : base(graphicsDevice, contentManager)
         {
-            mVertexDeclration = new VertexDeclaration(mGraphicsDevice, TPointParticleBase.VertexElements);
+            mVertexDeclaration = new VertexDeclaration(mGraphicsDevice, TPointParticleBase.VertexElements);
             mBaseParticles = new TPointParticleBase[mMaxParticle];
             mParticles = new TPointParticle[mMaxParticle];
             mEffect = mContentManager.Load<Effect>("Effect//ScaledParticle").Clone(mGraphicsDevice);
@@ -25,7 +25,7 @@ namespace Burst.Graphics
         public TPointParticleSystem(GraphicsDevice graphicsDevice, ContentManager contentManager, int maxParticle)
             : base(graphicsDevice, contentManager, maxParticle)
         {
-            mVertexDeclration = new VertexDeclaration(mGraphicsDevice, TPointParticleBase.VertexElements);
+            mVertexDeclaration = new VertexDeclaration(mGraphicsDevice, TPointParticleBase.VertexElements);
             mBaseParticles = new TPointParticleBase[mMaxParticle];
             mParticles = new TPointParticle[mMaxParticle];
             mEffect = mContentManager.Load<Effect>("Effect//ScaledParticle").Clone(mGraphicsDevice);
@@ -147,7 +147,7 @@ namespace Burst.Graphics
             renderState.PointSpriteEnable = true;
             renderState.PointSizeMax = 256.0f;
 
-            mGraphicsDevice.VertexDeclaration = mVertexDeclration;
+            mGraphicsDevice.VertexDeclaration = mVertexDeclaration;
             mEffect.Parameters["Projection"].SetValue(projection);
             mEffect.Parameters["ViewportHeight"].SetValue(Math.Max(mGraphicsDevice.Viewport.Width, mGraphicsDevice.Viewport.Height));
             mEffect.Parameters["WorldViewProj"].SetValue(view * projection);
