@@ -15,6 +15,7 @@ namespace Burst.Scene
         private List<TEntity> mEntities = new List<TEntity>();
 
         private float mOriginalRadius = 1.0f;
+        private static Vector3[] sCorners = new Vector3[8];
 
         public TSceneNode(string name) 
             :base(name)
@@ -83,14 +84,13 @@ namespace Burst.Scene
             mBoundingSphere.Center = mDerivedPosition;
 
             var worldTransform = WorldTransform;
-            Vector3[] corners = new Vector3[8];
-            mAABB.GetCorners(corners);
-            Vector3.Transform(corners, ref worldTransform, corners);
-            Vector3 tMin = corners[0], tMax = corners[0];
-            for (int i = 1; i < corners.Length; ++i)
+            mAABB.GetCorners(sCorners);
+            Vector3.Transform(sCorners, ref worldTransform, sCorners);
+            Vector3 tMin = sCorners[0], tMax = sCorners[0];
+            for (int i = 1; i < sCorners.Length; ++i)
             {
-                tMin = Vector3.Min(tMin, corners[i]);
-                tMax = Vector3.Max(tMax, corners[i]);
+                tMin = Vector3.Min(tMin, sCorners[i]);
+                tMax = Vector3.Max(tMax, sCorners[i]);
             }
             
             mTransformedAABB = new BoundingBox(tMin, tMax);
